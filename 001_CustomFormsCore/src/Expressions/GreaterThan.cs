@@ -1,0 +1,21 @@
+using System;
+using Newtonsoft.Json.Linq;
+
+namespace CustomForms.Core.Expressions
+{
+    public class GreaterThan : Expression
+    {
+        public GreaterThan(Context context, JArray expression) : base(context, expression)
+        {
+        }
+
+        public override object Apply(string key, JToken json, params object[] arguments)
+        {
+            // Both sides are converted to Int32, so decimals are rounded and non-numeric strings
+            // throw.
+            int left = Convert.ToInt32(arguments[0]);
+            int right = Convert.ToInt32(arguments[1]);
+            return left > right;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Newtonsoft.Json.Linq;
+
+namespace CustomForms.Core.Expressions
+{
+    public class LessThan : Expression
+    {
+        public LessThan(Context context, JArray expression) : base(context, expression)
+        {
+        }
+
+        public override object Apply(string key, JToken json, params object[] arguments)
+        {
+            // Both sides are converted to Int32, so "3" and 3 compare as equal numbers.
+            int left = System.Convert.ToInt32(arguments[0]);
+            int right = System.Convert.ToInt32(arguments[1]);
+            return left < right;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace CustomForms.Core.Fields
+{
+    using Newtonsoft.Json.Linq;
+
+    /// <summary>
+    /// No members of its own; all behaviour is inherited from BaseChoiceField.
+    /// </summary>
+    public class MultipleChoiceField : BaseChoiceField
+    {
+		public MultipleChoiceField (Context context, string pageName, JToken fieldDefinition) : base (context, pageName, fieldDefinition)
+		{
+		}
+    }
+}

@@ -1,0 +1,66 @@
+using Android.App;
+using Android.App.Job;
+using Android.Content;
+using Cirrious.CrossCore;
+using Cirrious.CrossCore.Exceptions;
+using Cirrious.MvvmCross.Droid.Platform;
+using Ixnovik.Core;
+
+namespace Ixnovik.Android.Services.JobServices
+{
+	[Service(Name = "me.ixnovik.team.services.LocationJobService",
+		Permission = "android.permission.BIND_JOB_SERVICE")]
+	public partial class LocationJobService : BaseJobService
+	{
+		public const int JobId                = 2;
+		private const string LogTag = "LocationJobService";
+
+		/// <summary>
+		/// Returning true from OnStartJob tells the scheduler the job is still running, so every
+		/// path here leaves the job open rather than finishing it.
+		/// </summary>
+		public override bool OnStartJob(JobParameters @params)
+		{
+			Mvx.Trace("LocationJobService.OnStartCommand");
+
+			// Scheduled jobs can start in a process with no UI, so MvvmCross setup has to run
+			// before any service is resolved.
+			EnsureMvvmCrossInitialized(this);
+
+			if (!IsMvxLoaded)
+			{
+				Mvx.Error("LocationJobService.OnStartCommand: MVX not loaded yet!");
+				return true;
+			}
+
+			// Location work only runs after the first sync has stored its settings and only inside
+			// today's working hours.
+			if (IsInitialSyncComplete)
+			{
+				if(IsInWorkingHours)
+				{
+					Mvx.Trace("LocationJobService.OnStartCommand: starting service");
+					StartService();
+				}
+				else
+				{
+					Mvx.Trace("LocationJobService.OnStartCommand: ignoring job - out of working hours");
+				}
+
+				return true;
+			}
+
+			Mvx.Warning("LocationJobService.OnStartCommand: canceled - initial sync incomplete");
+			return true;
+
+		}
+
+		/// <summary>
+		/// False means the scheduler does not reschedule this job after it is stopped.
+		/// </summary>
+		public override bool OnStopJob(JobParameters @params)
+		{
+			return false;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace Ixnovik.Core.Messages
+{
+	/// <summary>
+	/// Change notice for a contact; Created tells a new record from an update.
+	/// </summary>
+	public class ContactMessage : BaseModelMessage
+	{
+		public ContactMessage(DataModel.Contact contact, bool created)
+			: base(contact, created)
+		{
+		}
+	}
+}

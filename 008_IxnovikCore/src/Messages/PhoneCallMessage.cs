@@ -1,0 +1,13 @@
+namespace Ixnovik.Core.Messages
+{
+	/// <summary>
+	/// Change notice for a phone call; Created tells a new record from an update.
+	/// </summary>
+	public class PhoneCallMessage : BaseModelMessage
+	{
+		public PhoneCallMessage(DataModel.PhoneCall phoneCall, bool created)
+			: base(phoneCall, created)
+		{
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace Ixnovik.Core.Messages
+{
+	/// <summary>
+	/// Change notice for user break info; Created tells a new record from an update.
+	/// </summary>
+	public class UserBreakInfoMessage : BaseModelMessage
+	{
+		public UserBreakInfoMessage(DataModel.UserBreakInfo breakInfo, bool created)
+			: base(breakInfo, created)
+		{
+		}
+	}
+}

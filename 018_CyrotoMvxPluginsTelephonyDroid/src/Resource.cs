@@ -1,0 +1,36 @@
+#pragma warning disable 1591
+
+namespace Cyroto.MvxPlugins.Telephony.Droid {
+	
+	
+	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
+	public class Resource {
+		
+		static Resource() {
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+		
+			public class Attribute {
+				
+				static Attribute() {
+					global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+				}
+				
+				private Attribute() {
+				}
+			}
+			
+			public class String {
+				
+				public static int library_name = 2130771968;
+				
+				static String() {
+					global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+				}
+				
+				private String() {
+				}
+			}
+	}
+}
+#pragma warning restore 1591
