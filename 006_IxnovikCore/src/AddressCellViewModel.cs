@@ -400,7 +400,7 @@ namespace Ixnovik.Core
                     
                     this.HideOverlay();
 
-                    if (response.Status != GoogleApiStatus.Ok)
+                    if (response.Status != ServiceResponseStatus.Ok)
                     {
                         Mvx.Trace(MvxTraceLevel.Diagnostic, "AddressCellViewModel.ReverseGeocode - Request failed");
                         this.ShowAlertError();

@@ -1,4 +1,3 @@
-using Analytics;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
 using Cirrious.MvvmCross.Views;
@@ -359,7 +358,7 @@ namespace Ixnovik.Core
 				}
 				this.HideOverlay();
 
-				if (response.Status != GeocodeStatus.OK)
+				if (response.Status != ServiceResponseStatus.Ok)
 				{
 					Mvx.Trace("AddressCellViewModel.ReverseGeocode - Request failed");
 
@@ -401,7 +400,7 @@ namespace Ixnovik.Core
 					address => (object)address, 
 					address => address.FormattedAddress
 				);
-			config.OnItemSelected =	(Delegate)(Action<object>)(
+			config.OnItemSelected =	(Action<object>)(
 				obj => {
 					// The picker passes back the key object, which is the GeocodeResult itself.
 					ConvertAddress(obj as GeocodeResult);

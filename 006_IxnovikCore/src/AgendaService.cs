@@ -1,5 +1,4 @@
 using System;
-using Analytics;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Location;
 using Ixnovik.Core.DataModel;

@@ -3,7 +3,6 @@ using Cyroto.MvxPlugins.Location.Core;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
 using Ixnovik.Core.DataModel;
-using Ixnovik.Core.FinishPolicies;
 using Ixnovik.Core.Shared;
 using Cirrious.MvvmCross.Plugins.Location;
 

@@ -14,8 +14,6 @@ using Ixnovik.Core.Providers;
 using Ixnovik.Core.Shared;
 using Ixnovik.Core.Signals;
 using Cyroto.MvxPlugins.UI.Core;
-using Ixnovik.Core.Viewmodels;
-using Ixnovik.Core.BackgroundTasks;
 
 namespace Ixnovik.Core
 {

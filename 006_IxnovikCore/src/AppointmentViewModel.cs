@@ -11,7 +11,6 @@ using Cyroto.MvxPlugins.UI.Core.Maps;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.ViewModels;
-using Xamarin;
 using System.Runtime.CompilerServices;
 
 namespace Ixnovik.Core

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
-using Ixnovik.Core.Interfaces;
 using Ixnovik.Core.Services;
 using Ixnovik.Core.Shared;
 using Ixnovik.Core.DataModel;

@@ -1,5 +1,4 @@
 using System;
-using Analytics;
 using Mirevo.MvxPlugins.Application;
 using Cirrious.MvvmCross.Plugins.Location;
 using Ixnovik.Core.DataModel;

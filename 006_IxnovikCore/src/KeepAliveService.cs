@@ -4,7 +4,6 @@ using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Location;
 using Ixnovik.Core.DataModel;
 using Ixnovik.Core.Shared;
-using Analytics;
 
 namespace Ixnovik.Core
 {

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Cyroto.MvxPlugins.UI.Core;
 
-using Ixnovik.Core.Shared.Resources;
+using static Ixnovik.Core.Shared.Resources;
 
 namespace Ixnovik.Core
 {

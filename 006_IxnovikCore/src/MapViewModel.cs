@@ -7,7 +7,6 @@ using Cyroto.MvxPlugins.UI.Core.Maps;
 using Mirevo.MvxPlugins.Application;
 using Cirrious.CrossCore;
 using System.Collections.Generic;
-using Ixnovik.Core.Interfaces;
 using Ixnovik.Core.Services;
 using Ixnovik.Core.Shared;
 using Cirrious.MvvmCross.ViewModels;

@@ -83,7 +83,7 @@ namespace Ixnovik.Core.Providers
 		public System.Type ReceivePostSaveFrom
 		{
 			get {
-				return typeof(ViewModels.datasource_add.AddressEditViewModel);
+				return typeof(AddressEditViewModel);
 			}
 		}
 

@@ -26,7 +26,7 @@ namespace Ixnovik.Core.Providers
 		public System.Type ReceivePostSaveFrom
 		{
 			get {
-				return typeof(ViewModels.datasource_add.CompanyEditViewModel);
+				return typeof(CompanyEditViewModel);
 			}
 		}
 

@@ -54,7 +54,7 @@ namespace Ixnovik.Core.Providers
 		public System.Type ReceivePostSaveFrom
 		{
 			get {
-				return typeof(ViewModels.datasource_add.ContactEditViewModel);
+				return typeof(ContactEditViewModel);
 			}
 		}
 

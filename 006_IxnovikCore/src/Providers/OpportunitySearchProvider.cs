@@ -28,7 +28,7 @@ namespace Ixnovik.Core.Providers
 			AddAction = () => 
 			{ 
 				Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel (new MvxViewModelRequest() { 
-					ViewModelType = typeof(ViewModels.datasource_add.OpportunityEditViewModel), 
+					ViewModelType = typeof(OpportunityEditViewModel), 
 					ParameterValues = new System.Collections.Generic.Dictionary<string, string>() { 
 						{ "LocalCompanyId", company.LocalId.ToString() } 
 					} 
@@ -44,7 +44,7 @@ namespace Ixnovik.Core.Providers
 		public System.Type ReceivePostSaveFrom
 		{
 			get {
-				return typeof(ViewModels.datasource_add.OpportunityEditViewModel);
+				return typeof(OpportunityEditViewModel);
 			}
 		}
 
