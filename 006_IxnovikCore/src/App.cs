@@ -353,7 +353,7 @@ namespace Ixnovik.Core
 
 				try
 				{
-					http.ProtocolVersion = HttpProtocolVersion.Version11;
+					http.ProtocolVersion = HttpProtocolVersion.Http11;
 					http.Method = "POST";
 					http.SetAddress(address);
 					http.SetUploadData(form, files);

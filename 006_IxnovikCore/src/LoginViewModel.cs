@@ -262,7 +262,7 @@ namespace Ixnovik.Core
         {
             var request = Mvx.Resolve<IHttpWebRequest>();
 
-            request.ProtocolVersion = HttpProtocolVersion.Http1_1;
+            request.ProtocolVersion = HttpProtocolVersion.Http11;
             request.RequestTimeout = TimeSpan.FromSeconds(10);
 
             var data = new Dictionary<string, string>();

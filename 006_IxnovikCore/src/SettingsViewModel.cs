@@ -196,7 +196,7 @@ namespace Ixnovik.Core
     private JObject RequestSyncStatus()
     {
       IHttpWebRequest httpRequest = Mvx.Resolve<IHttpWebRequest>();
-      httpRequest.ProtocolVersion     = HttpProtocolVersion.Version11; // HTTP 1.1
+      httpRequest.ProtocolVersion     = HttpProtocolVersion.Http11; // HTTP 1.1
       httpRequest.RequestTimeout      = TimeSpan.FromSeconds(10.0);
       httpRequest.AddHeader("ixnovik-auth-device", IxnovikInfo.DeviceId);
       httpRequest.AddHeader("ixnovik-auth-key",    IxnovikInfo.ApiKey);
