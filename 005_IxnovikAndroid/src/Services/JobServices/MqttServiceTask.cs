@@ -145,7 +145,7 @@ namespace Ixnovik.Android.Services.JobServices
 		}
 
 		/// <summary>
-		/// Each busy Started status pushes the stop time forward; any other status stops the
+		/// Each busy Connected status pushes the stop time forward; any other status stops the
 		/// service only once that time has passed.
 		/// </summary>
 		private void CheckServiceStop(MqttConnectionStatusMessage mqttStatus)
@@ -156,7 +156,7 @@ namespace Ixnovik.Android.Services.JobServices
 			{
                 Log.Debug(LogTag, "checking is idle");
 				Mvx.Trace("MqttService.CheckServiceStop: checking is idle");
-				if (mqttStatus.Status == MqttConnectionStatus.Started && !mqttStatus.IsIdle)
+				if (mqttStatus.Status == MqttConnectionStatus.Connected && !mqttStatus.IsIdle)
 				{
 					ConnectionStopTime = DateTime.Now + IdleTimeLimit;
 				}
