@@ -201,7 +201,7 @@ namespace Ixnovik.Core.Background
 
 				    // Entries older than one keep-alive period before this keep-alive's timestamp
 				    // are queued for retry.
-				    long retrialOlderThan = keepAliveInfo.ModificationTimestamp - Constants.Services.KeepAlivePeriod;
+				    DateTime retrialOlderThan = keepAliveInfo.ModificationTimestamp - Constants.Services.KeepAlivePeriod;
 				    PublishingMessagesQueue.RetryOlderEntries (retrialOlderThan);
 				}
 			}

@@ -35,7 +35,7 @@ namespace Ixnovik.Core.Background.Communication.RemoteModels
 			foreach (var prop in ModelType.GetRuntimeProperties())
 			{
 				// Skip non column properties
-				if (!prop.IsDatabaseColumn() || prop.IsDualPrimaryKeyColumn())
+				if (!ReflectionConverter.IsDatabaseColumn(prop) || ReflectionConverter.IsDualPrimaryKeyColumn(prop))
 					continue;
 
 				// Skip properties which were set earlier 
@@ -44,7 +44,7 @@ namespace Ixnovik.Core.Background.Communication.RemoteModels
 				
 				// Local relation columns are always inserted as 0, because the server has no local
 				// ids.
-				if (prop.IsLocalRelation()) {
+				if (ReflectionConverter.IsLocalRelation(prop)) {
 					// Set the default
 					propertyDeserializationMap.Add (new JsonToSqlStaticValue (prop, 0));
 				} else {
@@ -120,7 +120,7 @@ namespace Ixnovik.Core.Background.Communication.RemoteModels
 		public JsonToSqlPropertyDeserializer(PropertyInfo prop)
 		{
 			ColumnName = prop.Name;
-			JsonName = prop.GetJsonPropertyName ();
+			JsonName = ReflectionConverter.GetJsonPropertyName (prop);
 			DefaultValue = GetDefaultValue (prop);
 			PropertyType = prop.PropertyType;
 		}
