@@ -1,9 +1,11 @@
-// Stands in for Android.Net (Mono.Android): Uri.
+// Stands in for Android.Net (Mono.Android): Uri, and the connectivity manager reporting this machine's network.
 using System;
+using System.Linq;
+using System.Net.NetworkInformation;
 
 namespace Android.Net
 {
-    public class Uri
+    public class Uri : Java.Lang.Object, Android.OS.IParcelable
     {
         readonly string text;
 
@@ -36,13 +38,42 @@ namespace Android.Net
             get
             {
                 System.Uri u;
-                return System.Uri.TryCreate(text, UriKind.Absolute, out u) ? u.AbsolutePath : text;
+                return System.Uri.TryCreate(text, UriKind.Absolute, out u) ? System.Uri.UnescapeDataString(u.AbsolutePath) : text;
             }
         }
 
         public override string ToString()
         {
             return text;
+        }
+    }
+
+    public class NetworkInfo : Java.Lang.Object
+    {
+        internal NetworkInfo(bool connected)
+        {
+            IsConnected = connected;
+        }
+
+        public bool IsConnected { get; private set; }
+    }
+
+    public class ConnectivityManager : Java.Lang.Object
+    {
+        public const string ConnectivityAction = "android.net.conn.CONNECTIVITY_CHANGE";
+
+        /// <summary>Whether the device is online: a host may set it; unset, any network interface that is up other than loopback counts.</summary>
+        public static bool? Connected { get; set; }
+
+        /// <summary>The active network, or null when the device is offline.</summary>
+        public NetworkInfo ActiveNetworkInfo
+        {
+            get
+            {
+                var connected = Connected ?? NetworkInterface.GetAllNetworkInterfaces().Any(n =>
+                    n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback);
+                return connected ? new NetworkInfo(true) : null;
+            }
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for Android.Util (Mono.Android): the Android log, written to the console.
+// Stands in for Android.Util (Mono.Android): the Android log written to the console, display metrics, attribute sets.
 using System;
 
 namespace Android.Util
@@ -38,5 +38,55 @@ namespace Android.Util
         public static int Error(string tag, string msg) { return WriteLine(LogPriority.Error, tag, msg); }
         public static int Error(string tag, string format, params object[] args) { return Error(tag, string.Format(format, args)); }
         public static int Wtf(string tag, string msg) { return WriteLine(LogPriority.Assert, tag, msg); }
+    }
+
+    public enum DisplayMetricsDensity
+    {
+        Default = 160,
+        Xxhigh = 480
+    }
+
+    public class DisplayMetrics : Java.Lang.Object
+    {
+        /// <summary>The screen of the device played (1080 x 1920 at 480 dpi unless a host sets another).</summary>
+        public static DisplayMetrics Device { get; set; } = new DisplayMetrics
+        {
+            WidthPixels = 1080,
+            HeightPixels = 1920,
+            Density = 3f,
+            ScaledDensity = 3f,
+            Xdpi = 480f,
+            Ydpi = 480f,
+            DensityDpi = DisplayMetricsDensity.Xxhigh
+        };
+
+        public int WidthPixels { get; set; }
+        public int HeightPixels { get; set; }
+        public float Density { get; set; }
+        public float ScaledDensity { get; set; }
+        public float Xdpi { get; set; }
+        public float Ydpi { get; set; }
+        public DisplayMetricsDensity DensityDpi { get; set; }
+
+        public void SetTo(DisplayMetrics o)
+        {
+            WidthPixels = o.WidthPixels;
+            HeightPixels = o.HeightPixels;
+            Density = o.Density;
+            ScaledDensity = o.ScaledDensity;
+            Xdpi = o.Xdpi;
+            Ydpi = o.Ydpi;
+            DensityDpi = o.DensityDpi;
+        }
+    }
+
+    public interface IAttributeSet : Android.Runtime.IJavaObject
+    {
+    }
+
+    public class AndroidException : Java.Lang.Exception
+    {
+        public AndroidException() { }
+        public AndroidException(string message) : base(message) { }
     }
 }
