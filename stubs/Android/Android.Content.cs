@@ -429,6 +429,13 @@ namespace Android.Content
         public abstract void OnReceive(Context context, Intent intent);
     }
 
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
+    public sealed class BroadcastReceiverAttribute : Attribute
+    {
+        public bool Enabled { get; set; } = true;
+        public bool Exported { get; set; }
+    }
+
     public interface IServiceConnection : Android.Runtime.IJavaObject
     {
         void OnServiceConnected(ComponentName name, IBinder service);

@@ -17,7 +17,7 @@ namespace Android.Graphics
             this.argb = argb;
         }
 
-        public Color(int r, int g, int b) : this(Argb(255, r, g, b))
+        public Color(int r, int g, int b) : this(Argb(255, r, g, b).ToArgb())
         {
         }
 
@@ -31,9 +31,9 @@ namespace Android.Graphics
         public static Color White { get { return new Color(unchecked((int)0xFFFFFFFF)); } }
         public static Color Transparent { get { return new Color(0); } }
 
-        public static int Argb(int alpha, int red, int green, int blue)
+        public static Color Argb(int alpha, int red, int green, int blue)
         {
-            return (alpha & 0xFF) << 24 | (red & 0xFF) << 16 | (green & 0xFF) << 8 | (blue & 0xFF);
+            return new Color((alpha & 0xFF) << 24 | (red & 0xFF) << 16 | (green & 0xFF) << 8 | (blue & 0xFF));
         }
 
         /// <summary>#RRGGBB or #AARRGGBB, as Android parses it.</summary>
