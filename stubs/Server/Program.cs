@@ -1,0 +1,35 @@
+// Stands in for the Ixnovik back end: runs the stand-in server until Ctrl-C.
+// Usage: dotnet run --project stubs/Server [-- --https-port N --mqtt-port N --data FILE --certs DIR]
+using System;
+using System.Threading;
+
+namespace Ixnovik.StubServer
+{
+    static class Program
+    {
+        static int Main(string[] args)
+        {
+            var server = new StubServer { Log = Console.WriteLine };
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                switch (args[i])
+                {
+                    case "--https-port": server.HttpsPort = int.Parse(args[i + 1]); break;
+                    case "--mqtt-port": server.MqttPort = int.Parse(args[i + 1]); break;
+                    case "--data": server.DataFile = args[i + 1]; break;
+                    case "--certs": server.CertificateDirectory = args[i + 1]; break;
+                    default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
+                }
+            }
+
+            var stop = new ManualResetEventSlim();
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => stop.Set();
+
+            server.Start();
+            stop.Wait();
+            server.Stop();
+            return 0;
+        }
+    }
+}
