@@ -1,6 +1,7 @@
 // Stands in for the Ixnovik back end: runs the stand-in server until Ctrl-C.
 // Usage: dotnet run --project stubs/Server [-- --https-port N --mqtt-port N --data FILE --certs DIR]
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace Ixnovik.StubServer
@@ -23,8 +24,9 @@ namespace Ixnovik.StubServer
             }
 
             var stop = new ManualResetEventSlim();
-            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => stop.Set();
+            Action<PosixSignalContext> onSignal = context => { context.Cancel = true; stop.Set(); };
+            using var interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, onSignal);
+            using var terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, onSignal);
 
             server.Start();
             stop.Wait();
