@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -53,7 +54,12 @@ namespace Ixnovik.StubServer
             // The program, not the web host, decides when to stop (Ctrl-C, SIGTERM, Stop()).
             builder.Services.AddSingleton<IHostLifetime>(new NoSignalsLifetime());
             builder.WebHost.ConfigureKestrel(kestrel =>
-                kestrel.Listen(IPAddress.Loopback, server.HttpsPort, listen => listen.UseHttps(certificate)));
+            {
+                // A device's database upload can be large.
+                kestrel.Limits.MaxRequestBodySize = null;
+                kestrel.Listen(IPAddress.Loopback, server.HttpsPort, listen => listen.UseHttps(certificate));
+            });
+            builder.Services.Configure<FormOptions>(form => form.MultipartBodyLengthLimit = long.MaxValue);
             app = builder.Build();
 
             app.MapPost("/mobile/login/", Login).RequireHost(Api);
