@@ -213,7 +213,7 @@ namespace uPLibrary.Networking.M2Mqtt
         public int Receive(byte[] buffer)
         {
             // Blocks until the buffer is completely filled, since each read may return fewer
-            // bytes; an empty buffer returns 0 at once.
+            // bytes, or the connection is closed (a read of 0); an empty buffer returns 0 at once.
             int received = 0;
 
             // if it is a secure connection
@@ -222,16 +222,22 @@ namespace uPLibrary.Networking.M2Mqtt
                 // read all data needed (until fill buffer)
                 while (received < buffer.Length)
                 {
-                    received += this.sslStream.Read(buffer, received, buffer.Length - received);
+                    int read = this.sslStream.Read(buffer, received, buffer.Length - received);
+                    if (read == 0)
+                        break;
+                    received += read;
                 }
-                return buffer.Length;
+                return received;
             }
             else
             {
                 // read all data needed (until fill buffer)
                 while (received < buffer.Length)
                 {
-                    received += this.socket.Receive(buffer, received, buffer.Length - received, SocketFlags.None);
+                    int read = this.socket.Receive(buffer, received, buffer.Length - received, SocketFlags.None);
+                    if (read == 0)
+                        break;
+                    received += read;
                 }
                 return (received);
             }

@@ -4,6 +4,7 @@ using uPLibrary.Networking.M2Mqtt.Messages;
 
 namespace uPLibrary.Networking.M2Mqtt.Transactions
 {
+    [Serializable]
     public class QoS2OutboundPublishTransaction : OutboundPublishTransaction
     {
         #region Instance Attributes

@@ -1,0 +1,18 @@
+namespace uPLibrary.Networking.M2Mqtt.Messages
+{
+    /// <summary>
+    /// Class for PUBACK message, the acknowledgement of a QoS 1 PUBLISH
+    /// </summary>
+    public class MqttMsgPuback : MqttMsgBase, IIdentifiedMessage
+    {
+        public MqttMsgPuback()
+        {
+            this.Type = MQTT_MSG_PUBACK_TYPE;
+        }
+
+        public override byte[] GetBytes()
+        {
+            return GetIdentifierPacket(0x00);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace uPLibrary.Networking.M2Mqtt.Messages
+{
+    /// <summary>
+    /// Class for PUBREC message, the first acknowledgement of a QoS 2 PUBLISH
+    /// </summary>
+    public class MqttMsgPubrec : MqttMsgBase, IIdentifiedMessage
+    {
+        public MqttMsgPubrec()
+        {
+            this.Type = MQTT_MSG_PUBREC_TYPE;
+        }
+
+        public override byte[] GetBytes()
+        {
+            return GetIdentifierPacket(0x00);
+        }
+    }
+}
