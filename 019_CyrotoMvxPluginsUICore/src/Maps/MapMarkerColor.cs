@@ -9,6 +9,7 @@ namespace Cyroto.MvxPlugins.UI.Core.Maps
         Blue,
         Orange,
         Red,
-        Green
+        Green,
+        White
     }
 }
