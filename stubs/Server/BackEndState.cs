@@ -211,10 +211,12 @@ namespace Ixnovik.StubServer
         {
             deviceId = deviceId ?? "";
             if (!devices.TryGetValue(deviceId, out var device))
+                devices[deviceId] = device = new BackEndDevice { DeviceId = deviceId };
+            // A device seen only on the broker so far has no registration row yet.
+            if (device.Pk == 0)
             {
                 var known = rows.FirstOrDefault(r => r.Model == "mobile.device" && r.Fields.Value<string>("device_id") == deviceId);
-                device = new BackEndDevice { DeviceId = deviceId, Pk = pk ?? known?.Pk ?? nextId++ };
-                devices[deviceId] = device;
+                device.Pk = pk ?? known?.Pk ?? nextId++;
             }
             device.User = user.Pk;
             device.Account = user.Account;

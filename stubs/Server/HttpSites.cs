@@ -53,6 +53,7 @@ namespace Ixnovik.StubServer
             builder.Logging.ClearProviders();
             // The program, not the web host, decides when to stop (Ctrl-C, SIGTERM, Stop()).
             builder.Services.AddSingleton<IHostLifetime>(new NoSignalsLifetime());
+            builder.Services.Configure<HostOptions>(host => host.ShutdownTimeout = TimeSpan.FromSeconds(2));
             builder.WebHost.ConfigureKestrel(kestrel =>
             {
                 // A device's database upload can be large.
