@@ -1,6 +1,4 @@
-using Ixnovik.Core.Service;
 using SQLite;
-using Cyroto.MvxPlugins.Extensions.Commands;
 
 namespace Ixnovik.Core.DataModel
 {

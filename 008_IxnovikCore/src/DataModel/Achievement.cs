@@ -3,9 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Cirrious.MvvmCross.Plugins.File;
 using Cirrious.CrossCore;
-using Ixnovik.Core.Service;
 using Newtonsoft.Json;
-using Ixnovik.Core.Platform.CrossCutting;
 using SQLiteNetExtensions.Attributes;
 using SQLite;
 

@@ -1,9 +1,7 @@
-using Ixnovik.Core.Service;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 using System.Collections.Generic;
 using System.Linq;
-using Cyroto.MvxPlugins.Extensions.Commands;
 
 namespace Ixnovik.Core.DataModel
 {

@@ -1,14 +1,9 @@
 using System;
 using Cirrious.CrossCore;
-using Ixnovik.Core.Service;
-using Ixnovik.Core.Service.Rest;
 using SQLiteNetExtensions.Attributes;
 using System.Linq;
 using System.Collections.Generic;
-using Ixnovik.Core.Service.Background;
-using Ixnovik.Core.Service.Background.Messages;
 using SQLite;
-using Cyroto.MvxPlugins.Extensions.Commands;
 
 namespace Ixnovik.Core.DataModel
 {

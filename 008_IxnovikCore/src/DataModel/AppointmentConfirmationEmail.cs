@@ -1,7 +1,5 @@
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.File;
-using Ixnovik.Core.Platform.CrossCutting;
-using Ixnovik.Core.Service;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 

@@ -1,13 +1,8 @@
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.File;
-using Ixnovik.Core.Service;
 using Newtonsoft.Json;
-using Ixnovik.Core.Platform.CrossCutting;
 using SQLiteNetExtensions.Attributes;
 using SQLite;
-using Ixnovik.Core.Service.Background;
-using Ixnovik.Core.Service.Background.Messages;
-using Ixnovik.Core.Service.Rest;
 using System.Net.Http;
 
 namespace Ixnovik.Core.DataModel

@@ -1,9 +1,6 @@
 using Cirrious.MvvmCross.Plugins.File;
 using Cirrious.CrossCore;
-using Ixnovik.Core.Service;
-using Ixnovik.Core.Service.Rest.Auth;
 using Newtonsoft.Json;
-using Ixnovik.Core.Platform.CrossCutting;
 using Newtonsoft.Json.Linq;
 using SQLite;
 

@@ -1,5 +1,9 @@
 using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
 using CustomForms.Core.Extensions;
+using Ixnovik.Core.DataModel.DataIntegrity;
 using SQLite;
 using Newtonsoft.Json;
 using SQLiteNetExtensions.Attributes;
@@ -57,9 +61,21 @@ namespace Ixnovik.Core.DataModel
             return base.Equals(obj);
         }
 
-        public virtual void Save(bool sync = true, bool forceCreate = false)
+        /// <summary>
+        /// sync and publish both queue the record for the server; notify raises its saved message;
+        /// overrideChanged stamps the modification time; doResolve reloads its dual key from the
+        /// stored row; saveChildren first saves the unsaved rows it points at and afterwards the
+        /// unsaved rows pointing at it. Save never starts the sync itself (autoSync): callers do,
+        /// through SyncService.PublishNow, once their saves are done.
+        /// </summary>
+        public virtual void Save(bool sync = true, bool forceCreate = false, bool saveChildren = false, bool doResolve = true,
+            bool autoSync = false, bool publish = true, bool notify = true, bool overrideChanged = true)
         {
-            ModificationTimestamp = DateTime.Now;
+            if (overrideChanged)
+                ModificationTimestamp = DateTime.Now;
+            sync = sync && publish;
+            if (saveChildren)
+                SaveRelated(sync, parents: true);
 
             // Must be worked out before conn.Save assigns LocalId, otherwise a new row would
             // always be queued as an update.
@@ -70,14 +86,37 @@ namespace Ixnovik.Core.DataModel
                 // being stored, or stored without being queued when sync is set.
                 using (var transaction = conn.BeginTransaction())
                 {
-                    conn.Save(this);
+                    conn.Save(this, doResolve);
 
                     if (sync)
                     {
                         PublishingMessagesQueue.Add(this, isCreate, conn);
                     }
+                    if (!notify)
+                        conn.ClearDeferedPostSaveSignals();
                     transaction.Commit();
                 }
+            }
+            if (saveChildren)
+                SaveRelated(sync, parents: false);
+        }
+
+        /// <summary>
+        /// Saves the related records not stored yet: the ones this record points at (parents), or
+        /// the ones loaded in its other relationship properties.
+        /// </summary>
+        void SaveRelated(bool sync, bool parents)
+        {
+            var parentNames = DependencySet.Instance.GetByReferencingModel(GetType()).Select(d => d.ForeignObjectProperty?.Name).ToList();
+            foreach (var property in GetType().GetRuntimeProperties())
+            {
+                if (parentNames.Contains(property.Name) != parents || !(property.IsDefined(typeof(ManyToOneAttribute))
+                    || property.IsDefined(typeof(OneToOneAttribute)) || property.IsDefined(typeof(OneToManyAttribute))))
+                    continue;
+                var value = property.GetValue(this);
+                foreach (var related in (value as IEnumerable)?.OfType<BaseModel>() ?? new[] { value as BaseModel })
+                    if (related != null && related.LocalId == 0)
+                        related.Save(sync);
             }
         }
 
@@ -94,7 +133,11 @@ namespace Ixnovik.Core.DataModel
             }
         }
 
-        public void Sync(IxnovikDatabase conn, bool forceCreate = false)
+        /// <summary>
+        /// Queues only this record: a visit's appointment is not queued with it, whether or not it
+        /// was persisted (appointmentPersisted).
+        /// </summary>
+        public void Sync(IxnovikDatabase conn, bool forceCreate = false, bool appointmentPersisted = false)
         {
             // Uses the current LocalId, so a record already saved is queued as an update unless
             // forceCreate is set.

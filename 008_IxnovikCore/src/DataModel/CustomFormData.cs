@@ -23,7 +23,8 @@ namespace Ixnovik.Core.DataModel
 		[ManyToOne("LocalFormId")]
 		public CustomForm Form { get; set; }
 
-		public override void Save(bool sync = true, bool forceCreate = false)
+		public override void Save(bool sync = true, bool forceCreate = false, bool saveChildren = false, bool doResolve = true,
+			bool autoSync = false, bool publish = true, bool notify = true, bool overrideChanged = true)
 		{
 			// Data must be valid JSON, since parsing throws before anything is stored.
 			var jobj = JObject.Parse (Data);
@@ -39,7 +40,7 @@ namespace Ixnovik.Core.DataModel
 
 			// The base save runs first so this record has a LocalId before the media rows refer to
 			// it.
-			base.Save (sync, forceCreate);
+			base.Save (sync, forceCreate, saveChildren, doResolve, autoSync, publish, notify, overrideChanged);
 
 			if (mediaObj != null)
 			{

@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.File;
-using Ixnovik.Core.DataModel.Mocks;
 
 namespace Ixnovik.Core.DataModel
 {

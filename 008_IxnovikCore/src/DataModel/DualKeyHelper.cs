@@ -1,5 +1,4 @@
 using CustomForms.Core.Extensions;
-using Com.Cyroto.MvxPlugins.Extensions.Core;
 using Ixnovik.Core.DataModel.DataIntegrity;
 using Mvx = Cirrious.CrossCore.Mvx;
 using Newtonsoft.Json;
@@ -416,7 +415,7 @@ namespace Ixnovik.Core.DataModel
 
 		static bool HasAttribute<T>(this PropertyInfo property) where T : Attribute
 		{
-			return property.GetAttribute<T>() != null;
+			return property.GetCustomAttribute<T>() != null;
 		}
 	}
 }

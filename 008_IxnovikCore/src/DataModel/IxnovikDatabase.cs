@@ -50,7 +50,7 @@ namespace Ixnovik.Core.DataModel {
 		void Initialize (string databaseFileName) {
 			// Every instance shares one static connection; the path passed by the first caller
 			// wins and later paths are ignored.
-			_connection = _connection ?? new SQLiteConnection (databaseFileName, false, null);
+			_connection = _connection ?? new SQLiteConnection (new SQLiteConnectionString (databaseFileName, false, null));
 		}
 
 		public string DatabasePath {
@@ -311,10 +311,11 @@ namespace Ixnovik.Core.DataModel {
 		/// Inserts when LocalId is below 1, otherwise updates; the dual key is reloaded and
 		/// references coupled first so the record in memory matches the stored row.
 		/// </summary>
-		public void Save (IDualPrimaryKey element) {
+		public void Save (IDualPrimaryKey element, bool doResolve = true) {
 			var ele_type = element.GetType ();
 
-			DualKeyHelper.ReloadDualPrimaryKey (this, element, ele_type);
+			if ( doResolve )
+				DualKeyHelper.ReloadDualPrimaryKey (this, element, ele_type);
 
 			// Couple references in-memory
 			DualKeyHelper.CoupleReferencesInMemory (this, element, ele_type);

@@ -10,7 +10,6 @@ using Newtonsoft.Json.Linq;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 using Ixnovik.Core.DataModel.Serializers;
-using SQLite.Extensions;
 
 namespace Ixnovik.Core.DataModel
 {

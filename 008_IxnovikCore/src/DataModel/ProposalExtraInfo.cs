@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
-using SQLite.Extensions;
 
 namespace Ixnovik.Core.DataModel
 {

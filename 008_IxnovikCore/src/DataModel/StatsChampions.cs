@@ -8,7 +8,6 @@ using Ixnovik.Core.DataModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SQLite;
-using SQLite.Extensions;
 using SQLiteNetExtensions.Attributes;
 using Ixnovik.Core.DataModel.Serializers;
 

@@ -5,6 +5,8 @@ namespace Ixnovik.Core.Messages
 	/// </summary>
 	public class AppointmentMessage : BaseModelMessage
 	{
+		public new DataModel.Appointment Sender => (DataModel.Appointment)base.Sender;
+
 		public AppointmentMessage(DataModel.Appointment appointment, bool created)
 			: base(appointment, created)
 		{

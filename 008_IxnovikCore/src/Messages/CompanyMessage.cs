@@ -5,6 +5,8 @@ namespace Ixnovik.Core.Messages
 	/// </summary>
 	public class CompanyMessage : BaseModelMessage
 	{
+		public new DataModel.Company Sender => (DataModel.Company)base.Sender;
+
 		public CompanyMessage(DataModel.Company company, bool created)
 			: base(company, created)
 		{

@@ -5,6 +5,8 @@ namespace Ixnovik.Core.Messages
 	/// </summary>
 	public class ContactMessage : BaseModelMessage
 	{
+		public new DataModel.Contact Sender => (DataModel.Contact)base.Sender;
+
 		public ContactMessage(DataModel.Contact contact, bool created)
 			: base(contact, created)
 		{

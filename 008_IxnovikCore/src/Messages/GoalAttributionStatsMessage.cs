@@ -5,6 +5,8 @@ namespace Ixnovik.Core.Messages
 	/// </summary>
 	public class GoalAttributionStatsMessage : BaseModelMessage
 	{
+		public new DataModel.GoalAttributionStats Sender => (DataModel.GoalAttributionStats)base.Sender;
+
 		public GoalAttributionStatsMessage(DataModel.GoalAttributionStats stats, bool created)
 			: base(stats, created)
 		{

@@ -5,6 +5,8 @@ namespace Ixnovik.Core.Messages
 	/// </summary>
 	public class OpportunityInviteMessage : BaseModelMessage
 	{
+		public new DataModel.OpportunityInvite Sender => (DataModel.OpportunityInvite)base.Sender;
+
 		public OpportunityInviteMessage(DataModel.OpportunityInvite invite, bool created)
 			: base(invite, created)
 		{

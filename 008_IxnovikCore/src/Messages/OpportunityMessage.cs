@@ -5,6 +5,8 @@ namespace Ixnovik.Core.Messages
 	/// </summary>
 	public class OpportunityMessage : BaseModelMessage
 	{
+		public new DataModel.Opportunity Sender => (DataModel.Opportunity)base.Sender;
+
 		public OpportunityMessage(DataModel.Opportunity opportunity, bool created)
 			: base(opportunity, created)
 		{

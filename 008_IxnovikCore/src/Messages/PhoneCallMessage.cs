@@ -5,6 +5,8 @@ namespace Ixnovik.Core.Messages
 	/// </summary>
 	public class PhoneCallMessage : BaseModelMessage
 	{
+		public new DataModel.PhoneCall Sender => (DataModel.PhoneCall)base.Sender;
+
 		public PhoneCallMessage(DataModel.PhoneCall phoneCall, bool created)
 			: base(phoneCall, created)
 		{

@@ -5,6 +5,8 @@ namespace Ixnovik.Core.Messages
 	/// </summary>
 	public class ProposalMessage : BaseModelMessage
 	{
+		public new DataModel.Proposal Sender => (DataModel.Proposal)base.Sender;
+
 		public ProposalMessage(DataModel.Proposal proposal, bool created)
 			: base(proposal, created)
 		{

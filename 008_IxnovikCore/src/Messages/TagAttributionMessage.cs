@@ -8,6 +8,8 @@ namespace Ixnovik.Core.Messages
 	/// </summary>
 	public class TagAttributionMessage : BaseModelMessage
 	{
+		public new DataModel.TagAttribution Sender => (DataModel.TagAttribution)base.Sender;
+
 		public TagAttributionMessage(DataModel.TagAttribution tagAttribution, bool created)
 			: base(tagAttribution, created)
 		{

@@ -5,6 +5,8 @@ namespace Ixnovik.Core.Messages
 	/// </summary>
 	public class UserBreakInfoMessage : BaseModelMessage
 	{
+		public new DataModel.UserBreakInfo Sender => (DataModel.UserBreakInfo)base.Sender;
+
 		public UserBreakInfoMessage(DataModel.UserBreakInfo breakInfo, bool created)
 			: base(breakInfo, created)
 		{

@@ -5,6 +5,8 @@ namespace Ixnovik.Core.Messages
 	/// </summary>
 	public class VisitMessage : BaseModelMessage
 	{
+		public new DataModel.Visit Sender => (DataModel.Visit)base.Sender;
+
 		public VisitMessage(DataModel.Visit visit, bool created)
 			: base(visit, created)
 		{

@@ -1,4 +1,3 @@
-using CustomForms.Core.Infrastructure;
 
 namespace Ixnovik.Core.DataModel.DataIntegrity
 {
