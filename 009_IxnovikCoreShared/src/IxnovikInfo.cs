@@ -26,6 +26,7 @@ namespace Ixnovik.Core.Shared
         /// or its GlobalId no longer matches the "user_id" setting.
         /// </summary>
         private static User CurrentUser = null;
+        public static string DeploymentName => Constants.Segment.DEPLOYMENT_NAME;
         /// <summary>
         /// Resolves the setting from the internal store
         /// </summary> 
