@@ -1,10 +1,9 @@
 using System;
 using System.IO;
-using System.Linq;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.File;
 using Cirrious.MvvmCross.Plugins.Messenger;
-using Ixnovik.Core.DataModel;
+using Ixnovik.Core.Shared;
 using Xunit;
 
 namespace Ixnovik.Tests.DataModel
@@ -27,12 +26,7 @@ namespace Ixnovik.Tests.DataModel
                 Directory.CreateDirectory(Folder);
                 Mvx.RegisterSingleton<IMvxFileStore>(new MvxFileStore(Folder));
                 Mvx.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
-                using (var db = IxnovikDatabase.GetConnection())
-                {
-                    db.CreateTable<PublishingMessagesQueue>();
-                    foreach (var type in typeof(BaseModel).Assembly.GetTypes().Where(t => typeof(IDualPrimaryKey).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract && t != typeof(Device)))
-                        typeof(IxnovikDatabase).GetMethod("CreateTable").MakeGenericMethod(type).Invoke(db, null);
-                }
+                IxnovikInfo.CreateDatabase();
                 ready = true;
             }
         }
