@@ -308,7 +308,7 @@ namespace Ixnovik.Core.DataModel {
 		}
 
 		/// <summary>
-		/// Inserts when LocalId is below 1, otherwise updates; the dual key is reloaded and
+		/// Inserts when LocalId is below 1, otherwise updates; the dual key is reloaded (doResolve) and
 		/// references coupled first so the record in memory matches the stored row.
 		/// </summary>
 		public void Save (IDualPrimaryKey element, bool doResolve = true) {
