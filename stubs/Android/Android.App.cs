@@ -1087,6 +1087,27 @@ namespace Android.App
         readonly Dictionary<string, NotificationChannel> channels = new Dictionary<string, NotificationChannel>();
 
         public IList<NotificationChannel> NotificationChannels { get { lock (channels) { return channels.Values.ToList(); } } }
+        readonly Dictionary<string, Notification> active = new Dictionary<string, Notification>();
+
+        /// <summary>The notifications shown and not cancelled, by tag and id ("tag/id").</summary>
+        public IDictionary<string, Notification> ActiveNotifications { get { lock (active) { return new Dictionary<string, Notification>(active); } } }
+
+        /// <summary>Shows the notification, replacing the one of the same tag and id.</summary>
+        public void Notify(string tag, int id, Notification notification)
+        {
+            lock (active)
+            {
+                active[tag + "/" + id] = notification;
+            }
+        }
+
+        public void Cancel(string tag, int id)
+        {
+            lock (active)
+            {
+                active.Remove(tag + "/" + id);
+            }
+        }
 
         public void CreateNotificationChannel(NotificationChannel channel)
         {

@@ -60,6 +60,10 @@ namespace Android.Content
         public const string LayoutInflaterService = "layout_inflater";
         public const string NotificationService = "notification";
         public const string WindowService = "window";
+        public const string ActivityService = "activity";
+        public const string BatteryService = "batterymanager";
+        public const string LocationService = "location";
+        public const string TelephonyService = "phone";
 
         static readonly Android.Content.Res.AssetManager SharedAssets = new Android.Content.Res.AssetManager();
         static readonly Android.Content.Res.Resources SharedResources = new Android.Content.Res.Resources();
@@ -112,6 +116,7 @@ namespace Android.Content
         public virtual Android.Content.PM.PackageManager PackageManager { get { return SharedPackageManager; } }
         public virtual string PackageName { get { return PackageNameOfApp; } }
         public virtual Looper MainLooper { get { return Looper.MainLooper; } }
+        public virtual ContentResolver ContentResolver { get { return ContentResolver.Device; } }
 
         public virtual Java.IO.File FilesDir { get { return AppFolder("files"); } }
         public virtual Java.IO.File CacheDir { get { return AppFolder("cache"); } }
@@ -156,6 +161,10 @@ namespace Android.Content
                 case JobSchedulerService: return new Android.App.Job.JobScheduler();
                 case LayoutInflaterService: return new Android.Views.LayoutInflater(this);
                 case NotificationService: return new NotificationManager();
+                case ActivityService: return new ActivityManager();
+                case BatteryService: return new Android.OS.BatteryManager();
+                case LocationService: return new Android.Locations.LocationManager();
+                case TelephonyService: return new Android.Telephony.TelephonyManager();
                 case WindowService: return new Android.Views.WindowManager();
                 default: return null;
             }
@@ -321,6 +330,9 @@ namespace Android.Content
         public const string ActionMediaScannerScanFile = "android.intent.action.MEDIA_SCANNER_SCAN_FILE";
         public const string ActionNewOutgoingCall = "android.intent.action.NEW_OUTGOING_CALL";
         public const string CategoryHome = "android.intent.category.HOME";
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionSendto = "android.intent.action.SENDTO";
+        public const string ActionDial = "android.intent.action.DIAL";
 
         Bundle extras;
 
@@ -331,6 +343,12 @@ namespace Android.Content
         public Intent(string action)
         {
             Action = action;
+        }
+
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
         }
 
         public Intent(Context packageContext, Type type)

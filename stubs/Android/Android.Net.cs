@@ -19,6 +19,12 @@ namespace Android.Net
             return new Uri(uriString);
         }
 
+        /// <summary>Percent-encodes all but letters, digits and "_-!.~'()*".</summary>
+        public static string Encode(string s)
+        {
+            return s == null ? null : System.Uri.EscapeDataString(s).Replace("%21", "!").Replace("%27", "'").Replace("%28", "(").Replace("%29", ")").Replace("%2A", "*");
+        }
+
         public static Uri FromFile(Java.IO.File file)
         {
             return new Uri("file://" + file.AbsolutePath);

@@ -20,10 +20,36 @@ namespace Android.OS
 
     public static class Build
     {
+        /// <summary>What Android gives apps since API 26 unless they hold READ_PHONE_STATE; a host may set it.</summary>
+        public static string Serial { get; set; } = "unknown";
+
+        /// <summary>The device model; a host may set it.</summary>
+        public static string Model { get; set; } = "Android stand-in";
+
         public static class VERSION
         {
             /// <summary>The API level of the device played; a host or test sets it.</summary>
             public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.P;
+
+            /// <summary>The Android release of that API level, e.g. "9" for P.</summary>
+            public static string Release
+            {
+                get
+                {
+                    switch (SdkInt)
+                    {
+                        case BuildVersionCodes.Lollipop: return "5.0";
+                        case BuildVersionCodes.LollipopMr1: return "5.1";
+                        case BuildVersionCodes.M: return "6.0";
+                        case BuildVersionCodes.N: return "7.0";
+                        case BuildVersionCodes.NMr1: return "7.1";
+                        case BuildVersionCodes.O: return "8.0";
+                        case BuildVersionCodes.OMr1: return "8.1";
+                        case BuildVersionCodes.P: return "9";
+                        default: return ((int)SdkInt - 19).ToString();
+                    }
+                }
+            }
         }
     }
 

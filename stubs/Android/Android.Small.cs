@@ -11,6 +11,16 @@ namespace Android.Telephony
         public const string ExtraStateIdle = "IDLE";
         public const string ExtraStateOffhook = "OFFHOOK";
         public const string ExtraStateRinging = "RINGING";
+
+        /// <summary>The device's IMEI per SIM slot; a host sets them (none by default).</summary>
+        public static string[] DeviceImeis { get; set; } = new string[0];
+
+        public int PhoneCount { get { return DeviceImeis.Length; } }
+
+        public string GetImei(int slotIndex)
+        {
+            return slotIndex < DeviceImeis.Length ? DeviceImeis[slotIndex] : null;
+        }
     }
 }
 

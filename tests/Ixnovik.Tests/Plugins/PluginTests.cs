@@ -13,7 +13,6 @@ using Cirrious.CrossCore.Plugins;
 using Cyroto.MvxPlugins.Location.Core;
 using Cyroto.MvxPlugins.Net.Core;
 using Cyroto.MvxPlugins.Telephony.Core;
-using Mirevo.MvxPlugins.Settings.Interfaces;
 using Xunit;
 using PhoneState = Android.Telephony.TelephonyManager;
 
@@ -26,7 +25,7 @@ namespace Ixnovik.Tests.Plugins
     [Collection("Mvx")]
     public class PluginTests
     {
-        static T Load<TLoader, T>() where TLoader : IMvxPluginLoader where T : class
+        internal static T Load<TLoader, T>() where TLoader : IMvxPluginLoader where T : class
         {
             MvxSimpleIoCContainer.Initialize();
             var manager = new MvxPluginManager();
@@ -122,42 +121,6 @@ namespace Ixnovik.Tests.Plugins
             }
             // A repeated state raises nothing; an outgoing call raises Ringing.
             Assert.Equal(new[] { "incoming", "in call", "hang up", "ringing" }, events);
-        }
-
-        [Fact]
-        public void Settings_keep_their_values_across_a_new_instance()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "ixnovik-settings-" + Guid.NewGuid().ToString("N"));
-            var previous = Context.DataDirectory;
-            Context.DataDirectory = folder;
-            try
-            {
-                var settings = Load<Mirevo.MvxPlugins.Settings.PluginLoader, ISettings>();
-                settings.AddOrUpdateValue("user_id", 42);
-                settings.AddOrUpdateValue("username", "ana");
-                settings.AddOrUpdateValue("latitude", -22.905);
-                settings.AddOrUpdateValue("initial_sync_complete", true);
-                settings.AddOrUpdateValue<string>("apikey", null);
-
-                // As a new process: the preferences are read again from the app's data folder.
-                Context.DataDirectory = folder;
-                var again = Load<Mirevo.MvxPlugins.Settings.PluginLoader, ISettings>();
-                Assert.NotSame(settings, again);
-                Assert.Equal(42, again.GetValue("user_id", 0));
-                Assert.Equal("ana", again.GetValue<string>("username", null));
-                Assert.Equal(-22.905, again.GetValue("latitude", 0.0));
-                Assert.True(again.GetValue("initial_sync_complete", false));
-                Assert.False(again.Contains("apikey"));
-                Assert.Equal("none", again.GetValue("account_id", "none"));
-
-                again.ClearAllValues();
-                Assert.False(again.Contains("user_id"));
-            }
-            finally
-            {
-                Context.DataDirectory = previous;
-                Directory.Delete(folder, true);
-            }
         }
 
         [Fact]
