@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Cirrious.CrossCore;
-using Cirrious.CrossCore.IoC;
 using Cirrious.CrossCore.Plugins;
 using Cyroto.MvxPlugins.Location.Core;
 using Cyroto.MvxPlugins.Net.Core;
@@ -19,15 +18,14 @@ using PhoneState = Android.Telephony.TelephonyManager;
 namespace Ixnovik.Tests.Plugins
 {
     /// <summary>
-    /// The Android plugins as the app's Setup loads them: through the plugin manager, then resolved
-    /// from Mvx's container (one container for the process, so these run one at a time).
+    /// The Android plugins as the app's Setup loads them: through a plugin manager, then resolved
+    /// from Mvx's container (one for the process, shared with the database tests' collection).
     /// </summary>
-    [Collection("Mvx")]
+    [Collection("Database")]
     public class PluginTests
     {
         internal static T Load<TLoader, T>() where TLoader : IMvxPluginLoader where T : class
         {
-            MvxSimpleIoCContainer.Initialize();
             var manager = new MvxPluginManager();
             Mvx.RegisterSingleton<IMvxPluginManager>(manager);
             manager.EnsurePluginLoaded<TLoader>();

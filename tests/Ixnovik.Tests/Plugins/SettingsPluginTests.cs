@@ -1,12 +1,13 @@
 using System;
 using System.IO;
 using Android.Content;
+using Cirrious.CrossCore;
 using Mirevo.MvxPlugins.Settings.Interfaces;
 using Xunit;
 
 namespace Ixnovik.Tests.Plugins
 {
-    [Collection("Mvx")]
+    [Collection("Database")]
     public class SettingsPluginTests
     {
         [Fact]
@@ -14,6 +15,8 @@ namespace Ixnovik.Tests.Plugins
         {
             var folder = Path.Combine(Path.GetTempPath(), "ixnovik-settings-" + Guid.NewGuid().ToString("N"));
             var previous = Context.DataDirectory;
+            ISettings previousSettings;
+            Mvx.TryResolve(out previousSettings);
             Context.DataDirectory = folder;
             try
             {
@@ -41,6 +44,8 @@ namespace Ixnovik.Tests.Plugins
             finally
             {
                 Context.DataDirectory = previous;
+                if (previousSettings != null)
+                    Mvx.RegisterSingleton(previousSettings);
                 Directory.Delete(folder, true);
             }
         }
