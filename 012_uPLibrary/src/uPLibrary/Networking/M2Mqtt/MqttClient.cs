@@ -268,7 +268,7 @@ namespace uPLibrary.Networking.M2Mqtt
         public void Disconnect()
         {
             this.Log("Sending DISCONNECT");
-            this.Send(new MqttMsgDisconnect());
+            this.Send(new MqttMsgDisconnect().GetBytes());
             this.Close();
         }
 
@@ -332,7 +332,7 @@ namespace uPLibrary.Networking.M2Mqtt
         {
             var subscribe = new MqttMsgSubscribe(topics, qosLevels) { MessageId = this.NextMessageId() };
             this.Log("Sending SUBSCRIBE id " + subscribe.MessageId);
-            this.Send(subscribe);
+            this.Send(subscribe.GetBytes());
             var suback = this.WaitResponse(MqttMsgBase.MQTT_MSG_SUBACK_TYPE, subscribe.MessageId, ResponseTimeout) as MqttMsgSuback;
             if (suback == null)
                 return null;
@@ -348,7 +348,7 @@ namespace uPLibrary.Networking.M2Mqtt
         {
             var unsubscribe = new MqttMsgUnsubscribe(topics) { MessageId = this.NextMessageId() };
             this.Log("Sending UNSUBSCRIBE id " + unsubscribe.MessageId);
-            this.Send(unsubscribe);
+            this.Send(unsubscribe.GetBytes());
             var unsuback = this.WaitResponse(MqttMsgBase.MQTT_MSG_UNSUBACK_TYPE, unsubscribe.MessageId, ResponseTimeout);
             return (unsuback == null) ? (ushort)0 : unsuback.MessageId;
         }
@@ -367,7 +367,7 @@ namespace uPLibrary.Networking.M2Mqtt
             if (qosLevel == MqttMsgBase.QOS_LEVEL_AT_MOST_ONCE)
             {
                 this.Log("Sending PUBLISH QoS 0 (id " + messageId + ")");
-                this.Send(new MqttMsgPublish(topic, message, false, qosLevel, retain));
+                this.Send(new MqttMsgPublish(topic, message, false, qosLevel, retain).GetBytes());
                 this.RaiseEvent(() => this.OnMqttMsgPublished(messageId));
                 return messageId;
             }
@@ -435,7 +435,7 @@ namespace uPLibrary.Networking.M2Mqtt
                     {
                         var publish = transaction.GetMessage();
                         this.Log("Sending PUBLISH QoS " + publish.QosLevel + " id " + publish.MessageId + (publish.DupFlag ? " (again)" : ""));
-                        this.Send(publish);
+                        this.Send(publish.GetBytes());
                         this.sentMessageId = transaction.MessageId;
                         transaction.PublishSent = true;
                         transaction.LastPublished = DateTime.Now;
@@ -457,7 +457,7 @@ namespace uPLibrary.Networking.M2Mqtt
                     if (firstOnConnection || qos2.PubrelResponseTimeoutElapsed(ResponseTimeout))
                     {
                         this.Log("Sending PUBREL id " + qos2.MessageId);
-                        this.Send(qos2.GetPubRelMessage());
+                        this.Send(qos2.GetPubRelMessage().GetBytes());
                         this.sentMessageId = qos2.MessageId;
                         qos2.PubRelSent = true;
                         qos2.LastPubrelSent = DateTime.Now;
@@ -493,7 +493,7 @@ namespace uPLibrary.Networking.M2Mqtt
                 else if (now - this.lastSendTime >= this.keepAlivePeriod)
                 {
                     this.Log("Sending PINGREQ");
-                    this.Send(new MqttMsgPingReq());
+                    this.Send(new MqttMsgPingReq().GetBytes());
                     this.pingPending = true;
                     this.pingSentTime = now;
                     idle = true;
@@ -618,7 +618,7 @@ namespace uPLibrary.Networking.M2Mqtt
                 {
                     this.persistence.StoreInboundPublishTransaction(transaction);
                 }
-                this.Send(new MqttMsgPuback() { MessageId = publish.MessageId });
+                this.Send(new MqttMsgPuback() { MessageId = publish.MessageId }.GetBytes());
                 this.DeliverInbound(transaction);
                 return;
             }
@@ -632,7 +632,7 @@ namespace uPLibrary.Networking.M2Mqtt
                     this.persistence.StoreInboundPublishTransaction(received);
                 }
             }
-            this.Send(new MqttMsgPubrec() { MessageId = publish.MessageId });
+            this.Send(new MqttMsgPubrec() { MessageId = publish.MessageId }.GetBytes());
             if (received != null)
             {
                 received.PubRecSent = true;
@@ -652,7 +652,7 @@ namespace uPLibrary.Networking.M2Mqtt
             }
             if (transaction != null)
                 transaction.PubRelReceived = true;
-            this.Send(new MqttMsgPubcomp() { MessageId = messageId });
+            this.Send(new MqttMsgPubcomp() { MessageId = messageId }.GetBytes());
             if (transaction != null)
                 transaction.PubCompSent = true;
         }
@@ -778,11 +778,6 @@ namespace uPLibrary.Networking.M2Mqtt
         #endregion
 
         #region Helpers
-
-        private void Send(MqttMsgBase message)
-        {
-            this.Send(message.GetBytes());
-        }
 
         private void Send(byte[] bytes)
         {

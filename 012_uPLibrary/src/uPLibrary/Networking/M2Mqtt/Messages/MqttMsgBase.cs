@@ -67,11 +67,6 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
         public ushort MessageId { get; set; }
 
         /// <summary>
-        /// Whole packet as sent on the wire
-        /// </summary>
-        public abstract byte[] GetBytes();
-
-        /// <summary>
         /// Puts the fixed header (first byte and remaining length) before the variable header and
         /// payload.
         /// </summary>

@@ -11,11 +11,6 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
         public const byte CONN_ACCEPTED = 0x00;
 
         /// <summary>
-        /// Broker still holds a session for this client id
-        /// </summary>
-        public bool SessionPresent { get; set; }
-
-        /// <summary>
         /// Return code for CONNACK message
         /// </summary>
         public byte ReturnCode { get; set; }
@@ -30,16 +25,7 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
         /// </summary>
         internal static MqttMsgConnack Parse(byte[] body)
         {
-            return new MqttMsgConnack()
-            {
-                SessionPresent = (body[0] & 0x01) != 0,
-                ReturnCode = body[1]
-            };
-        }
-
-        public override byte[] GetBytes()
-        {
-            return MakePacket((byte)(MQTT_MSG_CONNACK_TYPE << 4), new byte[] { (byte)(this.SessionPresent ? 1 : 0), this.ReturnCode });
+            return new MqttMsgConnack() { ReturnCode = body[1] };
         }
     }
 }

@@ -49,7 +49,10 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
             this.KeepAlivePeriod = keepAlivePeriod;
         }
 
-        public override byte[] GetBytes()
+        /// <summary>
+        /// Whole packet as sent on the wire
+        /// </summary>
+        public byte[] GetBytes()
         {
             // will topic and message go together with the will flag
             if (this.WillFlag && (string.IsNullOrEmpty(this.WillTopic) || this.WillMessage == null))

@@ -13,7 +13,7 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
         /// <summary>
         /// The fixed header alone, with a remaining length of 0
         /// </summary>
-        public override byte[] GetBytes()
+        public byte[] GetBytes()
         {
             return MakePacket((byte)(MQTT_MSG_DISCONNECT_TYPE << 4), new byte[0]);
         }

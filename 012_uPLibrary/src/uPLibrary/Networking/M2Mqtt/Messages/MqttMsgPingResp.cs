@@ -9,13 +9,5 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
         {
             this.Type = MQTT_MSG_PINGRESP_TYPE;
         }
-
-        /// <summary>
-        /// The fixed header alone, with a remaining length of 0
-        /// </summary>
-        public override byte[] GetBytes()
-        {
-            return MakePacket((byte)(MQTT_MSG_PINGRESP_TYPE << 4), new byte[0]);
-        }
     }
 }

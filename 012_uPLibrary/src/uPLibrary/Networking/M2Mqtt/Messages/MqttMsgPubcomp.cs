@@ -10,7 +10,10 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
             this.Type = MQTT_MSG_PUBCOMP_TYPE;
         }
 
-        public override byte[] GetBytes()
+        /// <summary>
+        /// Whole packet as sent on the wire
+        /// </summary>
+        public byte[] GetBytes()
         {
             return GetIdentifierPacket(0x00);
         }

@@ -36,7 +36,10 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
             this.Retain = retain;
         }
 
-        public override byte[] GetBytes()
+        /// <summary>
+        /// Whole packet as sent on the wire
+        /// </summary>
+        public byte[] GetBytes()
         {
             CheckTopic(this.Topic, false);
             CheckQos(this.QosLevel);

@@ -10,7 +10,10 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
             this.Type = MQTT_MSG_PUBREL_TYPE;
         }
 
-        public override byte[] GetBytes()
+        /// <summary>
+        /// Whole packet as sent on the wire
+        /// </summary>
+        public byte[] GetBytes()
         {
             // MQTT 3.1.1 fixes the flags of PUBREL to 0010: DupFlag is not sent
             return GetIdentifierPacket(0x02);

@@ -28,14 +28,5 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
             Array.Copy(body, 2, msg.GrantedQoSLevels, 0, msg.GrantedQoSLevels.Length);
             return msg;
         }
-
-        public override byte[] GetBytes()
-        {
-            var body = new byte[2 + this.GrantedQoSLevels.Length];
-            body[0] = (byte)(this.MessageId >> 8);
-            body[1] = (byte)(this.MessageId & 0xFF);
-            Array.Copy(this.GrantedQoSLevels, 0, body, 2, this.GrantedQoSLevels.Length);
-            return MakePacket((byte)(MQTT_MSG_SUBACK_TYPE << 4), body);
-        }
     }
 }

@@ -9,10 +9,5 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
         {
             this.Type = MQTT_MSG_UNSUBACK_TYPE;
         }
-
-        public override byte[] GetBytes()
-        {
-            return GetIdentifierPacket(0x00);
-        }
     }
 }

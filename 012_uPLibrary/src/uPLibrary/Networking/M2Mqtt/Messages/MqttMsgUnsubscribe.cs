@@ -19,7 +19,10 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
             this.Topics = topics;
         }
 
-        public override byte[] GetBytes()
+        /// <summary>
+        /// Whole packet as sent on the wire
+        /// </summary>
+        public byte[] GetBytes()
         {
             if (this.Topics == null || this.Topics.Length == 0)
                 throw new MqttClientException(MqttClientErrorCode.TopicsEmpty);
