@@ -100,5 +100,30 @@ namespace Ixnovik.Tests.DataModel
             Assert.Equal("New too", Db.GetWithChildren<Contact>(contact.LocalId).Company.BrandName);
             Assert.True(PublishingMessagesQueue.IsEnqueued("Company", contact.LocalCompanyId, true));
         }
+
+        [Fact]
+        public void Accepting_a_suggestion_stores_an_appointment_with_its_visit_and_scheduling()
+        {
+            var user = new User { Username = "rep" };
+            user.Save(sync: false);
+            var company = new Company { BrandName = "Suggested" };
+            company.Save();
+            var address = new Address { Name = "Shop", Company = company };
+            address.Save();
+            var suggestion = new Suggestion { SuggestedTo = user, Company = company, Address = address, SuggestionDate = DateTime.Now };
+            suggestion.Save();
+            var start = DateTime.Today.AddDays(1).AddHours(14);
+
+            var accepted = Suggestion.AcceptSuggestion(suggestion, "Visit the shop", start);
+
+            var read = Db.GetWithChildren<Appointment>(accepted.LocalId);
+            read.GetDetails();
+            Assert.Equal((AppointmentStatus.ToDo, "Suggested", "rep"), (read.Status, read.Company.BrandName, read.Person.Username));
+            Assert.Equal(suggestion.LocalId, read.OriginSuggestion.LocalId);
+            Assert.Equal("Shop", read.Visit.Address.Name);
+            Assert.Equal(start.AddMinutes(30), Assert.Single(read.Schedulings).End);
+            Assert.Equal(read.LocalId, Db.GetWithChildren<Visit>(read.Visit.LocalId).Appointment.LocalId);
+            Assert.Equal(read.LocalId, Assert.Single(Db.GetWithChildren<Suggestion>(suggestion.LocalId).Appointments).LocalId);
+        }
     }
 }
