@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Ixnovik.Core.Background;
+using Ixnovik.Core.Background.Communication.RemoteModels;
 using Ixnovik.Core.DataModel;
 using Ixnovik.Tests.DataModel;
 using MqttApplicationMessageBuilder = MQTTnet.MqttApplicationMessageBuilder;
@@ -147,6 +148,15 @@ namespace Ixnovik.Tests.Background
                 Assert.Equal(7301, received.GlobalId);
                 Assert.DoesNotContain(PublishingMessagesQueue.GetAwaiting(nameof(Company)), q => q.ObjectLocalId == company.LocalId);
             }
+        }
+
+        [Fact]
+        public void Emails_and_phones_go_out_linked_by_content_type_and_object_id_alone()
+        {
+            var email = RemoteModelSet.Instance.Get<Email>().Serialize(new Email { EmailAddress = "rita@padaria.example", GlobalAddressId = 41 })["fields"];
+            var phone = RemoteModelSet.Instance.Get<Phone>().Serialize(new Phone { PhoneNumber = "555-0100", GlobalUserProfileId = 42 })["fields"];
+            Assert.Equal(("crm.address", 41, null), ((string)email["content_type"], (int)email["object_id"], email["address"]));
+            Assert.Equal(("common.userprofile", 42, null), ((string)phone["content_type"], (int)phone["object_id"], phone["user_profile"]));
         }
 
         [Fact]

@@ -87,7 +87,7 @@ namespace Ixnovik.Core.Background.Communication.RemoteModels
 
 			if (email.GlobalAddressId > 0)
 			{
-				fields.Remove ("appointment");
+				fields.Remove ("address");
 				fields ["content_type"] = "crm.address";
 				fields ["object_id"] = email.GlobalAddressId;
 			}
@@ -108,7 +108,7 @@ namespace Ixnovik.Core.Background.Communication.RemoteModels
 
 			if (email.GlobalUserProfileId > 0)
 			{
-				fields.Remove ("userprofile");
+				fields.Remove ("user_profile");
 				fields ["content_type"] = "common.userprofile";
 				fields ["object_id"] = email.GlobalUserProfileId;
 			}

@@ -106,7 +106,7 @@ namespace Ixnovik.Core.Background.Communication.RemoteModels
 
             if (phone.GlobalUserProfileId > 0)
             {
-                fields.Remove("userprofile");
+                fields.Remove("user_profile");
                 fields["content_type"] = "common.userprofile";
                 fields["object_id"] = phone.GlobalUserProfileId;
             }

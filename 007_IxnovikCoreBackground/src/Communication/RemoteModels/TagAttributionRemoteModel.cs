@@ -139,7 +139,7 @@ namespace Ixnovik.Core.Background.Communication.RemoteModels
 
             if (tagattrib.GlobalUserProfileId > 0)
             {
-                fields.Remove("userprofile");
+                fields.Remove("user_profile");
                 fields["object_id"] = tagattrib.GlobalUserProfileId;
             }
         }
