@@ -119,7 +119,7 @@ namespace CustomForms.Droid
         /// </summary>
         /// <returns>The base64 encoded string.</returns>
         /// <param name="src">Source.</param>
-        public static string ToBase64(Bitmap src)
+        public static string ToBase64(this Bitmap src)
         {
             return BitmapHelpers.ToBase64(src, DefaultJpegCompressionQuality);
         }

@@ -55,7 +55,7 @@ namespace CustomForms.Droid
 
         public virtual void OnElementChanged(object sender, EventArgs args)
         {
-            Field.UpdateValue(Value);
+            Field.UpdateValue(Value, CustomForms.Core.Events.Actor.Element);
         }
 
         public virtual void OnFieldChanged(object sender, ValueChangedArgs args)

@@ -54,7 +54,7 @@ namespace CustomForms.Droid
                 {
                     return spinner.Selected[index];
                 });
-                Field.UpdateValue(value);
+                Field.UpdateValue(value, CustomForms.Core.Events.Actor.Element);
             }
         }
 

@@ -15,6 +15,22 @@ namespace Android.Runtime
         TransferGlobalRef = 2
     }
 
+    /// <summary>A .NET object handed where a Java object is expected.</summary>
+    public sealed class JavaObject : Java.Lang.Object
+    {
+        public JavaObject(object inst)
+        {
+            Instance = inst;
+        }
+
+        public object Instance { get; private set; }
+
+        public override string ToString()
+        {
+            return Instance == null ? "null" : Instance.ToString();
+        }
+    }
+
     public static class Extensions
     {
         /// <summary>No Java peers here: the object is the instance of the type asked for.</summary>

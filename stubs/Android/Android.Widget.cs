@@ -545,7 +545,8 @@ namespace Android.Widget
 
         public override Java.Lang.Object GetItem(int position)
         {
-            return this[position] as Java.Lang.Object;
+            object item = this[position];
+            return item as Java.Lang.Object ?? (item == null ? null : new Android.Runtime.JavaObject(item));
         }
     }
 
@@ -569,7 +570,7 @@ namespace Android.Widget
         public void SetDropDownViewResource(int resource) { DropDownViewResource = resource; }
 
         public override int Count { get { return items.Count; } }
-        public override Java.Lang.Object GetItem(int position) { return items[position] as Java.Lang.Object ?? new Java.Lang.String(Convert.ToString(items[position])); }
+        public override Java.Lang.Object GetItem(int position) { return items[position] as Java.Lang.Object ?? new Android.Runtime.JavaObject(items[position]); }
         public override long GetItemId(int position) { return position; }
 
         internal object RawItem(int position) { return items[position]; }

@@ -79,6 +79,33 @@ namespace CustomForms.Droid.Adapters
         }
 
         /// <summary>
+        /// Puts a HeaderItem before each group of items sharing a first letter and maps each
+        /// header key to its position; with groups A (2 items) and B (3), A sits at 0 and B at 3.
+        /// Items with the same header are expected to be adjacent, as in a sorted list.
+        /// </summary>
+        public void SetItemsSource(IEnumerable<object> items)
+        {
+            var newItems = new List<object>();
+            var positions = new Dictionary<string, int>();
+
+            foreach (var item in items ?? Enumerable.Empty<object>())
+            {
+                var key = GetGroupHeader(item);
+                if (!positions.ContainsKey(key))
+                {
+                    positions.Add(key, newItems.Count);
+                    newItems.Add(new HeaderItem(key));
+                }
+                newItems.Add(item);
+            }
+
+            sectionToPosition = positions;
+            sections = positions.Keys.Select(key => new Java.Lang.String(key)).ToArray();
+            itemsSource = newItems;
+            NotifyDataSetChanged();
+        }
+
+        /// <summary>
         /// Uses the item's first character. Non-letters go under "#", and letters lose accents and
         /// are upper-cased, so "élan" gives "E".
         /// </summary>
