@@ -568,9 +568,11 @@ namespace Android.Views
     {
         int ItemId { get; }
         bool IsChecked { get; }
+        bool IsVisible { get; }
         string TitleFormatted { get; }
         View ActionView { get; }
         IMenuItem SetChecked(bool @checked);
+        IMenuItem SetVisible(bool visible);
         IMenuItem SetTitle(string title);
         IMenuItem SetActionView(View view);
     }
@@ -617,11 +619,13 @@ namespace Android.Views
 
         public int ItemId { get; private set; }
         public bool IsChecked { get; private set; }
+        public bool IsVisible { get; private set; } = true;
         public string Title { get; set; }
         public string TitleFormatted { get { return Title; } }
         public View ActionView { get; private set; }
 
         public IMenuItem SetChecked(bool @checked) { IsChecked = @checked; return this; }
+        public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
         public IMenuItem SetTitle(string title) { Title = title; return this; }
         public IMenuItem SetActionView(View view) { ActionView = view; return this; }
     }
