@@ -20,10 +20,7 @@ namespace Android.App
 
         public Application()
         {
-            if (current == null || current is DefaultApplication)
-            {
-                current = this;
-            }
+            current = this;
         }
 
         public Application(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : this()

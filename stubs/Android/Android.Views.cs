@@ -253,7 +253,7 @@ namespace Android.Views
             }
         }
 
-        /// <summary>A plain view of the type asked, through its (Context) or parameterless constructor; a frame stands for an abstract group.</summary>
+        /// <summary>A plain view of the type asked, through its (Context), (Context, IAttributeSet) or parameterless constructor; a frame stands for an abstract group.</summary>
         internal static T Create<T>(Context context, int id) where T : View
         {
             var type = typeof(T);
@@ -261,11 +261,17 @@ namespace Android.Views
             {
                 type = typeof(Android.Widget.FrameLayout);
             }
-            var withContext = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(Context) }, null);
+            const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+            var withContext = type.GetConstructor(all, null, new[] { typeof(Context) }, null);
+            var withAttributes = type.GetConstructor(all, null, new[] { typeof(Context), typeof(IAttributeSet) }, null);
             View view;
             if (withContext != null)
             {
                 view = (View)withContext.Invoke(new object[] { context });
+            }
+            else if (withAttributes != null)
+            {
+                view = (View)withAttributes.Invoke(new object[] { context, null });
             }
             else
             {
