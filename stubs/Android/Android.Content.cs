@@ -76,14 +76,16 @@ namespace Android.Content
         /// <summary>The requests made while no host was set, oldest first.</summary>
         public static ConcurrentQueue<HostRequest> Unhandled { get; } = new ConcurrentQueue<HostRequest>();
 
-        /// <summary>The app's data folder (files, caches, shared preferences); settable, by default under the user's local data.</summary>
+        /// <summary>
+        /// The app's data folder (files, caches, shared preferences); settable, by default the one that
+        /// MVX_DATA_FOLDER names, else "data" beside the program.
+        /// </summary>
         public static string DataDirectory
         {
             get
             {
-                return dataDirectory ?? Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
-                    "android-apps", PackageNameOfApp);
+                var configured = Environment.GetEnvironmentVariable("MVX_DATA_FOLDER");
+                return dataDirectory ?? (string.IsNullOrEmpty(configured) ? Path.Combine(AppContext.BaseDirectory, "data") : configured);
             }
             set
             {
