@@ -30,10 +30,10 @@ namespace Ixnovik.Tests.CustomFormsDroid
         [Fact]
         public void Form_renders_each_field_by_its_type_and_resumes_from_the_data_saved_on_advance()
         {
-            Context.DataDirectory = Path.Combine(Path.GetTempPath(), "ixnovik-forms-" + Path.GetRandomFileName());
             CustomForm.Initialize();
+            var id = "visit-" + Path.GetRandomFileName();
 
-            var form = Open("visit-1");
+            var form = Open(id);
             var page = (CustomPage)form.FragmentManager.FindFragmentById(Resource.Id.fragment_area);
             Assert.IsType<SingleChoiceFieldRenderer>(page["outcome"]);
             Assert.IsType<SwitchFieldRenderer>(page["contacted"]);
@@ -44,9 +44,10 @@ namespace Ixnovik.Tests.CustomFormsDroid
             form.Controller.Next();
             Assert.Equal("notes", form.Controller.CurrentPage.Name);
 
-            var resumed = Open("visit-1");
+            var resumed = Open(id);
             Assert.Equal("call back on Monday", (string)resumed.Controller.Context.Data["visit"]["remark"]);
-            Assert.Null(Open("visit-2").Controller.Context.Data["visit"]?["remark"]);
+            Assert.Null(Open(id + "-other").Controller.Context.Data["visit"]?["remark"]);
+            File.Delete(Path.Combine(form.FilesDir.Path, id + ".json"));
         }
     }
 }
