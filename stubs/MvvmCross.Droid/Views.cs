@@ -20,6 +20,7 @@ using Cirrious.CrossCore.Exceptions;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Binding.Droid.BindingContext;
 using Cirrious.MvvmCross.Droid.Platform;
+using Cirrious.MvvmCross.Parse.StringDictionary;
 using Cirrious.MvvmCross.ViewModels;
 using Cirrious.MvvmCross.Views;
 
@@ -109,8 +110,8 @@ namespace Cirrious.MvvmCross.Droid.Views
     }
 
     /// <summary>
-    /// A request as a string dictionary, e.g. {'Type':'Ixnovik.Core.LoginViewModel','Params':'{}',...}:
-    /// quoted keys and values, a backslash before a quote or backslash inside one.
+    /// A request as a string dictionary of its view model type, its parameters and presentation
+    /// values (each a string dictionary too) and who asked.
     /// </summary>
     public static class MvxLaunchData
     {
@@ -140,80 +141,14 @@ namespace Cirrious.MvvmCross.Droid.Views
             return new MvxViewModelRequest(viewModelType, new MvxBundle(parameters), new MvxBundle(presentation), new MvxRequestedBy(by));
         }
 
-        public static string Write(IDictionary<string, string> values)
+        static string Write(IDictionary<string, string> values)
         {
-            if (values == null)
-                return "{}";
-            return "{" + string.Join(",", values.Select(v => Quote(v.Key) + ":" + Quote(v.Value))) + "}";
+            return new MvxStringDictionaryWriter().Write(values);
         }
 
-        static string Quote(string text)
+        static IDictionary<string, string> Parse(string text)
         {
-            if (text == null)
-                return "null";
-            return "'" + text.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
-        }
-
-        public static Dictionary<string, string> Parse(string text)
-        {
-            var result = new Dictionary<string, string>();
-            var i = 0;
-            SkipSpace(text, ref i);
-            Expect(text, ref i, '{');
-            SkipSpace(text, ref i);
-            if (i < text.Length && text[i] == '}')
-                return result;
-            while (true)
-            {
-                var key = ReadValue(text, ref i);
-                SkipSpace(text, ref i);
-                Expect(text, ref i, ':');
-                var value = ReadValue(text, ref i);
-                result[key] = value;
-                SkipSpace(text, ref i);
-                if (i < text.Length && text[i] == ',')
-                {
-                    i++;
-                    continue;
-                }
-                Expect(text, ref i, '}');
-                return result;
-            }
-        }
-
-        static string ReadValue(string text, ref int i)
-        {
-            SkipSpace(text, ref i);
-            if (string.CompareOrdinal(text, i, "null", 0, 4) == 0)
-            {
-                i += 4;
-                return null;
-            }
-            if (i >= text.Length || (text[i] != '\'' && text[i] != '"'))
-                throw new MvxException("Quoted string expected at " + i + " in " + text);
-            var quote = text[i++];
-            var builder = new System.Text.StringBuilder();
-            while (i < text.Length && text[i] != quote)
-            {
-                if (text[i] == '\\' && i + 1 < text.Length)
-                    i++;
-                builder.Append(text[i++]);
-            }
-            Expect(text, ref i, quote);
-            return builder.ToString();
-        }
-
-        static void SkipSpace(string text, ref int i)
-        {
-            while (i < text.Length && char.IsWhiteSpace(text[i]))
-                i++;
-        }
-
-        static void Expect(string text, ref int i, char c)
-        {
-            if (i >= text.Length || text[i] != c)
-                throw new MvxException("'" + c + "' expected at " + i + " in " + text);
-            i++;
+            return new MvxStringDictionaryParser().Parse(text);
         }
     }
 
