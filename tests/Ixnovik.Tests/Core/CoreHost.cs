@@ -23,21 +23,21 @@ namespace Ixnovik.Tests.Core
     public static class CoreHost
     {
         static readonly object Gate = new object();
-        static bool textLoaded;
+        static IMvxTextProvider texts;
 
         public static void Start()
         {
             lock (Gate)
             {
-                if (!textLoaded)
+                if (texts == null)
                 {
                     Mvx.RegisterSingleton<IMvxResourceLoader>(new MvxFileResourceLoader(AppContext.BaseDirectory));
                     Mvx.RegisterSingleton<IMvxJsonConverter>(new MvxJsonConverter());
                     var textProviderBuilder = new TextProviderBuilder();
                     textProviderBuilder.LoadResources("en");
-                    Mvx.RegisterSingleton<IMvxTextProvider>(textProviderBuilder.TextProvider);
-                    textLoaded = true;
+                    texts = textProviderBuilder.TextProvider;
                 }
+                Mvx.RegisterSingleton<IMvxTextProvider>(texts);
                 Mvx.RegisterSingleton<ISettings>(new MemorySettings());
                 Mvx.RegisterSingleton<IStringExtensions>(new Accents());
                 Mvx.RegisterSingleton<IApplication>(DispatchProxy.Create<IApplication, AppVersion>());
