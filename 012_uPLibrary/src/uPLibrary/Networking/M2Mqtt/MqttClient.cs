@@ -78,10 +78,13 @@ namespace uPLibrary.Networking.M2Mqtt
         private volatile bool isRunning;
         private volatile bool isConnected;
         private object closeLock = new object();
+        // set while no Close is under way: the threads have stopped and left the persistence alone
+        private ManualResetEvent closed = new ManualResetEvent(true);
         private List<Exception> errors;
 
         /// <summary>
-        /// Connected to the broker: CONNACK accepted and the connection not lost since.
+        /// Connected to the broker: CONNACK accepted and the connection not lost since. Once false
+        /// after a connection, the client's threads have stopped and its persistence is settled.
         /// </summary>
         public bool IsConnected
         {
@@ -240,6 +243,7 @@ namespace uPLibrary.Networking.M2Mqtt
             this.pingPending = false;
             this.sentMessageId = -1;
             this.subscribed = false;
+            this.closed.Reset();
             this.isConnected = true;
             this.isRunning = true;
 
@@ -274,22 +278,29 @@ namespace uPLibrary.Networking.M2Mqtt
 
         /// <summary>
         /// Closes the channel and stops the threads; what is in flight stays in the persistence.
-        /// Calling it again does nothing.
+        /// Returns once the threads have stopped, also when another thread is closing the client
+        /// already (e.g. the receive thread on a lost connection), so a new client may open the same
+        /// persistence; only the client's own threads don't wait for that.
         /// </summary>
         public void Close()
         {
+            var current = Thread.CurrentThread;
+            bool closing;
             lock (this.closeLock)
             {
-                if (!this.isRunning)
-                    return;
+                closing = !this.isRunning;
                 this.isRunning = false;
             }
-            this.isConnected = false;
+            if (closing)
+            {
+                if (current != this.receiveThread && current != this.publishThread && current != this.eventThread)
+                    this.closed.WaitOne();
+                return;
+            }
             this.publishEvent.Set();
             CloseChannel(this.channel);
 
             // Close may run on any of the client's threads: none waits for itself
-            var current = Thread.CurrentThread;
             if (current != this.receiveThread)
                 this.receiveThread.Join();
             if (current != this.publishThread)
@@ -299,6 +310,8 @@ namespace uPLibrary.Networking.M2Mqtt
                 queue.Stop();
             else
                 ThreadPool.QueueUserWorkItem(_ => queue.Stop());
+            this.isConnected = false;
+            this.closed.Set();
             this.Log("Closed");
         }
 
