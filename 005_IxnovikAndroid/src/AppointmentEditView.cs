@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content.PM;
-using CustomForms.Droid.Activities;
 using Ixnovik.Core;
 
 namespace Ixnovik.Android

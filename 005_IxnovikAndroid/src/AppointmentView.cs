@@ -5,7 +5,6 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using CustomForms.Droid.Activities;
 using Ixnovik.Core;
 using Ixnovik.Core.Shared;
 

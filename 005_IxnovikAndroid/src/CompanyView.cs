@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using CustomForms.Droid.Activities;
 using Ixnovik.Core;
 using Ixnovik.Core.Shared;
 

@@ -6,6 +6,7 @@ using Cirrious.MvvmCross.Binding.Droid.Views;
 using Android.Content;
 using Android.Util;
 using Ixnovik.Android.Adapters;
+using CustomForms.Droid;
 
 namespace Ixnovik.Android
 {
@@ -62,9 +63,9 @@ namespace Ixnovik.Android
 		public override bool PerformItemClick (View view, int position, long id)
 		{
             IndexedAdapter indexedAdapter = Adapter as IndexedAdapter;
-            // Only rows of IndexedAdapter.ItemType are clicked through. Other row types return
+            // Only item rows (IndexedAdapter.VIEW_TYPE_NORMAL) are clicked through. Other row types return
             // false without a click.
-            if (indexedAdapter.GetItemViewType(position) == IndexedAdapter.ItemType)
+            if (indexedAdapter.GetItemViewType(position) == IndexedAdapter.VIEW_TYPE_NORMAL)
             {                
                 return base.PerformItemClick(view, position, id);
             }

@@ -3,7 +3,6 @@ using Android.Support.V4.Widget;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Android.Views;
-using Ixnovik.Android.Graphics;
 using Ixnovik.Android.Views;
 
 namespace Ixnovik.Android

@@ -9,8 +9,6 @@ using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.ViewModels;
 using Mirevo.MvxPlugins.Settings.Interfaces;
-using Ixnovik.DataModel;
-using Ixnovik.DataModel.JobModel;
 using Ixnovik.Core.Background;
 
 namespace Ixnovik.Android

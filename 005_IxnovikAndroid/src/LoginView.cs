@@ -4,7 +4,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Cirrious.MvvmCross.Droid.Views;
-using Ixnovik.Android.ExtensionMethods;
+using CustomForms.Droid.Extensions;
 using Ixnovik.Core;
 using Android.Support.V7.App;
 using Ixnovik.Core.Shared;

@@ -3,7 +3,6 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using CustomForms.Droid.Activities;
 using Ixnovik.Core;
 using Ixnovik.Core.Shared;
 

@@ -12,7 +12,6 @@ using CustomForms.Core.Fields;
 using CustomForms.Droid;
 
 using Ixnovik.Core.DataModel;
-using Ixnovik.Core.DataModel.Enums;
 using Ixnovik.Core.Shared;
 
 namespace Ixnovik.Android

@@ -5,7 +5,6 @@ using Android.Text.Method;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Ixnovik.Android.Resources;
 using Ixnovik.Core;
 using Ixnovik.Core.DataModel;
 using Ixnovik.Core.Shared;

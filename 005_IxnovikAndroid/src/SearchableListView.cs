@@ -10,7 +10,6 @@ using Android.Widget;
 
 using Cirrious.MvvmCross.Binding;
 using Cirrious.MvvmCross.Binding.Droid.Views;
-using CustomForms.Droid.Activities;
 
 using Ixnovik.Core;
 using Ixnovik.Core.Shared;

@@ -14,8 +14,8 @@ using Android.Widget;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Ixnovik.Android.Adapters;
 using Ixnovik.Android.Fragments;
-using Ixnovik.Android.Graphics;
 using Ixnovik.Android.ExtensionMethods;
+using CustomForms.Droid.Extensions;
 using Ixnovik.Core;
 using Ixnovik.Core.Shared;
 

@@ -8,7 +8,7 @@ using Cirrious.MvvmCross.Binding.Binders;
 using Cirrious.MvvmCross.Binding.Droid.Binders;
 using Cirrious.MvvmCross.Binding.Droid.Views;
 using Cirrious.MvvmCross.Binding.JavaResourceWrapper;
-using Ixnovik.Android.ExtensionMethods;
+using CustomForms.Droid.Extensions;
 using System;
 using System.Collections;
 using System.Collections.Generic;
