@@ -49,7 +49,7 @@ namespace Ixnovik.Tests.Mqtt
             request.CertificateExtensions.Add(names.Build());
             using var signed = request.Create(ca, DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddHours(12), new byte[] { 1, 2, 3, 4 });
             var serverCertificate = X509CertificateLoader.LoadPkcs12(signed.CopyWithPrivateKey(key).Export(X509ContentType.Pfx), null);
-            var caFile = Path.Combine(Android.App.Application.Context.Assets.RootDirectory, caAsset);
+            var caFile = Path.Combine(global::Android.App.Application.Context.Assets.RootDirectory, caAsset);
             Directory.CreateDirectory(Path.GetDirectoryName(caFile));
             File.WriteAllBytes(caFile, ca.Export(X509ContentType.Cert));
 
@@ -81,7 +81,7 @@ namespace Ixnovik.Tests.Mqtt
         {
             broker.StopAsync(new MqttServerStopOptions()).Wait();
             broker.Dispose();
-            File.Delete(Path.Combine(Android.App.Application.Context.Assets.RootDirectory, caAsset));
+            File.Delete(Path.Combine(global::Android.App.Application.Context.Assets.RootDirectory, caAsset));
             if (Directory.Exists(storage))
                 Directory.Delete(storage, true);
         }
