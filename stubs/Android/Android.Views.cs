@@ -253,7 +253,7 @@ namespace Android.Views
             }
         }
 
-        /// <summary>A plain view of the type asked, through its (Context) or parameterless constructor; a frame stands for an abstract group.</summary>
+        /// <summary>A plain view of the type asked, through its (Context), (Context, IAttributeSet) or parameterless constructor; a frame stands for an abstract group.</summary>
         internal static T Create<T>(Context context, int id) where T : View
         {
             var type = typeof(T);
@@ -261,11 +261,17 @@ namespace Android.Views
             {
                 type = typeof(Android.Widget.FrameLayout);
             }
-            var withContext = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(Context) }, null);
+            const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+            var withContext = type.GetConstructor(all, null, new[] { typeof(Context) }, null);
+            var withAttributes = type.GetConstructor(all, null, new[] { typeof(Context), typeof(IAttributeSet) }, null);
             View view;
             if (withContext != null)
             {
                 view = (View)withContext.Invoke(new object[] { context });
+            }
+            else if (withAttributes != null)
+            {
+                view = (View)withAttributes.Invoke(new object[] { context, null });
             }
             else
             {
@@ -568,9 +574,11 @@ namespace Android.Views
     {
         int ItemId { get; }
         bool IsChecked { get; }
+        bool IsVisible { get; }
         string TitleFormatted { get; }
         View ActionView { get; }
         IMenuItem SetChecked(bool @checked);
+        IMenuItem SetVisible(bool visible);
         IMenuItem SetTitle(string title);
         IMenuItem SetActionView(View view);
     }
@@ -617,11 +625,13 @@ namespace Android.Views
 
         public int ItemId { get; private set; }
         public bool IsChecked { get; private set; }
+        public bool IsVisible { get; private set; } = true;
         public string Title { get; set; }
         public string TitleFormatted { get { return Title; } }
         public View ActionView { get; private set; }
 
         public IMenuItem SetChecked(bool @checked) { IsChecked = @checked; return this; }
+        public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
         public IMenuItem SetTitle(string title) { Title = title; return this; }
         public IMenuItem SetActionView(View view) { ActionView = view; return this; }
     }
