@@ -40,7 +40,7 @@ namespace Ixnovik.Tests.CustomFormsDroid
             Assert.IsType<RatingFieldRenderer>(page["mood"]);
             Assert.IsType<TextFieldRenderer>(page["remark"]);
 
-            ((Android.Widget.TextView)page["remark"].Element).Text = "call back on Monday";
+            ((global::Android.Widget.TextView)page["remark"].Element).Text = "call back on Monday";
             form.Controller.Next();
             Assert.Equal("notes", form.Controller.CurrentPage.Name);
 
