@@ -1,10 +1,10 @@
-// Stands in for MvvmCross 3's Cirrious.MvvmCross.Binding.Droid.Views list parts (the adapter that shows
-// an items source through an item template, the list view and the view group that follow it) and
-// for its string-dictionary parser: one item view per row, holding the inflated template with the
-// item as its data context (no layout is bound here).
+// Stands in for MvvmCross 3's Cirrious.MvvmCross.Binding.Droid.Views: the adapter over an items source
+// (each row a list item view whose data context is its item, reinflated from the item template),
+// the adapter that raises its data-set changes, the list view that carries such an adapter, and the
+// helpers that read the item template and rebuild a view group's rows when the data set changes.
+// No layout attribute is read here (nothing parses layout XML), so a template id comes from code.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using Android.Content;
@@ -13,6 +13,29 @@ using Android.Views;
 using Android.Widget;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Binding.Droid.BindingContext;
+using Cirrious.MvvmCross.Binding.JavaResourceWrapper;
+
+namespace Cirrious.MvvmCross.Binding.JavaResourceWrapper
+{
+    /// <summary>A .NET item handed to Android as a Java object.</summary>
+    public class MvxJavaContainer : Java.Lang.Object
+    {
+        public MvxJavaContainer(object item)
+        {
+            Object = item;
+        }
+
+        public object Object { get; private set; }
+    }
+}
+
+namespace Cirrious.MvvmCross.Binding.Droid.Binders
+{
+    /// <summary>Only imported by the app; the namespace needs a type to exist.</summary>
+    public interface IMvxAndroidViewBinder
+    {
+    }
+}
 
 namespace Cirrious.MvvmCross.Binding.Droid.Views
 {
@@ -20,6 +43,7 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
     {
         IEnumerable ItemsSource { get; set; }
         int ItemTemplateId { get; set; }
+        object GetRawItem(int position);
     }
 
     public interface IMvxAdapterWithChangedEvent : IMvxAdapter
@@ -29,26 +53,21 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
 
     public interface IMvxWithChangeAdapter
     {
-        IMvxAdapterWithChangedEvent Adapter { get; }
+        void AdapterOnDataSetChanged(object sender, NotifyCollectionChangedEventArgs eventArgs);
     }
 
-    /// <summary>
-    /// A row: the inflated item template, bound to its item.
-    /// </summary>
-    public class MvxListItemView : FrameLayout, IMvxBindingContextOwner, IMvxLayoutInflater
+    /// <summary>A row: its inflated template, with a binding context on the row's item.</summary>
+    public class MvxListItemView : FrameLayout, IMvxBindingContextOwner
     {
-        public MvxListItemView(Context context, int templateId, object source) : base(context)
+        public MvxListItemView(Context context, object dataContext, int templateId) : base(context)
         {
-            BindingContext = new MvxAndroidBindingContext(context, this, source);
             TemplateId = templateId;
-            AddView(this.BindingInflate(templateId, null));
+            BindingContext = new MvxAndroidBindingContext(context, null, dataContext);
+            this.BindingInflate(templateId, this);
         }
 
-        public int TemplateId { get; private set; }
-
         public IMvxBindingContext BindingContext { get; set; }
-
-        public LayoutInflater LayoutInflater { get { return LayoutInflater.From(Context); } }
+        public int TemplateId { get; private set; }
 
         public object DataContext
         {
@@ -60,15 +79,20 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
     public class MvxAdapter : BaseAdapter, IMvxAdapter
     {
         IEnumerable itemsSource;
+        int itemTemplateId;
 
-        public MvxAdapter(Context context)
+        public MvxAdapter(Context context) : this(context, null)
+        {
+        }
+
+        public MvxAdapter(Context context, IMvxAndroidBindingContext bindingContext)
         {
             Context = context;
+            BindingContext = bindingContext;
         }
 
         public Context Context { get; private set; }
-
-        public int ItemTemplateId { get; set; }
+        public IMvxAndroidBindingContext BindingContext { get; private set; }
 
         public IEnumerable ItemsSource
         {
@@ -76,18 +100,33 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
             set { SetItemsSource(value); }
         }
 
+        public int ItemTemplateId
+        {
+            get { return itemTemplateId; }
+            set
+            {
+                if (itemTemplateId == value)
+                    return;
+                itemTemplateId = value;
+                if (itemsSource != null)
+                    NotifyDataSetChanged();
+            }
+        }
+
         /// <summary>
-        /// Takes the new source and follows its changes when it reports them.
+        /// Follows the new source's collection changes, and forgets the old one's.
         /// </summary>
         protected virtual void SetItemsSource(IEnumerable value)
         {
-            var old = itemsSource as INotifyCollectionChanged;
-            if (old != null)
-                old.CollectionChanged -= OnItemsSourceCollectionChanged;
+            if (ReferenceEquals(itemsSource, value))
+                return;
+            var oldObservable = itemsSource as INotifyCollectionChanged;
+            if (oldObservable != null)
+                oldObservable.CollectionChanged -= OnItemsSourceCollectionChanged;
             itemsSource = value;
-            var changing = value as INotifyCollectionChanged;
-            if (changing != null)
-                changing.CollectionChanged += OnItemsSourceCollectionChanged;
+            var newObservable = itemsSource as INotifyCollectionChanged;
+            if (newObservable != null)
+                newObservable.CollectionChanged += OnItemsSourceCollectionChanged;
             NotifyDataSetChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
@@ -98,7 +137,7 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
 
         public virtual void NotifyDataSetChanged(NotifyCollectionChangedEventArgs e)
         {
-            base.NotifyDataSetChanged();
+            NotifyDataSetChanged();
         }
 
         public override int Count
@@ -106,15 +145,14 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
             get { return itemsSource == null ? 0 : itemsSource.Cast<object>().Count(); }
         }
 
-        public object GetRawItem(int position)
+        public virtual object GetRawItem(int position)
         {
             return itemsSource.Cast<object>().ElementAt(position);
         }
 
         public override Java.Lang.Object GetItem(int position)
         {
-            var item = GetRawItem(position);
-            return item as Java.Lang.Object ?? (item == null ? null : new Android.Runtime.JavaObject(item));
+            return new MvxJavaContainer(GetRawItem(position));
         }
 
         public override long GetItemId(int position)
@@ -128,7 +166,8 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
         }
 
         /// <summary>
-        /// A row of the same template is reused with the new item; any other gets a new row.
+        /// A recycled row of the same template gets the item as its data context; otherwise a
+        /// new row is made.
         /// </summary>
         protected virtual View GetBindableView(View convertView, object dataContext, int templateId)
         {
@@ -138,7 +177,7 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
                 row.DataContext = dataContext;
                 return row;
             }
-            return new MvxListItemView(Context, templateId, dataContext);
+            return new MvxListItemView(Context, dataContext, templateId);
         }
     }
 
@@ -167,11 +206,8 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
 
         public MvxListView(Context context, IAttributeSet attrs, IMvxAdapter adapter) : base(context, attrs)
         {
-            if (adapter != null)
-            {
-                adapter.ItemTemplateId = MvxAttributeHelpers.ReadListItemTemplateId(context, attrs);
-                Adapter = adapter;
-            }
+            adapter.ItemTemplateId = MvxAttributeHelpers.ReadListItemTemplateId(context, attrs);
+            Adapter = adapter;
         }
 
         public new IMvxAdapter Adapter
@@ -182,7 +218,7 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
                 var existing = Adapter;
                 if (existing == value)
                     return;
-                // The new adapter carries on with the old one's items and template.
+                // The new adapter takes over the items and the template of the old one.
                 if (existing != null && value != null)
                 {
                     value.ItemsSource = existing.ItemsSource;
@@ -191,13 +227,24 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
                 base.Adapter = value;
             }
         }
+
+        public IEnumerable ItemsSource
+        {
+            get { return Adapter.ItemsSource; }
+            set { Adapter.ItemsSource = value; }
+        }
+
+        public int ItemTemplateId
+        {
+            get { return Adapter.ItemTemplateId; }
+            set { Adapter.ItemTemplateId = value; }
+        }
     }
 
     public static class MvxAttributeHelpers
     {
         /// <summary>
-        /// The layout's MvxItemTemplate; no layout is inflated here, so no attribute set carries one
-        /// and the id is MvvmCross's "none".
+        /// The MvxItemTemplate of the layout attributes; there are none to read here, so 0.
         /// </summary>
         public static int ReadListItemTemplateId(Context context, IAttributeSet attrs)
         {
@@ -208,61 +255,16 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
     public static class MvxViewGroupExtensions
     {
         /// <summary>
-        /// Mirrors a change of the adapter's items in the group's child views: added items get rows
-        /// at their place, removed ones lose theirs, and any other change rebuilds every row.
+        /// Rebuilds the group's children from the adapter that changed, one view per item.
         /// </summary>
-        public static void UpdateDataSetFromChange<T>(this T group, object sender, NotifyCollectionChangedEventArgs e)
-            where T : ViewGroup, IMvxWithChangeAdapter
+        public static void UpdateDataSetFromChange(this ViewGroup viewGroup, object sender, NotifyCollectionChangedEventArgs eventArgs)
         {
-            var adapter = group.Adapter;
-            switch (e.Action)
-            {
-                case NotifyCollectionChangedAction.Add:
-                    for (var i = 0; i < e.NewItems.Count; i++)
-                        group.AddView(adapter.GetView(e.NewStartingIndex + i, null, group), e.NewStartingIndex + i);
-                    return;
-                case NotifyCollectionChangedAction.Remove:
-                    for (var i = 0; i < e.OldItems.Count; i++)
-                        group.RemoveView(group.GetChildAt(e.OldStartingIndex));
-                    return;
-                default:
-                    group.RemoveAllViews();
-                    if (adapter == null)
-                        return;
-                    for (var i = 0; i < adapter.Count; i++)
-                        group.AddView(adapter.GetView(i, null, group));
-                    return;
-            }
-        }
-    }
-}
-
-namespace Cirrious.MvvmCross.Binding.Droid.Binders
-{
-    /// <summary>Only imported by the app; the namespace needs a type to exist.</summary>
-    public interface IMvxAndroidViewBinder
-    {
-    }
-}
-
-namespace Cirrious.MvvmCross.Binding.JavaResourceWrapper
-{
-    /// <summary>Only imported by the app; the namespace needs a type to exist.</summary>
-    public interface IMvxJavaResourceWrapper
-    {
-    }
-}
-
-namespace Cirrious.MvvmCross.Parse.StringDictionary
-{
-    /// <summary>
-    /// Reads a string dictionary in the form that the view requests travel in (see MvxLaunchData).
-    /// </summary>
-    public class MvxStringDictionaryParser
-    {
-        public IDictionary<string, string> Parse(string text)
-        {
-            return Cirrious.MvvmCross.Droid.Views.MvxLaunchData.Parse(text);
+            var adapter = sender as IMvxAdapter;
+            viewGroup.RemoveAllViews();
+            if (adapter == null)
+                return;
+            for (var i = 0; i < adapter.Count; i++)
+                viewGroup.AddView(adapter.GetView(i, null, viewGroup));
         }
     }
 }
