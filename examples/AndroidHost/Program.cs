@@ -1,0 +1,621 @@
+// Plays Android's part for the Ixnovik app (005) on a machine without Android, and no more: it creates
+// IxnovikApplication and calls OnCreate, starts the launcher activity, and then, as Android would,
+// creates each activity, service, broadcast receiver and scheduled job that the app starts from its
+// intents and runs their lifecycle on one main thread, printing a line for each activity, fragment and
+// service with its view model. Standing in for the touch screen and its bindings, it reads lines from
+// its input and applies them to the view model on the screen:
+//   set <Property> <value>     run <Command> [argument]     show     back     quit
+// Usage: dotnet run --project examples/AndroidHost -- <data folder>
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Input;
+using Android.App;
+using Android.App.Job;
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
+using Ixnovik.Android;
+
+namespace Ixnovik.AndroidHost
+{
+    static class Program
+    {
+        static int Main(string[] args)
+        {
+            if (args.Length != 1)
+            {
+                Console.Error.WriteLine("usage: Ixnovik.AndroidHost <data folder>");
+                return 2;
+            }
+            // The app's data folder (database, settings, files) is kept between runs.
+            var dataFolder = Path.GetFullPath(args[0]);
+            Directory.CreateDirectory(dataFolder);
+            Environment.SetEnvironmentVariable(Cirrious.MvvmCross.Plugins.File.MvxFileStore.RootFolderVariable, dataFolder);
+            Context.DataDirectory = dataFolder;
+
+            var host = new Host();
+            Context.Host = host;
+            host.Run(Console.In);
+            return 0;
+        }
+    }
+
+    /// <summary>
+    /// Android's part: the activity stack, the running services and the scheduled jobs, all driven
+    /// from one main thread that takes the requests the app makes and the lines typed in turn.
+    /// </summary>
+    sealed class Host : IActivityHost
+    {
+        /// <summary>How long the app must have made no request before the next input line is taken.</summary>
+        const int SettleMillis = 300;
+
+        readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+        readonly List<Activity> stack = new List<Activity>();
+        readonly ConcurrentDictionary<Type, Service> services = new ConcurrentDictionary<Type, Service>();
+        readonly Dictionary<int, long> jobsDue = new Dictionary<int, long>();
+        readonly HashSet<object> printed = new HashSet<object>(ReferenceEqualityComparer.Instance);
+        readonly Stopwatch clock = Stopwatch.StartNew();
+        Application application;
+        int startId;
+
+        Activity Top { get { return stack.Count == 0 ? null : stack[stack.Count - 1]; } }
+
+        public void Run(TextReader input)
+        {
+            application = new IxnovikApplication();
+            application.OnCreate();
+
+            var launcher = typeof(IxnovikApplication).Assembly.GetTypes()
+                .First(t => Attribute<ActivityAttribute>(t) != null && Attribute<ActivityAttribute>(t).MainLauncher);
+            var launch = new Intent(application, launcher).SetAction("android.intent.action.MAIN")
+                .AddCategory("android.intent.category.LAUNCHER").AddFlags(ActivityFlags.NewTask);
+            application.StartActivity(launch);
+
+            var lines = new BlockingCollection<string>();
+            new Thread(() =>
+            {
+                string line;
+                while ((line = input.ReadLine()) != null)
+                    lines.Add(line);
+                lines.CompleteAdding();
+            }) { IsBackground = true }.Start();
+
+            var quiet = Stopwatch.StartNew();
+            var jobClock = Stopwatch.StartNew();
+            while (true)
+            {
+                Action action;
+                if (work.TryTake(out action, 50))
+                {
+                    Guard(action);
+                    quiet.Restart();
+                    continue;
+                }
+                if (jobClock.ElapsedMilliseconds >= 1000)
+                {
+                    jobClock.Restart();
+                    Guard(RunDueJobs);
+                }
+                if (quiet.ElapsedMilliseconds < SettleMillis)
+                    continue;
+                string line;
+                if (lines.TryTake(out line))
+                {
+                    if (line.Trim() == "quit")
+                        break;
+                    Guard(() => Apply(line));
+                    quiet.Restart();
+                }
+                else if (lines.IsCompleted)
+                    break;
+            }
+            // The user leaves the app, and the system ends its process.
+            var top = Top;
+            if (top != null && top.IsResumed)
+                Guard(top.PerformPause);
+            if (top != null && top.IsStarted)
+                Guard(top.PerformStop);
+            Console.Out.Flush();
+            Environment.Exit(0);
+        }
+
+        void Guard(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("AndroidHost: " + e);
+            }
+            PrintNewFragments();
+        }
+
+        static void Print(string line)
+        {
+            Console.WriteLine(line);
+        }
+
+        static T Attribute<T>(Type type) where T : System.Attribute
+        {
+            return type.GetCustomAttribute<T>(false);
+        }
+
+        /// <summary>The class an intent names: by its type, its full name, or a service's manifest name.</summary>
+        static Type ClassOf(Intent intent)
+        {
+            var component = intent.Component;
+            if (component == null)
+                return null;
+            if (component.Type != null)
+                return component.Type;
+            return AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .FirstOrDefault(t => t.FullName == component.ClassName
+                    || (Attribute<ServiceAttribute>(t) != null && Attribute<ServiceAttribute>(t).Name == component.ClassName));
+        }
+
+        // ---- Activities ----
+
+        public void StartActivity(Context sender, Intent intent, int requestCode)
+        {
+            var type = ClassOf(intent);
+            if (type == null || !typeof(Activity).IsAssignableFrom(type))
+            {
+                // An implicit intent (a web page, the camera): no activity of this device takes it.
+                Print("intent " + intent.Action + " " + intent.Data + ": no activity takes it");
+                return;
+            }
+            work.Add(() => Launch(type, intent));
+        }
+
+        void Launch(Type type, Intent intent)
+        {
+            var attribute = Attribute<ActivityAttribute>(type);
+            var mode = attribute == null ? LaunchMode.Multiple : attribute.LaunchMode;
+            var top = Top;
+
+            // SingleTop (or SingleTask) already on top: it gets the new intent.
+            if (top != null && top.GetType() == type && !top.IsFinishing
+                && (mode == LaunchMode.SingleTop || mode == LaunchMode.SingleTask || (intent.Flags & ActivityFlags.SingleTop) != 0))
+            {
+                top.PerformPause();
+                top.PerformNewIntent(intent);
+                top.PerformResume();
+                return;
+            }
+
+            // SingleTask (or ClearTop) with one in the stack: those above it are finished, it gets the intent.
+            var existing = mode == LaunchMode.SingleTask || (intent.Flags & ActivityFlags.ClearTop) != 0
+                ? stack.LastOrDefault(a => a.GetType() == type && !a.IsFinishing) : null;
+            if (existing != null)
+            {
+                if (top.IsResumed)
+                    top.PerformPause();
+                foreach (var above in stack.Skip(stack.IndexOf(existing) + 1).Reverse().ToList())
+                {
+                    stack.Remove(above);
+                    if (above.IsStarted)
+                        above.PerformStop();
+                    above.PerformDestroy();
+                }
+                existing.PerformNewIntent(intent);
+                if (!existing.IsStarted)
+                    existing.PerformRestart();
+                existing.PerformResume();
+                return;
+            }
+
+            var activity = (Activity)Activator.CreateInstance(type);
+            activity.Intent = intent;
+            if (top != null && top.IsResumed)
+                top.PerformPause();
+            stack.Add(activity);
+            activity.PerformCreate(null);
+            Print("activity " + type.Name + " " + ViewModelName(activity));
+            if (activity.IsFinishing)
+                return;
+            activity.PerformStart();
+            activity.PerformResume();
+            if (top != null)
+            {
+                top.PerformStop();
+                // Leaving an activity without history finishes it.
+                var topAttribute = Attribute<ActivityAttribute>(top.GetType());
+                if (((topAttribute != null && topAttribute.NoHistory) || (top.Intent != null && (top.Intent.Flags & ActivityFlags.NoHistory) != 0)) && !top.IsFinishing)
+                    top.Finish();
+            }
+        }
+
+        public void Finish(Activity activity)
+        {
+            work.Add(() => Remove(activity));
+        }
+
+        void Remove(Activity activity)
+        {
+            var index = stack.IndexOf(activity);
+            if (index < 0)
+                return;
+            var wasTop = index == stack.Count - 1;
+            if (activity.IsResumed)
+                activity.PerformPause();
+            stack.RemoveAt(index);
+            var below = Top;
+            if (wasTop && below != null)
+            {
+                if (!below.IsStarted)
+                    below.PerformRestart();
+                if (!below.IsResumed)
+                    below.PerformResume();
+            }
+            if (activity.IsStarted)
+                activity.PerformStop();
+            activity.PerformDestroy();
+            if (stack.Count == 0)
+                Print("no activity");
+        }
+
+        public bool MoveTaskToBack(Activity activity, bool nonRoot)
+        {
+            work.Add(() =>
+            {
+                var top = Top;
+                if (top == null)
+                    return;
+                if (top.IsResumed)
+                    top.PerformPause();
+                if (top.IsStarted)
+                    top.PerformStop();
+                Print("task moved to the back");
+            });
+            return true;
+        }
+
+        // ---- Services, receivers and jobs ----
+
+        Service EnsureService(Type type)
+        {
+            Service service;
+            if (services.TryGetValue(type, out service))
+                return service;
+            service = (Service)Activator.CreateInstance(type);
+            services[type] = service;
+            service.OnCreate();
+            Print("service " + type.Name);
+            return service;
+        }
+
+        void StopRunningService(Type type)
+        {
+            Service service;
+            if (services.TryRemove(type, out service))
+                service.OnDestroy();
+        }
+
+        public ComponentName StartService(Context sender, Intent intent)
+        {
+            var type = ClassOf(intent);
+            if (type == null || !typeof(Service).IsAssignableFrom(type))
+                return null;
+            work.Add(() => EnsureService(type).OnStartCommand(intent, 0, ++startId));
+            return intent.Component;
+        }
+
+        public bool StopService(Context sender, Intent intent)
+        {
+            var type = ClassOf(intent);
+            if (type == null || !services.ContainsKey(type))
+                return false;
+            work.Add(() => StopRunningService(type));
+            return true;
+        }
+
+        public bool BindService(Context sender, Intent intent, IServiceConnection connection, Bind flags)
+        {
+            var type = ClassOf(intent);
+            if (type == null || !typeof(Service).IsAssignableFrom(type))
+                return false;
+            work.Add(() =>
+            {
+                Service service;
+                if (!services.TryGetValue(type, out service) && (flags & Bind.AutoCreate) != 0)
+                    service = EnsureService(type);
+                if (service != null)
+                    connection.OnServiceConnected(intent.Component, service.OnBind(intent));
+            });
+            return true;
+        }
+
+        /// <summary>
+        /// Receivers registered at run time already had it from the context; an explicit broadcast goes to
+        /// a new instance of its receiver, as to a manifest receiver.
+        /// </summary>
+        public void SendBroadcast(Context sender, Intent intent)
+        {
+            var type = ClassOf(intent);
+            if (type == null || !typeof(BroadcastReceiver).IsAssignableFrom(type))
+                return;
+            work.Add(() => ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(application, intent));
+        }
+
+        /// <summary>Each scheduled job runs when its period has passed, in a job service created for it.</summary>
+        void RunDueJobs()
+        {
+            var scheduler = (JobScheduler)application.GetSystemService(Context.JobSchedulerService);
+            var now = clock.ElapsedMilliseconds;
+            var pending = scheduler.AllPendingJobs;
+            foreach (var job in pending)
+            {
+                if (!jobsDue.ContainsKey(job.Id))
+                {
+                    jobsDue[job.Id] = now + job.IntervalMillis;
+                    continue;
+                }
+                if (jobsDue[job.Id] > now)
+                    continue;
+                jobsDue[job.Id] = job.IsPeriodic ? now + job.IntervalMillis : long.MaxValue;
+                var type = job.Service.Type ?? ClassOf(new Intent { Component = job.Service });
+                var created = !services.ContainsKey(type);
+                var service = (JobService)EnsureService(type);
+                if (created)
+                    service.Finished += (s, e) => work.Add(() => StopRunningService(type));
+                if (!service.OnStartJob(new JobParameters(job.Id)))
+                    StopRunningService(type);
+            }
+            foreach (var id in jobsDue.Keys.Where(id => pending.All(j => j.Id != id)).ToList())
+                jobsDue.Remove(id);
+        }
+
+        // ---- The screen ----
+
+        /// <summary>The view model a view shows: the value of its most derived ViewModel property.</summary>
+        static object ViewModelOf(object view)
+        {
+            for (var type = view.GetType(); type != null; type = type.BaseType)
+            {
+                var property = type.GetProperty("ViewModel", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (property != null && property.GetIndexParameters().Length == 0)
+                    return property.GetValue(view);
+            }
+            return null;
+        }
+
+        static string ViewModelName(object view)
+        {
+            var viewModel = ViewModelOf(view);
+            return viewModel == null ? "-" : viewModel.GetType().Name;
+        }
+
+        void PrintNewFragments()
+        {
+            foreach (var activity in stack.ToList())
+                foreach (var fragment in activity.FragmentManager.Fragments)
+                    if (printed.Add(fragment))
+                        Print("fragment " + fragment.GetType().Name + " " + ViewModelName(fragment));
+        }
+
+        /// <summary>The view models on the screen: the shown fragment's first, then the top activity's.</summary>
+        List<object> ScreenViewModels()
+        {
+            var result = new List<object>();
+            var top = Top;
+            if (top == null)
+                return result;
+            var fragment = top.FragmentManager.Fragments.LastOrDefault(f => ViewModelOf(f) != null);
+            if (fragment != null)
+                result.Add(ViewModelOf(fragment));
+            var own = ViewModelOf(top);
+            if (own != null)
+                result.Add(own);
+            return result;
+        }
+
+        void Apply(string line)
+        {
+            var parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+                return;
+            switch (parts[0])
+            {
+                case "set":
+                    if (parts.Length < 2) { Print("usage: set <Property> <value>"); return; }
+                    Set(parts[1], parts.Length > 2 ? parts[2] : "");
+                    return;
+                case "run":
+                    if (parts.Length < 2) { Print("usage: run <Command> [argument]"); return; }
+                    RunCommand(parts[1], parts.Length > 2 ? parts[2] : null);
+                    return;
+                case "show":
+                    Show();
+                    return;
+                case "back":
+                    Back();
+                    return;
+                default:
+                    Print("commands: set <Property> <value>, run <Command> [argument], show, back, quit");
+                    return;
+            }
+        }
+
+        /// <summary>The back key: it closes a dialog that is showing, else goes to the top activity.</summary>
+        void Back()
+        {
+            var dialog = Dialog.Current;
+            if (dialog != null && dialog.IsShowing)
+            {
+                dialog.Cancel();
+                return;
+            }
+            var top = Top;
+            if (top == null)
+                Print("no activity");
+            else
+                top.OnBackPressed();
+        }
+
+        void Show()
+        {
+            var top = Top;
+            if (top == null)
+            {
+                Print("no activity");
+                return;
+            }
+            Print("screen " + top.GetType().Name + " " + ViewModelName(top) + (top.IsResumed ? "" : " (not shown)"));
+            var fragment = top.FragmentManager.Fragments.LastOrDefault(f => ViewModelOf(f) != null);
+            if (fragment != null)
+                Print("fragment " + fragment.GetType().Name + " " + ViewModelName(fragment));
+            foreach (var viewModel in ScreenViewModels())
+            {
+                Print(viewModel.GetType().Name + ":");
+                foreach (var property in viewModel.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                    .Where(p => p.CanRead && p.GetIndexParameters().Length == 0).OrderBy(p => p.Name))
+                {
+                    object value;
+                    try
+                    {
+                        value = property.GetValue(viewModel);
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        Print("  " + property.Name + " = <" + e.InnerException.GetType().Name + ">");
+                        continue;
+                    }
+                    if (value is ICommand)
+                        Print("  " + property.Name + " (command)");
+                    else if (value is IEnumerable && !(value is string))
+                    {
+                        var items = ((IEnumerable)value).Cast<object>().ToList();
+                        Print("  " + property.Name + " = " + items.Count + " items");
+                        for (var i = 0; i < items.Count; i++)
+                            Print("    [" + i + "] " + Describe(items[i]));
+                    }
+                    else
+                        Print("  " + property.Name + " = " + Describe(value));
+                }
+            }
+            var dialog = Dialog.Current as AlertDialog;
+            if (dialog != null && dialog.IsShowing)
+                Print("dialog: " + dialog.Title + " " + dialog.Message);
+        }
+
+        /// <summary>A value as text: its own ToString, or else its simple properties.</summary>
+        static string Describe(object value)
+        {
+            if (value == null)
+                return "null";
+            var type = value.GetType();
+            if (IsSimple(type) || type.GetMethod("ToString", Type.EmptyTypes).DeclaringType != typeof(object))
+                return Convert.ToString(value, CultureInfo.InvariantCulture);
+            var simple = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType))
+                .Select(p => { try { return p.Name + "=" + Convert.ToString(p.GetValue(value), CultureInfo.InvariantCulture); } catch (Exception) { return null; } })
+                .Where(s => s != null).Take(6);
+            return type.Name + " {" + string.Join(", ", simple) + "}";
+        }
+
+        static bool IsSimple(Type type)
+        {
+            type = Nullable.GetUnderlyingType(type) ?? type;
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+                || type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan);
+        }
+
+        PropertyInfo FindProperty(string name, out object owner)
+        {
+            foreach (var viewModel in ScreenViewModels())
+            {
+                var property = viewModel.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
+                if (property != null)
+                {
+                    owner = viewModel;
+                    return property;
+                }
+            }
+            owner = null;
+            return null;
+        }
+
+        /// <summary>What a binding does when the user types or picks a value.</summary>
+        void Set(string name, string text)
+        {
+            object viewModel;
+            var property = FindProperty(name, out viewModel);
+            if (property == null || !property.CanWrite)
+            {
+                Print("no settable property " + name + " on the screen");
+                return;
+            }
+            property.SetValue(viewModel, ValueFor(viewModel, property.PropertyType, text));
+        }
+
+        /// <summary>What a tap on a button or a list item bound to the command does.</summary>
+        void RunCommand(string name, string argument)
+        {
+            object viewModel = null;
+            var property = FindProperty(name, out viewModel) ?? FindProperty(name + "Command", out viewModel);
+            var command = property == null ? null : property.GetValue(viewModel) as ICommand;
+            if (command == null)
+            {
+                Print("no command " + name + " on the screen");
+                return;
+            }
+            var parameterType = CommandParameterType(command.GetType());
+            var parameter = argument == null ? null
+                : parameterType == null ? argument
+                : ValueFor(viewModel, parameterType, argument);
+            if (!command.CanExecute(parameter))
+            {
+                Print(name + " can't run now");
+                return;
+            }
+            command.Execute(parameter);
+        }
+
+        static Type CommandParameterType(Type commandType)
+        {
+            for (var type = commandType; type != null; type = type.BaseType)
+                if (type.IsGenericType && type.GetGenericArguments().Length == 1)
+                    return type.GetGenericArguments()[0];
+            return null;
+        }
+
+        /// <summary>The text as a value of the type, or, for an item type, the item of that index in the view model's list.</summary>
+        static object ValueFor(object viewModel, Type type, string text)
+        {
+            var plain = Nullable.GetUnderlyingType(type) ?? type;
+            if (text == "null" && (!type.IsValueType || plain != type))
+                return null;
+            if (plain == typeof(string) || plain == typeof(object))
+                return text;
+            if (plain.IsEnum)
+                return Enum.Parse(plain, text, true);
+            if (plain == typeof(DateTime))
+                return DateTime.Parse(text, CultureInfo.InvariantCulture);
+            if (plain == typeof(TimeSpan))
+                return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
+            if (IsSimple(plain))
+                return Convert.ChangeType(text, plain, CultureInfo.InvariantCulture);
+            var index = int.Parse(text, CultureInfo.InvariantCulture);
+            foreach (var property in viewModel.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && typeof(IEnumerable).IsAssignableFrom(p.PropertyType) && p.PropertyType != typeof(string)))
+            {
+                var list = property.GetValue(viewModel) as IEnumerable;
+                var items = list == null ? new List<object>() : list.Cast<object>().ToList();
+                if (index < items.Count && type.IsInstanceOfType(items[index]))
+                    return items[index];
+            }
+            throw new ArgumentException("no " + type.Name + " at index " + index + " in the view model's lists");
+        }
+    }
+}
