@@ -506,7 +506,7 @@ namespace Ixnovik.AndroidHost
             }
             var dialog = Dialog.Current as AlertDialog;
             if (dialog != null && dialog.IsShowing)
-                Print("dialog: " + dialog.Title + " " + dialog.Message);
+                Print("dialog: " + string.Join(" - ", new[] { dialog.Title, dialog.Message }.Where(t => !string.IsNullOrEmpty(t))));
         }
 
         /// <summary>A value as text: its own ToString, or else its simple properties.</summary>
@@ -551,7 +551,7 @@ namespace Ixnovik.AndroidHost
         {
             object viewModel;
             var property = FindProperty(name, out viewModel);
-            if (property == null || !property.CanWrite)
+            if (property == null || property.GetSetMethod() == null)
             {
                 Print("no settable property " + name + " on the screen");
                 return;
