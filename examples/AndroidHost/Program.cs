@@ -359,6 +359,7 @@ namespace Ixnovik.AndroidHost
                 if (!jobsDue.ContainsKey(job.Id))
                 {
                     jobsDue[job.Id] = now + job.IntervalMillis;
+                    Print("job " + job.Service.ClassName.Split('.').Last() + " every " + job.IntervalMillis / 60000 + " min");
                     continue;
                 }
                 if (jobsDue[job.Id] > now)
