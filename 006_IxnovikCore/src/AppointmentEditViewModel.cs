@@ -592,7 +592,7 @@ namespace Ixnovik.Core
 
         void ShowAddAddress()
         {
-            ShowViewModel<AddressEditViewModel>(new { CompanyLocalId = this.Company.LocalId });
+            ShowViewModel<AddressEditViewModel>(new { LocalCompanyId = this.Company.LocalId });
         }
 
         public ICommand ShowContactList
@@ -659,7 +659,7 @@ namespace Ixnovik.Core
 
         private void ShowAddContact()
         {
-            ShowViewModel<ContactEditViewModel>(new { CompanyLocalId = this.Company.LocalId });
+            ShowViewModel<ContactEditViewModel>(new { LocalCompanyId = this.Company.LocalId });
         }
 
         private void DoSave()

@@ -539,7 +539,7 @@ namespace Ixnovik.Core
             {
 
                 // A new command is built on every read, capturing the current LocalId.
-                return new MvxCommand(() => ShowViewModel<AppointmentEditViewModel>(new { AppointmentId = _appointment.LocalId }));
+                return new MvxCommand(() => ShowViewModel<AppointmentEditViewModel>(new { LocalId = _appointment.LocalId }));
             }
 
         }
@@ -548,7 +548,7 @@ namespace Ixnovik.Core
         {
             get
             {
-                return new MvxCommand(() => ShowViewModel<FeedViewModel>(new { localCompanyId = _appointment.LocalCompanyId }));
+                return new MvxCommand(() => ShowViewModel<FeedViewModel>(new { LocalCompanyId = _appointment.LocalCompanyId }));
             }
         }
 

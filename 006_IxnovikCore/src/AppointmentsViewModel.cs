@@ -241,7 +241,7 @@ namespace Ixnovik.Core
 		        return;                
 		    }
 
-            ShowViewModel<AppointmentViewModel>(new { localAppointmentId = item.LocalId });
+            ShowViewModel<AppointmentViewModel>(new { LocalId = item.LocalId });
 		}
 
         private void HandleVisitSaved(VisitMessage message)

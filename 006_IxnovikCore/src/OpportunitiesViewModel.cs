@@ -106,7 +106,7 @@ namespace Ixnovik.Core
       get
       {
         return new MvxCommand<OpportunityCellViewModel>(item =>
-          ShowViewModel<OpportunityViewModel>(new { LocalId = item.Model.LocalId, LocalCompanyId = item.Model.LocalCompanyId })
+          ShowViewModel<OpportunityViewModel>(new { LocalOpportunityId = item.Model.LocalId, LocalCompanyId = item.Model.LocalCompanyId })
         );
       }
     }

@@ -245,8 +245,8 @@ namespace Ixnovik.Core
 			{
 				return new MvxCommand(() => ShowViewModel<OpportunityEditViewModel>(new
 				{
-					OpportunityId = _opportunity.LocalId,
-					CompanyId = _opportunity.LocalCompanyId
+					LocalOpportunityId = _opportunity.LocalId,
+					LocalCompanyId = _opportunity.LocalCompanyId
 				}));
 			}
 		}

@@ -109,7 +109,7 @@ namespace Ixnovik.Core
       alertDialog.NeutralButton = new AlertAction(Localization.LocalizeText("no"), () => { });
       alertDialog.PositiveButton = new AlertAction(Localization.LocalizeText("yes"), () =>
         {
-          ShowViewModel<LoadDataViewModel>(new { reloadData = true });
+          ShowViewModel<LoadDataViewModel>(new { ReloadData = true });
         });
       alertDialogBuilder.Show(alertDialog);
     }

@@ -111,7 +111,7 @@ namespace Ixnovik.Core
 		public ICommand ShowAddress {
 			get {
 				return new MvxCommand (
-					() => ShowViewModel<MapViewModel> (new { LocalId = Suggestion.Address.LocalId, Name = Suggestion.Company.BrandName })
+					() => ShowViewModel<MapViewModel> (new { LocalAddressId = Suggestion.Address.LocalId, Title = Suggestion.Company.BrandName })
 				);
 			}
 		}

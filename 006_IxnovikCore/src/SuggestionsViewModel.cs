@@ -147,7 +147,7 @@ namespace Ixnovik.Core
         {
             get
             {
-                return new MvxCommand<SuggestionCellViewModel>((SuggestionCellViewModel item) => ShowViewModel<SuggestionViewModel>(new { SuggestionId = item.LocalId }));
+                return new MvxCommand<SuggestionCellViewModel>((SuggestionCellViewModel item) => ShowViewModel<SuggestionViewModel>(new { LocalId = item.LocalId }));
             }
         }
     }
