@@ -52,7 +52,7 @@ namespace Ixnovik.AndroidHost
     /// Android's part: the activity stack, the running services and the scheduled jobs, all driven
     /// from one main thread that takes the requests the app makes and the lines typed in turn.
     /// </summary>
-    sealed class Host : IActivityHost
+    sealed partial class Host : IActivityHost
     {
         /// <summary>How long the app must have made no request before the next input line is taken.</summary>
         const int SettleMillis = 300;
