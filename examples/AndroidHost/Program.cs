@@ -426,6 +426,11 @@ namespace Ixnovik.AndroidHost
             var parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0)
                 return;
+            if (parts[0] == "tap" && parts.Length > 1 && parts[1] == "marker")
+            {
+                TapMarker(parts.Length > 2 ? parts[2] : null);
+                return;
+            }
             switch (parts[0])
             {
                 case "set":
@@ -508,6 +513,7 @@ namespace Ixnovik.AndroidHost
             var dialog = Dialog.Current as AlertDialog;
             if (dialog != null && dialog.IsShowing)
                 Print("dialog: " + string.Join(" - ", new[] { dialog.Title, dialog.Message }.Where(t => !string.IsNullOrEmpty(t))));
+            ShowMap();
         }
 
         /// <summary>A value as text: its own ToString, or else its simple properties.</summary>

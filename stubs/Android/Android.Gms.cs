@@ -1,6 +1,7 @@
 // Stands in for Google Play Services (Android.Gms.Common, .Location, .Maps): available on this device; the
 // geofencing API watches the geofences added and, when the device location is set, sends the transitions
-// through their pending intents; the map keeps its markers and camera and computes its visible region.
+// through their pending intents; the map keeps its markers and camera and computes its visible region, and
+// its my-location layer, while on and its fragment resumed, follows the device location.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -183,11 +184,15 @@ namespace Android.Gms.Location
 
         public static IGeofencingApi GeofencingApi { get { return geofencing; } }
 
-        /// <summary>Where the device is: setting it sends the geofence transitions that the move makes.</summary>
+        /// <summary>Where the device is: setting it sends the geofence transitions that the move makes and moves the maps' location dot.</summary>
         public static Android.Locations.Location DeviceLocation
         {
             get { return geofencing.Location; }
-            set { geofencing.Move(value); }
+            set
+            {
+                geofencing.Move(value);
+                Android.Gms.Maps.GoogleMap.DeviceMoved(value);
+            }
         }
     }
 
@@ -389,6 +394,7 @@ namespace Android.Gms.Maps
     /// <summary>A map that keeps its markers and camera; nothing is drawn.</summary>
     public class GoogleMap : Java.Lang.Object
     {
+        static readonly List<GoogleMap> shown = new List<GoogleMap>();
         readonly List<Marker> markers = new List<Marker>();
         IOnCameraChangeListener cameraListener;
         IOnInfoWindowClickListener infoWindowListener;
@@ -402,6 +408,8 @@ namespace Android.Gms.Maps
         public event EventHandler<MyLocationChangeEventArgs> MyLocationChange;
 
         public bool MyLocationEnabled { get; set; }
+        /// <summary>The location dot: the last fix the my-location layer had.</summary>
+        public Android.Locations.Location MyLocation { get; private set; }
         public UiSettings UiSettings { get; } = new UiSettings();
         public Projection Projection { get { return new Projection(this); } }
         public CameraPosition CameraPosition { get; private set; }
@@ -454,10 +462,46 @@ namespace Android.Gms.Maps
         /// <summary>A fix of the device's location, when MyLocationEnabled.</summary>
         public void PerformMyLocationChange(Android.Locations.Location location)
         {
+            if (!MyLocationEnabled)
+            {
+                return;
+            }
+            MyLocation = location;
             var changed = MyLocationChange;
-            if (MyLocationEnabled && changed != null)
+            if (changed != null)
             {
                 changed(this, new MyLocationChangeEventArgs(location));
+            }
+        }
+
+        /// <summary>While its fragment is resumed the map gets the device's fixes, the known one first.</summary>
+        internal void SetShown(bool isShown)
+        {
+            lock (shown)
+            {
+                shown.Remove(this);
+                if (isShown)
+                {
+                    shown.Add(this);
+                }
+            }
+            var location = Android.Gms.Location.LocationServices.DeviceLocation;
+            if (isShown && location != null)
+            {
+                PerformMyLocationChange(location);
+            }
+        }
+
+        internal static void DeviceMoved(Android.Locations.Location location)
+        {
+            List<GoogleMap> maps;
+            lock (shown)
+            {
+                maps = shown.ToList();
+            }
+            foreach (var map in maps)
+            {
+                map.PerformMyLocationChange(location);
             }
         }
 
@@ -491,6 +535,18 @@ namespace Android.Gms.Maps
         public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Android.OS.Bundle savedInstanceState)
         {
             return new Android.Widget.FrameLayout(Activity);
+        }
+
+        public override void OnResume()
+        {
+            base.OnResume();
+            map.SetShown(true);
+        }
+
+        public override void OnPause()
+        {
+            map.SetShown(false);
+            base.OnPause();
         }
     }
 }
