@@ -5,5 +5,7 @@ namespace Ixnovik.Core
 	/// </summary>
 	public interface IRegionManagerService
 	{
+		void RegisterGeofences();
+		void ClearGeofences();
 	}
 }

@@ -72,6 +72,7 @@ namespace Ixnovik.Core
 
 			var gamificationLoader = Mvx.GetSingleton<IGamificationLoader>();
 			gamificationLoader.Load();
+			Mvx.GetSingleton<IRegionManagerService>().RegisterGeofences();
 
 			RegisterBackgroundService();
 		}

@@ -208,6 +208,7 @@ namespace Ixnovik.Core
 			OnFinished (finished);
 			StartLocationService ();
 			Mvx.GetSingleton<IGamificationLoader> ().Load ();
+			Mvx.GetSingleton<IRegionManagerService> ().RegisterGeofences ();
 		}
 
 		private void StorePendingMessages ()
@@ -228,6 +229,7 @@ namespace Ixnovik.Core
 
 		private void ClearGeofences ()
 		{
+			Mvx.GetSingleton<IRegionManagerService> ().ClearGeofences ();
 		}
 
 		void ShowStatus (string entryKey)

@@ -55,7 +55,7 @@ namespace Ixnovik.Core
       get
       {
         // Built once from the base invites; later additions go to this copy until save.
-        _invites = _invites ?? new ObservableCollection<InviteCellViewModel> (base.Invites);
+        _invites = _invites ?? new ObservableCollection<InviteCellViewModel> (base.Invites.Select (WithRemoveAction));
         return _invites;
 
       }
@@ -169,10 +169,10 @@ namespace Ixnovik.Core
 
         // Selection may arrive off the main thread, so the bound collection is changed on it.
         Cirrious.CrossCore.Mvx.Resolve<Cirrious.MvvmCross.Views.IMvxViewDispatcher>().RequestMainThreadAction(() => {
-          Invites.Add (new InviteCellViewModel (new OpportunityInvite {
+          Invites.Add (WithRemoveAction (new InviteCellViewModel (new OpportunityInvite {
             Invites = invitedUser,
             InvitedBy = GetUser
-          }));
+          })));
           RaisePropertyChanged (() => Invites);
         });
       };
@@ -181,6 +181,18 @@ namespace Ixnovik.Core
       // one.
       Cirrious.CrossCore.Mvx.RegisterSingleton<ISearchProvider> (searchProvider);
       ShowViewModel<SearchableListViewModel> ();
+    }
+
+    InviteCellViewModel WithRemoveAction (InviteCellViewModel invite)
+    {
+      // A removed row is kept in DeletedInvites, so the save revokes it.
+      invite.DoRemoveItem += () => {
+        Invites.Remove (invite);
+        DeletedInvites = DeletedInvites ?? new List<InviteCellViewModel> ();
+        DeletedInvites.Add (invite);
+        RaisePropertyChanged (() => Invites);
+      };
+      return invite;
     }
 
     MvxCommand _saveCommand;

@@ -36,6 +36,13 @@ namespace Ixnovik.Core {
 		/// </summary>
 		private int AppointmentAutoStartDistance = IxnovikInfo.GetSetting<int>("appointment_auto_start_distance");
 
+		public RegionManagerService(IMvxMessenger messenger, IRegionManager regionManager) {
+			this.messenger = messenger;
+			RegionManager = regionManager;
+			tokenVisit = messenger.Subscribe<VisitMessage>(HandleVisits);
+			tokenScheduling = messenger.Subscribe<SchedulingMessage>(HandleScheduling);
+		}
+
 		public async void ClearGeofences() {
 			if (RegionManager == null) {
 				Mvx.Error("Cannot clear geofences because RegionManager is null!");
@@ -198,6 +205,8 @@ namespace Ixnovik.Core {
 			}
 
 			var regionRadar = CreateGeofence(appointment);
+			// An appointment without a visit address location has no area to watch.
+			if (regionRadar == null) return;
 
 			var monitoredRegion = new Tuple<Appointment, RegionRadar>(appointment, regionRadar);
 			monitoredRegions.Add(appointment.LocalId, monitoredRegion);
