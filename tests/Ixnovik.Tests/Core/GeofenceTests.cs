@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Concurrent;
+using System.Reflection;
+using Android.Content;
+using Android.Gms.Location;
+using Cirrious.CrossCore;
+using Cirrious.MvvmCross.Plugins.Messenger;
+using Cyroto.MvxPlugins.Location.Core;
+using Cyroto.MvxPlugins.Location.Droid.Services;
+using Ixnovik.Core;
+using Ixnovik.Core.DataModel;
+using Ixnovik.Core.Shared;
+using Ixnovik.Tests.DataModel;
+using Ixnovik.Tests.Plugins;
+using Mirevo.MvxPlugins.Application;
+using Xunit;
+
+namespace Ixnovik.Tests.Core
+{
+    [Collection("Database")]
+    public class GeofenceTests
+    {
+        /// <summary>Android as far as 002 asks it: its geofence service, bound and started in place.</summary>
+        class Android : IContextHost
+        {
+            readonly GeofenceIntentService service = new GeofenceIntentService();
+            public void StartActivity(Context sender, Intent intent, int requestCode) { }
+            public ComponentName StartService(Context sender, Intent intent) { service.OnStartCommand(intent, 0, 1); return intent.Component; }
+            public bool StopService(Context sender, Intent intent) => true;
+            public bool BindService(Context sender, Intent intent, IServiceConnection connection, Bind flags)
+            {
+                service.OnCreate();
+                connection.OnServiceConnected(intent.Component, service.OnBind(intent));
+                return true;
+            }
+            public void SendBroadcast(Context sender, Intent intent) { }
+        }
+
+        /// <summary>The app's notifications, as their messages.</summary>
+        public class Notices : DispatchProxy
+        {
+            public static readonly BlockingCollection<string> Shown = new BlockingCollection<string>();
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (method.Name == nameof(IApplication.ShowNotification))
+                    Shown.Add(((Notification)args[0]).Message);
+                return method.Name == nameof(IApplication.CreateNotification) ? new Notification() : null;
+            }
+        }
+
+        static global::Android.Locations.Location At(double latitude, double longitude) =>
+            new global::Android.Locations.Location("gps") { Latitude = latitude, Longitude = longitude };
+
+        public GeofenceTests(Database database)
+        {
+            CoreHost.Start();
+            Mvx.RegisterSingleton<IApplication>(DispatchProxy.Create<IApplication, Notices>());
+            Mvx.RegisterSingleton<ILocationRequest>(new LocationRequest());
+        }
+
+        [Fact]
+        public void A_to_do_visit_gets_a_geofence_whose_entry_and_exit_are_notified()
+        {
+            var previousHost = Context.Host;
+            Context.Host = new Android();
+            try
+            {
+                var regions = PluginTests.Load<Cyroto.MvxPlugins.Location.PluginLoader, IRegionManager>();
+                var ana = new User { Username = "ana-geofences" };
+                ana.Save(sync: false);
+                DualKeyHelper.UpdateGlobalId(typeof(User), ana.LocalId, 8311);
+                IxnovikInfo.SetSetting("user_id", "8311");
+                IxnovikInfo.SetSetting("appointment_auto_start_distance", 150);
+                var address = new Address { Name = "Padaria" };
+                address.Save(sync: false);
+                using (var conn = IxnovikDatabase.GetConnection())
+                    conn.Insert(new Location { Address = address, LocalAddressId = address.LocalId, Point = "POINT(-47.06 -22.9)" });
+                var visit = new Appointment { Name = "Visita", Person = ana, Status = AppointmentStatus.ToDo };
+                visit.Save(sync: false);
+                new Visit { Appointment = visit, Address = address }.Save(sync: false);
+                // A to-do call has no area, and is left unwatched.
+                new Appointment { Name = "Ligar", Person = ana, Status = AppointmentStatus.ToDo }.Save(sync: false);
+
+                LocationServices.DeviceLocation = At(-22.9, -47.06);
+                var service = new RegionManagerService(new MvxMessengerHub(), regions);
+                service.RegisterGeofences();
+                Assert.True(Notices.Shown.TryTake(out var entered, TimeSpan.FromSeconds(10)));
+                Assert.StartsWith("Você entrou no perimetro do compromisso \"Visita\"", entered);
+
+                LocationServices.DeviceLocation = At(-22.91, -47.06);
+                Assert.True(Notices.Shown.TryTake(out var left, TimeSpan.FromSeconds(10)));
+                Assert.StartsWith("Você saiu do perimetro do compromisso \"Visita\"", left);
+                service.ClearGeofences();
+            }
+            finally
+            {
+                Context.Host = previousHost;
+            }
+        }
+    }
+}
