@@ -65,7 +65,7 @@ namespace Mirevo.MvxPlugins.Application.Droid
         {
             var activity = Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity;
             if (activity != null)
-                activity.Finish();
+                activity.FinishAffinity();
         }
 
         public Notification CreateNotification()

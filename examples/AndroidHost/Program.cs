@@ -70,6 +70,7 @@ namespace Ixnovik.AndroidHost
 
         public void Run(TextReader input)
         {
+            StartDevice();
             application = new IxnovikApplication();
             application.OnCreate();
 
@@ -103,6 +104,7 @@ namespace Ixnovik.AndroidHost
                 {
                     jobClock.Restart();
                     Guard(RunDueJobs);
+                    Guard(GiveFixes);
                 }
                 if (quiet.ElapsedMilliseconds < SettleMillis)
                     continue;
@@ -442,6 +444,11 @@ namespace Ixnovik.AndroidHost
                 case "back":
                     Back();
                     return;
+                case "location": Locate(parts.Length > 1 ? parts[1] : null, parts.Length > 2 ? parts[2] : null); return;
+                case "job": RunJob(parts.Length > 1 ? parts[1] : null); return;
+                case "phone": Phone(parts.Length > 1 ? parts[1] : null); return;
+                case "open": Open(parts.Length > 1 ? parts[1] : null); return;
+                case "front": Front(); return;
                 default:
                     Print("commands: set <Property> <value>, run <Command> [argument], show, back, quit");
                     return;

@@ -157,9 +157,17 @@ namespace Android.App
             }
         }
 
+        /// <summary>Runs the action at once on the main thread, else queues it there.</summary>
         public void RunOnUiThread(Action action)
         {
-            action();
+            if (Looper.MainLooper.IsCurrentThread)
+            {
+                action();
+            }
+            else
+            {
+                Looper.MainLooper.Post(action);
+            }
         }
 
         public virtual void Finish()
@@ -173,6 +181,21 @@ namespace Android.App
             else
             {
                 Unhandled.Enqueue(new HostRequest("Finish", this, Intent));
+            }
+        }
+
+        /// <summary>Finishes this activity and those below it in its task.</summary>
+        public void FinishAffinity()
+        {
+            IsFinishing = true;
+            var host = Host as IActivityHost;
+            if (host != null)
+            {
+                host.FinishAffinity(this);
+            }
+            else
+            {
+                Unhandled.Enqueue(new HostRequest("FinishAffinity", this, Intent));
             }
         }
 
@@ -374,6 +397,7 @@ namespace Android.App
     public interface IActivityHost : IContextHost
     {
         void Finish(Activity activity);
+        void FinishAffinity(Activity activity);
         bool MoveTaskToBack(Activity activity, bool nonRoot);
     }
 
@@ -1089,12 +1113,20 @@ namespace Android.App
         /// <summary>The notifications shown and not cancelled, by tag and id ("tag/id").</summary>
         public IDictionary<string, Notification> ActiveNotifications { get { lock (active) { return new Dictionary<string, Notification>(active); } } }
 
+        /// <summary>Whoever plays the status bar is told of each notification shown, with its key ("tag/id").</summary>
+        public static event Action<string, Notification> Shown;
+
         /// <summary>Shows the notification, replacing the one of the same tag and id.</summary>
         public void Notify(string tag, int id, Notification notification)
         {
             lock (active)
             {
                 active[tag + "/" + id] = notification;
+            }
+            var shown = Shown;
+            if (shown != null)
+            {
+                shown(tag + "/" + id, notification);
             }
         }
 

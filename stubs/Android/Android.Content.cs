@@ -682,7 +682,7 @@ namespace Android.Content.PM
         public int VersionCode { get; set; }
     }
 
-    /// <summary>The device's packages: the app itself, and whatever a host installs.</summary>
+    /// <summary>The device's packages: the app itself (its version from its manifest), and whatever a host installs.</summary>
     public class PackageManager : Java.Lang.Object
     {
         /// <summary>Packages installed on the device beside the app.</summary>
@@ -695,6 +695,23 @@ namespace Android.Content.PM
         {
             if (packageName == Context.PackageNameOfApp)
             {
+                // The app's version is in its manifest, which its project embeds as "AndroidManifest.xml".
+                var app = Application.Context;
+                var manifest = app == null ? null : app.GetType().Assembly.GetManifestResourceStream("AndroidManifest.xml");
+                if (manifest != null)
+                {
+                    using (manifest)
+                    {
+                        var root = System.Xml.Linq.XElement.Load(manifest);
+                        System.Xml.Linq.XNamespace android = "http://schemas.android.com/apk/res/android";
+                        return new PackageInfo
+                        {
+                            PackageName = packageName,
+                            VersionName = (string)root.Attribute(android + "versionName"),
+                            VersionCode = (int?)root.Attribute(android + "versionCode") ?? 0
+                        };
+                    }
+                }
                 var entry = Assembly.GetEntryAssembly();
                 return new PackageInfo
                 {

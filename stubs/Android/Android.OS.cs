@@ -1,4 +1,4 @@
-// Stands in for Android.OS (Mono.Android): Build, Bundle, Handler and Looper (posted actions run), binders, AsyncTask, SystemClock.
+// Stands in for Android.OS (Mono.Android): Build, Bundle, Handler and Looper (posted actions run on the main thread), binders, AsyncTask, SystemClock.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -20,8 +20,33 @@ namespace Android.OS
 
     public static class Build
     {
-        /// <summary>What Android gives apps since API 26 unless they hold READ_PHONE_STATE; a host may set it.</summary>
-        public static string Serial { get; set; } = "unknown";
+        static string serial;
+
+        /// <summary>
+        /// The device's own serial: made once per app data folder (12 characters) and kept there, as
+        /// the Android id is; a host may set it.
+        /// </summary>
+        public static string Serial
+        {
+            get
+            {
+                if (serial != null)
+                {
+                    return serial;
+                }
+                lock (typeof(Build))
+                {
+                    var path = System.IO.Path.Combine(Android.Content.Context.DataDirectory, "serial");
+                    if (!System.IO.File.Exists(path))
+                    {
+                        System.IO.Directory.CreateDirectory(Android.Content.Context.DataDirectory);
+                        System.IO.File.WriteAllText(path, Guid.NewGuid().ToString("N").Substring(0, 12).ToUpperInvariant());
+                    }
+                    return System.IO.File.ReadAllText(path);
+                }
+            }
+            set { serial = value; }
+        }
 
         /// <summary>The device model; a host may set it.</summary>
         public static string Model { get; set; } = "Android stand-in";
@@ -121,16 +146,42 @@ namespace Android.OS
     }
 
     /// <summary>
-    /// A thread's message loop. There is no rendering thread here: what is posted to a looper runs
-    /// on the thread that posts it, and delayed posts run on a timer thread.
+    /// A thread's message loop. The main one is whoever plays Android's main thread: it sets the
+    /// thread and how an action joins its queue (SetMainThread), and runs them in order. With none
+    /// set, what is posted runs at once on the thread that posts it.
     /// </summary>
     public sealed class Looper : Java.Lang.Object
     {
         static readonly Looper main = new Looper();
+        Thread thread;
+        Action<Action> enqueue;
 
         public static Looper MainLooper { get { return main; } }
 
         public static Looper MyLooper() { return main; }
+
+        /// <summary>The calling thread becomes the main thread; enqueue adds an action to the end of its queue.</summary>
+        public static void SetMainThread(Action<Action> enqueue)
+        {
+            main.thread = Thread.CurrentThread;
+            main.enqueue = enqueue;
+        }
+
+        /// <summary>Whether the caller is on this looper's thread (always, while no thread is set).</summary>
+        public bool IsCurrentThread { get { return thread == null || thread == Thread.CurrentThread; } }
+
+        internal void Post(Action action)
+        {
+            var queue = enqueue;
+            if (queue == null)
+            {
+                action();
+            }
+            else
+            {
+                queue(action);
+            }
+        }
     }
 
     public class Handler : Java.Lang.Object
@@ -150,13 +201,13 @@ namespace Android.OS
 
         public bool Post(Action action)
         {
-            action();
+            Looper.Post(action);
             return true;
         }
 
         public bool Post(Java.Lang.IRunnable r)
         {
-            r.Run();
+            Looper.Post(r.Run);
             return true;
         }
 
@@ -205,7 +256,7 @@ namespace Android.OS
                     }
                 }
                 timer.Dispose();
-                action();
+                Looper.Post(action);
             });
             lock (delayed)
             {

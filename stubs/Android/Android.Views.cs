@@ -175,7 +175,7 @@ namespace Android.Views
 
         public bool Post(Action action)
         {
-            action();
+            Android.OS.Looper.MainLooper.Post(action);
             return true;
         }
 

@@ -193,5 +193,18 @@ namespace Ixnovik.Tests.Background
             Assert.True(Db.GetByGlobalId<Tag>(7404).ApplicableToOpportunity);
             Assert.Equal(3, Tag.GetAll().Count(t => t.GlobalAccountId == 7400));
         }
+
+        [Fact]
+        public void A_bundle_visit_without_a_form_has_none()
+        {
+            var bundle = Path.Combine(Database.Folder, "visit.bundle");
+            File.WriteAllLines(bundle, new[] { "@calendr.visit", "{\"pk\": 7501, \"fields\": {\"appointment\": 7500}}" });
+            var sync = new BundleSync();
+            sync.OnStatus += s => { };
+            using (var reader = new StreamReader(bundle))
+                sync.Process(reader);
+
+            Assert.Null(Db.GetByGlobalId<Visit>(7501).LocalFormId);
+        }
     }
 }

@@ -42,11 +42,11 @@ namespace Ixnovik.Core.Background.Communication.RemoteModels
 				if (propertyDeserializationMap.Any(x => x.ColumnName == prop.Name))
 					continue;
 				
-				// Local relation columns are always inserted as 0, because the server has no local
-				// ids.
+				// Local relation columns are always inserted empty (0, or null when nullable),
+				// because the server has no local ids.
 				if (ReflectionConverter.IsLocalRelation(prop)) {
 					// Set the default
-					propertyDeserializationMap.Add (new JsonToSqlStaticValue (prop, 0));
+					propertyDeserializationMap.Add (new JsonToSqlStaticValue (prop));
 				} else {
 					// Prepare to deserialize
 					propertyDeserializationMap.Add (new JsonToSqlPropertyDeserializer (prop));
