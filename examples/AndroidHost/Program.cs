@@ -3,8 +3,11 @@
 // creates each activity, service, broadcast receiver and scheduled job that the app starts from its
 // intents and runs their lifecycle on one main thread, printing a line for each activity, fragment and
 // service with its view model. Standing in for the touch screen and its bindings, it reads lines from
-// its input and applies them to the view model on the screen:
-//   set <Property> <value>     run <Command> [argument]     show     back     quit
+// its input and applies them to the screen (its view models, dialogs, views and menus):
+//   set <Path> <value>     run <Command> [argument]     show     back     quit
+//   press <button>     pick <n>     date <yyyy-mm-dd>     time <hh:mm>
+//   views     tap <view> [row]     type <view> <text>     menu <item>     search <text>
+// The device's locale is the machine's (LC_ALL or LANG) when that names one, else en-US; the app runs in it.
 // Usage: dotnet run --project examples/AndroidHost -- <data folder>
 using System;
 using System.Collections;
@@ -40,6 +43,12 @@ namespace Ixnovik.AndroidHost
             Directory.CreateDirectory(dataFolder);
             Environment.SetEnvironmentVariable(Cirrious.MvvmCross.Plugins.File.MvxFileStore.RootFolderVariable, dataFolder);
             Context.DataDirectory = dataFolder;
+
+            // The device's locale, which Java's Locale.Default reports and .NET formats with: the machine's
+            // (LC_ALL or LANG) when that names one, else a phone's en-US; never the invariant culture.
+            var locale = CultureInfo.CurrentCulture.Name == "" ? new CultureInfo("en-US") : CultureInfo.CurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = locale;
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = locale;
 
             var host = new Host();
             Context.Host = host;
@@ -426,6 +435,8 @@ namespace Ixnovik.AndroidHost
             var parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0)
                 return;
+            // What follows the command, spaces and all (a button's text, a search).
+            var rest = line.Trim().Substring(parts[0].Length).Trim();
             switch (parts[0])
             {
                 case "set":
@@ -442,8 +453,39 @@ namespace Ixnovik.AndroidHost
                 case "back":
                     Back();
                     return;
+                case "press":
+                    Press(rest);
+                    return;
+                case "pick":
+                    Pick(rest);
+                    return;
+                case "date":
+                    PickDate(rest);
+                    return;
+                case "time":
+                    PickTime(rest);
+                    return;
+                case "views":
+                    PrintViews();
+                    return;
+                case "tap":
+                    if (parts.Length < 2) { Print("usage: tap <view> [row]"); return; }
+                    Tap(parts[1], parts.Length > 2 ? parts[2] : null);
+                    return;
+                case "type":
+                    if (parts.Length < 2) { Print("usage: type <view> <text>"); return; }
+                    TypeText(parts[1], parts.Length > 2 ? parts[2] : "");
+                    return;
+                case "menu":
+                    if (parts.Length < 2) { Print("usage: menu <item>"); return; }
+                    SelectMenuItem(parts[1]);
+                    return;
+                case "search":
+                    Search(rest);
+                    return;
                 default:
-                    Print("commands: set <Property> <value>, run <Command> [argument], show, back, quit");
+                    Print("commands: set <Property> <value>, run <Command> [argument], show, back, press <button>, pick <n>, "
+                        + "date <yyyy-mm-dd>, time <hh:mm>, views, tap <view> [row], type <view> <text>, menu <item>, search <text>, quit");
                     return;
             }
         }
@@ -479,8 +521,10 @@ namespace Ixnovik.AndroidHost
             foreach (var viewModel in ScreenViewModels())
             {
                 Print(viewModel.GetType().Name + ":");
+                // A property redeclared with `new` is listed once, as the most derived one.
                 foreach (var property in viewModel.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                    .Where(p => p.CanRead && p.GetIndexParameters().Length == 0).OrderBy(p => p.Name))
+                    .Where(p => p.CanRead && p.GetIndexParameters().Length == 0).Select(p => p.Name).Distinct()
+                    .Select(n => PropertyOf(viewModel.GetType(), n)).Where(p => p != null && p.CanRead).OrderBy(p => p.Name))
                 {
                     object value;
                     try
@@ -505,9 +549,274 @@ namespace Ixnovik.AndroidHost
                         Print("  " + property.Name + " = " + Describe(value));
                 }
             }
+            var dialog = ShownDialog();
+            if (dialog == null)
+                return;
+            Print("dialog: " + string.Join(" - ", new[] { dialog.Title, dialog.Message }.Where(t => !string.IsNullOrEmpty(t))));
+            var date = dialog as DatePickerDialog;
+            if (date != null)
+                Print("  date " + new DateTime(date.Year, date.Month + 1, date.DayOfMonth).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            var time = dialog as TimePickerDialog;
+            if (time != null)
+                Print("  time " + time.HourOfDay.ToString("00") + ":" + time.Minute.ToString("00"));
+            foreach (DialogButtonType which in Enum.GetValues(typeof(DialogButtonType)))
+            {
+                var button = dialog.GetButton((int)which);
+                if (button != null)
+                    Print("  button " + which.ToString().ToLowerInvariant() + ": " + button.Text);
+            }
+            for (var i = 0; dialog.Items != null && i < dialog.Items.Length; i++)
+            {
+                var mark = dialog.CheckedItems != null ? (dialog.CheckedItems[i] ? "[x] " : "[ ] ") : "";
+                Print("  row " + i + ": " + mark + dialog.Items[i]);
+            }
+        }
+
+        // ---- Dialogs ----
+
+        /// <summary>The dialog on top of the screen, if one is showing.</summary>
+        static AlertDialog ShownDialog()
+        {
             var dialog = Dialog.Current as AlertDialog;
-            if (dialog != null && dialog.IsShowing)
-                Print("dialog: " + string.Join(" - ", new[] { dialog.Title, dialog.Message }.Where(t => !string.IsNullOrEmpty(t))));
+            return dialog != null && dialog.IsShowing ? dialog : null;
+        }
+
+        /// <summary>A tap on a button of the dialog shown: by its text, or as positive, negative or neutral.</summary>
+        void Press(string name)
+        {
+            var dialog = ShownDialog();
+            if (dialog == null)
+            {
+                Print("no dialog");
+                return;
+            }
+            foreach (DialogButtonType which in Enum.GetValues(typeof(DialogButtonType)))
+            {
+                var button = dialog.GetButton((int)which);
+                if (button != null && (string.Equals(which.ToString(), name, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(button.Text, name, StringComparison.CurrentCultureIgnoreCase)))
+                {
+                    button.PerformClick();
+                    return;
+                }
+            }
+            Print("no button " + name + " on the dialog");
+        }
+
+        /// <summary>A tap on row n of the dialog's list.</summary>
+        void Pick(string text)
+        {
+            var dialog = ShownDialog();
+            int row;
+            if (dialog == null || dialog.Items == null)
+                Print("no list dialog");
+            else if (!int.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out row) || row >= dialog.Items.Length)
+                Print("no row " + text + " in the dialog's list");
+            else
+                dialog.ClickItem(row);
+        }
+
+        /// <summary>The date picker shown, set to the date and closed by its OK.</summary>
+        void PickDate(string text)
+        {
+            var dialog = ShownDialog() as DatePickerDialog;
+            DateTime date;
+            if (dialog == null)
+                Print("no date picker");
+            else if (!DateTime.TryParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                Print("usage: date <yyyy-mm-dd>");
+            else
+                dialog.SetDate(date.Year, date.Month - 1, date.Day);
+        }
+
+        /// <summary>The time picker shown, set to the time and closed by its OK.</summary>
+        void PickTime(string text)
+        {
+            var dialog = ShownDialog() as TimePickerDialog;
+            DateTime time;
+            if (dialog == null)
+                Print("no time picker");
+            else if (!DateTime.TryParseExact(text, "H:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+                Print("usage: time <hh:mm>");
+            else
+                dialog.SetTime(time.Hour, time.Minute);
+        }
+
+        // ---- Views, menus and search boxes ----
+
+        /// <summary>The names of the ids in the app's Resource.Id classes (its own and its libraries').</summary>
+        static Dictionary<int, string> idNames;
+
+        static Dictionary<int, string> IdNames()
+        {
+            if (idNames != null)
+                return idNames;
+            idNames = new Dictionary<int, string>();
+            foreach (var type in new[] { typeof(IxnovikApplication).Assembly }.Concat(AppDomain.CurrentDomain.GetAssemblies())
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .Where(t => t.Name == "Id" && t.DeclaringType != null && t.DeclaringType.Name == "Resource" && t.Namespace != "Android"))
+                foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
+                    idNames.TryAdd((int)field.GetValue(null), field.Name);
+            return idNames;
+        }
+
+        /// <summary>The screen's views in order: the top activity's content, its fragments' views, then the views looked up by id.</summary>
+        List<global::Android.Views.View> ScreenViews()
+        {
+            var result = new List<global::Android.Views.View>();
+            var top = Top;
+            if (top == null)
+                return result;
+            var seen = new HashSet<object>(ReferenceEqualityComparer.Instance);
+            var roots = new[] { top.ContentView }.Concat(top.FragmentManager.Fragments.Select(f => f.View)).Concat(top.FoundViews);
+            foreach (var root in roots.ToList())
+                AddTree(root, result, seen);
+            return result;
+        }
+
+        static void AddTree(global::Android.Views.View view, List<global::Android.Views.View> result, HashSet<object> seen)
+        {
+            if (view == null || !seen.Add(view))
+                return;
+            result.Add(view);
+            var group = view as global::Android.Views.ViewGroup;
+            for (var i = 0; group != null && i < group.ChildCount; i++)
+                AddTree(group.GetChildAt(i), result, seen);
+        }
+
+        void PrintViews()
+        {
+            var views = ScreenViews();
+            if (views.Count == 0)
+                Print("no views");
+            for (var i = 0; i < views.Count; i++)
+            {
+                var view = views[i];
+                string name;
+                var line = "[" + i + "] " + (IdNames().TryGetValue(view.Id, out name) ? name : "-") + " " + view.GetType().Name;
+                var checkable = view.GetType().GetProperty("Checked") ?? view.GetType().GetProperty("IsChecked");
+                if (checkable != null && checkable.PropertyType == typeof(bool))
+                    line += (bool)checkable.GetValue(view) ? " checked" : " not checked";
+                var text = view as global::Android.Widget.TextView;
+                if (text != null)
+                    line += " \"" + text.Text + "\"";
+                var list = view as global::Android.Widget.AdapterView;
+                var adapter = list == null ? null : view.GetType().GetProperty("Adapter").GetValue(view) as global::Android.Widget.IAdapter;
+                if (adapter != null)
+                    line += " " + adapter.Count + " rows";
+                if (!view.Enabled)
+                    line += " (disabled)";
+                if (view.Visibility != global::Android.Views.ViewStates.Visible)
+                    line += " (" + view.Visibility.ToString().ToLowerInvariant() + ")";
+                Print(line);
+            }
+        }
+
+        /// <summary>A view of the screen by its number in `views` or its id's name.</summary>
+        global::Android.Views.View ViewNamed(string name)
+        {
+            var views = ScreenViews();
+            int number;
+            var view = int.TryParse(name, NumberStyles.None, CultureInfo.InvariantCulture, out number)
+                ? (number < views.Count ? views[number] : null)
+                : views.FirstOrDefault(v => { string n; return IdNames().TryGetValue(v.Id, out n) && n == name; });
+            if (view == null)
+                Print("no view " + name + " on the screen");
+            return view;
+        }
+
+        /// <summary>A tap on a view, or on a row of a list view (a pick in a spinner).</summary>
+        void Tap(string name, string rowText)
+        {
+            var view = ViewNamed(name);
+            if (view == null)
+                return;
+            if (rowText == null)
+            {
+                if (!view.PerformClick())
+                    Print(name + " takes no tap");
+                return;
+            }
+            var list = view as global::Android.Widget.AdapterView;
+            var adapter = list == null ? null : view.GetType().GetProperty("Adapter").GetValue(view) as global::Android.Widget.IAdapter;
+            int row;
+            if (adapter == null)
+                Print(name + " has no rows");
+            else if (!int.TryParse(rowText, NumberStyles.None, CultureInfo.InvariantCulture, out row) || row >= adapter.Count)
+                Print("no row " + rowText + " in " + name);
+            else if (list is global::Android.Widget.AbsSpinner)
+                list.SetSelection(row);
+            else
+                list.PerformItemClick(adapter.GetView(row, null, list), row, adapter.GetItemId(row));
+        }
+
+        /// <summary>Text typed into an edit view: its text-changed handlers run.</summary>
+        void TypeText(string name, string text)
+        {
+            var view = ViewNamed(name);
+            if (view == null)
+                return;
+            var edit = view as global::Android.Widget.TextView;
+            if (edit == null)
+                Print(name + " takes no text");
+            else
+                edit.Text = text;
+        }
+
+        Activity menuActivity;
+        global::Android.Views.IMenuItem menuItem;
+
+        /// <summary>A tap on the action-bar item of that id's name or number (or home), the menu built first as Android builds it.</summary>
+        void SelectMenuItem(string name)
+        {
+            var top = Top;
+            if (top == null)
+            {
+                Print("no activity");
+                return;
+            }
+            int id;
+            if (name == "home")
+                id = global::Android.Resource.Id.Home;
+            else if (!int.TryParse(name, NumberStyles.None, CultureInfo.InvariantCulture, out id))
+            {
+                var named = IdNames().Where(p => p.Value == name).ToList();
+                if (named.Count == 0)
+                {
+                    Print("no id " + name);
+                    return;
+                }
+                id = named[0].Key;
+            }
+            if (top.OptionsMenu == null)
+                top.InvalidateOptionsMenu();
+            if (top.OptionsMenu == null && id != global::Android.Resource.Id.Home)
+            {
+                Print("no menu on this screen");
+                return;
+            }
+            var item = id == global::Android.Resource.Id.Home ? new global::Android.Views.MenuItem(id) : top.OptionsMenu.FindItem(id);
+            if (!item.IsVisible)
+            {
+                Print("the menu has no item " + name + " shown");
+                return;
+            }
+            menuActivity = top;
+            menuItem = item;
+            top.PerformOptionsItemSelected(item);
+        }
+
+        /// <summary>Text typed into the search box that the last menu item opened (else the menu's search box).</summary>
+        void Search(string text)
+        {
+            var top = Top;
+            var box = menuActivity == top && menuItem != null ? menuItem.ActionView as global::Android.Support.V7.Widget.SearchView : null;
+            for (var i = 0; box == null && top != null && top.OptionsMenu != null && i < top.OptionsMenu.Size(); i++)
+                box = top.OptionsMenu.GetItem(i).ActionView as global::Android.Support.V7.Widget.SearchView;
+            if (box == null)
+                Print("no search box open");
+            else
+                box.SetQuery(text, false);
         }
 
         /// <summary>A value as text: its own ToString, or else its simple properties.</summary>
@@ -532,19 +841,65 @@ namespace Ixnovik.AndroidHost
                 || type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan);
         }
 
-        PropertyInfo FindProperty(string name, out object owner)
+        /// <summary>A property of the type, the most derived one where a class redeclares it with `new`.</summary>
+        static PropertyInfo PropertyOf(Type type, string name)
         {
-            foreach (var viewModel in ScreenViewModels())
+            for (var t = type; t != null; t = t.BaseType)
             {
-                var property = viewModel.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
-                if (property != null)
-                {
-                    owner = viewModel;
+                var property = t.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (property != null && property.GetIndexParameters().Length == 0)
                     return property;
-                }
             }
-            owner = null;
             return null;
+        }
+
+        /// <summary>
+        /// The property a dotted path names (`Phone.Model.PhoneNumber`, `Emails.0.Model.EmailAddress`): its first name on
+        /// the screen's view models (the shown fragment's first), then properties and list indexes; owner is the object holding it.
+        /// </summary>
+        PropertyInfo FindProperty(string path, out object owner)
+        {
+            owner = null;
+            var names = path.Split('.');
+            var current = ScreenViewModels().FirstOrDefault(vm => PropertyOf(vm.GetType(), names[0]) != null);
+            for (var i = 0; current != null && i < names.Length - 1; i++)
+            {
+                int index;
+                if (int.TryParse(names[i], NumberStyles.None, CultureInfo.InvariantCulture, out index) && current is IEnumerable)
+                {
+                    current = ((IEnumerable)current).Cast<object>().ElementAtOrDefault(index);
+                    continue;
+                }
+                var step = PropertyOf(current.GetType(), names[i]);
+                current = step == null ? null : step.GetValue(current);
+            }
+            if (current == null)
+                return null;
+            owner = current;
+            return PropertyOf(current.GetType(), names[names.Length - 1]);
+        }
+
+        /// <summary>The value at the end of a dotted path, if the path names one on the screen.</summary>
+        bool TryValueAt(string path, out object value)
+        {
+            value = null;
+            object owner;
+            var names = path.Split('.');
+            var last = names[names.Length - 1];
+            int index;
+            if (names.Length > 1 && int.TryParse(last, NumberStyles.None, CultureInfo.InvariantCulture, out index))
+            {
+                object list;
+                if (!TryValueAt(path.Substring(0, path.Length - last.Length - 1), out list) || !(list is IEnumerable) || list is string)
+                    return false;
+                value = ((IEnumerable)list).Cast<object>().ElementAtOrDefault(index);
+                return value != null;
+            }
+            var property = FindProperty(path, out owner);
+            if (property == null || !property.CanRead)
+                return false;
+            value = property.GetValue(owner);
+            return true;
         }
 
         /// <summary>What a binding does when the user types or picks a value.</summary>
@@ -572,9 +927,15 @@ namespace Ixnovik.AndroidHost
                 return;
             }
             var parameterType = CommandParameterType(command.GetType());
-            var parameter = argument == null ? null
-                : parameterType == null ? argument
-                : ValueFor(viewModel, parameterType, argument);
+            object parameter;
+            if (argument == null)
+                parameter = null;
+            else if ((parameterType == null || parameterType == typeof(object)) && TryValueAt(argument, out parameter))
+            {
+                // An object parameter named by a path: the row or item it names.
+            }
+            else
+                parameter = parameterType == null ? argument : ValueFor(viewModel, parameterType, argument);
             if (!command.CanExecute(parameter))
             {
                 Print(name + " can't run now");
@@ -591,8 +952,11 @@ namespace Ixnovik.AndroidHost
             return null;
         }
 
-        /// <summary>The text as a value of the type, or, for an item type, the item of that index in the view model's list.</summary>
-        static object ValueFor(object viewModel, Type type, string text)
+        /// <summary>
+        /// The text as a value of the type; for an item type, the item of that index in the view model's lists, or the
+        /// item a dotted path names.
+        /// </summary>
+        object ValueFor(object viewModel, Type type, string text)
         {
             var plain = Nullable.GetUnderlyingType(type) ?? type;
             if (text == "null" && (!type.IsValueType || plain != type))
@@ -607,7 +971,14 @@ namespace Ixnovik.AndroidHost
                 return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
             if (IsSimple(plain))
                 return Convert.ChangeType(text, plain, CultureInfo.InvariantCulture);
-            var index = int.Parse(text, CultureInfo.InvariantCulture);
+            int index;
+            object named;
+            if (!int.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out index))
+            {
+                if (TryValueAt(text, out named) && type.IsInstanceOfType(named))
+                    return named;
+                throw new ArgumentException("no " + type.Name + " at " + text);
+            }
             foreach (var property in viewModel.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && typeof(IEnumerable).IsAssignableFrom(p.PropertyType) && p.PropertyType != typeof(string)))
             {

@@ -137,6 +137,9 @@ namespace Android.App
             return FindViewById<View>(id);
         }
 
+        /// <summary>The views looked up by id that the content view does not hold.</summary>
+        public IList<View> FoundViews { get { lock (views) { return views.Values.ToList(); } } }
+
         public T FindViewById<T>(int id) where T : View
         {
             lock (views)
@@ -351,6 +354,7 @@ namespace Android.App
             FragmentManager.DispatchDestroy();
             OnDestroy();
             IsDestroyed = true;
+            Dialog.DismissAllOf(this);
         }
 
         public void PerformNewIntent(Intent intent)
@@ -715,6 +719,20 @@ namespace Android.App
         {
             Dismiss();
         }
+
+        /// <summary>An activity's windows go with it: its dialogs are no longer shown.</summary>
+        internal static void DismissAllOf(Context context)
+        {
+            List<Dialog> of;
+            lock (showing)
+            {
+                of = showing.Where(d => d.Context == context).ToList();
+            }
+            foreach (var dialog in of)
+            {
+                dialog.Dismiss();
+            }
+        }
     }
 
     /// <summary>An alert dialog keeping what the builder gave it; its buttons and items run their handlers when clicked.</summary>
@@ -737,6 +755,7 @@ namespace Android.App
         EventHandler<DialogClickEventArgs> itemsHandler;
         IDialogInterfaceOnClickListener itemsListener;
         IDialogInterfaceOnMultiChoiceClickListener multiChoiceListener;
+        bool singleChoice;
 
         public Android.Widget.Button GetButton(int whichButton)
         {
@@ -744,7 +763,7 @@ namespace Android.App
             return buttons.TryGetValue(whichButton, out button) ? button : null;
         }
 
-        /// <summary>A tap on a list item.</summary>
+        /// <summary>A tap on a list item; a plain list (not single or multiple choice) closes the dialog after it.</summary>
         public void ClickItem(int which)
         {
             if (multiChoiceListener != null)
@@ -756,6 +775,7 @@ namespace Android.App
             CheckedItem = which;
             if (itemsHandler != null) itemsHandler(this, new DialogClickEventArgs(which));
             if (itemsListener != null) itemsListener.OnClick(this, which);
+            if (!singleChoice) Dismiss();
         }
 
         void AddButton(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler, IDialogInterfaceOnClickListener listener)
@@ -805,7 +825,7 @@ namespace Android.App
 
             public Builder SetItems(string[] items, IDialogInterfaceOnClickListener listener) { return Step(d => { d.Items = items; d.itemsListener = listener; }); }
             public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { return Step(d => { d.Items = items; d.itemsHandler = handler; }); }
-            public Builder SetSingleChoiceItems(string[] items, int checkedItem, IDialogInterfaceOnClickListener listener) { return Step(d => { d.Items = items; d.CheckedItem = checkedItem; d.itemsListener = listener; }); }
+            public Builder SetSingleChoiceItems(string[] items, int checkedItem, IDialogInterfaceOnClickListener listener) { return Step(d => { d.Items = items; d.CheckedItem = checkedItem; d.itemsListener = listener; d.singleChoice = true; }); }
             public Builder SetMultiChoiceItems(string[] items, bool[] checkedItems, IDialogInterfaceOnMultiChoiceClickListener listener) { return Step(d => { d.Items = items; d.CheckedItems = checkedItems ?? new bool[items.Length]; d.multiChoiceListener = listener; }); }
 
             public AlertDialog Create()

@@ -34,8 +34,16 @@ namespace Android.Support.V4.View
 {
     public static class MenuItemCompat
     {
+        /// <summary>
+        /// The item's action view. The menus' XML is not among the sources; the action views that the
+        /// app's menu items declare are search views, so an item without one gets a search view.
+        /// </summary>
         public static Android.Views.View GetActionView(IMenuItem item)
         {
+            if (item.ActionView == null)
+            {
+                item.SetActionView(new Android.Support.V7.Widget.SearchView());
+            }
             return item.ActionView;
         }
     }
