@@ -660,7 +660,7 @@ namespace Ixnovik.AndroidHost
             return idNames;
         }
 
-        /// <summary>The screen's views in order: the top activity's content, its fragments' views, then the views looked up by id.</summary>
+        /// <summary>The screen's views in order: the top activity's content, its fragments' views, the views looked up by id, then the dialog's.</summary>
         List<global::Android.Views.View> ScreenViews()
         {
             var result = new List<global::Android.Views.View>();
@@ -668,7 +668,8 @@ namespace Ixnovik.AndroidHost
             if (top == null)
                 return result;
             var seen = new HashSet<object>(ReferenceEqualityComparer.Instance);
-            var roots = new[] { top.ContentView }.Concat(top.FragmentManager.Fragments.Select(f => f.View)).Concat(top.FoundViews);
+            var roots = new[] { top.ContentView }.Concat(top.FragmentManager.Fragments.Select(f => f.View)).Concat(top.FoundViews)
+                .Concat(new[] { ShownDialog() == null ? null : ShownDialog().View });
             foreach (var root in roots.ToList())
                 AddTree(root, result, seen);
             return result;
