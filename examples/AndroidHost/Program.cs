@@ -70,6 +70,7 @@ namespace Ixnovik.AndroidHost
         readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         readonly List<Activity> stack = new List<Activity>();
         readonly ConcurrentDictionary<Type, Service> services = new ConcurrentDictionary<Type, Service>();
+        readonly ConcurrentDictionary<Type, bool> bound = new ConcurrentDictionary<Type, bool>();
         readonly Dictionary<int, long> jobsDue = new Dictionary<int, long>();
         readonly HashSet<object> printed = new HashSet<object>(ReferenceEqualityComparer.Instance);
         readonly Stopwatch clock = Stopwatch.StartNew();
@@ -328,7 +329,9 @@ namespace Ixnovik.AndroidHost
             var type = ClassOf(intent);
             if (type == null || !services.ContainsKey(type))
                 return false;
-            work.Add(() => StopRunningService(type));
+            // A service that the app has bound stays until it is unbound, as on Android.
+            if (!bound.ContainsKey(type))
+                work.Add(() => StopRunningService(type));
             return true;
         }
 
@@ -343,7 +346,10 @@ namespace Ixnovik.AndroidHost
                 if (!services.TryGetValue(type, out service) && (flags & Bind.AutoCreate) != 0)
                     service = EnsureService(type);
                 if (service != null)
+                {
+                    bound[type] = true;
                     connection.OnServiceConnected(intent.Component, service.OnBind(intent));
+                }
             });
             return true;
         }

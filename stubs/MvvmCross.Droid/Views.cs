@@ -391,7 +391,9 @@ namespace Cirrious.MvvmCross.Droid.Views
             if (started)
                 return;
             started = true;
-            TriggerFirstNavigate();
+            // As MvvmCross does once the setup reports it is complete: after what the setup queued
+            // on the main thread (a plugin's service binding, say) has run.
+            new Handler(Looper.MainLooper).Post(TriggerFirstNavigate);
         }
 
         protected virtual void TriggerFirstNavigate()
