@@ -1,6 +1,6 @@
 // Stands in for the Ixnovik back end: its database. Holds the rows of the data file and what
-// devices send, hands out global ids, and builds the logins, bundles, journals and feeds the app
-// downloads.
+// devices and the back office send, hands out global ids, keeps what changed in a state file
+// across restarts, and builds the logins, bundles, journals and feeds the app downloads.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,12 +70,23 @@ namespace Ixnovik.StubServer
         readonly List<JObject> places = new List<JObject>();
         readonly List<JObject> lostMessages = new List<JObject>();
         readonly List<JObject> outbox = new List<JObject>();
+        // The rows put after the data file was read, and the counts of users and feed items it
+        // gave: what the state file keeps.
+        readonly HashSet<BackEndRow> changed = new HashSet<BackEndRow>();
+        readonly string stateFile;
+        int dataUsers, dataFeed;
+        bool loaded;
         JObject settings;
         int nextId;
         long seq;
 
-        public BackEndState(string dataFile)
+        /// <summary>
+        /// Reads the data file and then, when stateFile names one that exists, what was kept there.
+        /// A field value "now" (in the data file or a back-office row) stands for the current time.
+        /// </summary>
+        public BackEndState(string dataFile, string stateFile = null)
         {
+            this.stateFile = stateFile;
             var data = Parse(File.ReadAllText(dataFile));
             settings = (JObject)data["settings"];
             foreach (JObject row in data["rows"])
@@ -95,6 +106,45 @@ namespace Ixnovik.StubServer
             foreach (JObject place in data["places"])
                 places.Add(place);
             nextId = rows.Max(r => r.Pk) + 1;
+            dataUsers = users.Count;
+            dataFeed = feed.Count;
+            loaded = true;
+            if (stateFile != null && File.Exists(stateFile))
+                LoadState(Parse(File.ReadAllText(stateFile)));
+        }
+
+        void LoadState(JObject state)
+        {
+            foreach (JObject row in state["rows"])
+                Put(row.Value<string>("model"), row.Value<int>("pk"), (JObject)row["fields"], null);
+            foreach (var user in state["users"].ToObject<List<BackEndUser>>())
+                users.Add(user);
+            foreach (var device in state["devices"].ToObject<List<BackEndDevice>>())
+                devices[device.DeviceId] = device;
+            foreach (var transaction in (JObject)state["transactions"])
+                transactions[transaction.Key] = Find(transaction.Value.Value<string>("model"), transaction.Value.Value<int>("pk"));
+            foreach (JObject item in state["feed"])
+                feed.Add(item);
+            nextId = Math.Max(nextId, state.Value<int>("next_id"));
+        }
+
+        // Written whole after each change, through a temporary file so a crash leaves the old one.
+        void SaveState()
+        {
+            if (stateFile == null)
+                return;
+            var state = new JObject {
+                ["next_id"] = nextId,
+                ["rows"] = new JArray(changed.OrderBy(r => r.Seq).Select(r => Record(r, true))),
+                ["users"] = JArray.FromObject(users.Skip(dataUsers)),
+                ["devices"] = JArray.FromObject(devices.Values),
+                ["transactions"] = new JObject(transactions.Select(t => new JProperty(t.Key, new JObject { ["model"] = t.Value.Model, ["pk"] = t.Value.Pk }))),
+                ["feed"] = new JArray(feed.Skip(dataFeed)) };
+            var folder = Path.GetDirectoryName(Path.GetFullPath(stateFile));
+            Directory.CreateDirectory(folder);
+            var temporary = stateFile + ".tmp";
+            File.WriteAllText(temporary, state.ToString(Formatting.None));
+            File.Move(temporary, stateFile, true);
         }
 
         /// <summary>
@@ -143,11 +193,13 @@ namespace Ixnovik.StubServer
             // The app leaves out fields at their default, so an update keeps what it does not send.
             foreach (var field in fields.Properties())
                 if (field.Name != "internal_id")
-                    row.Fields[field.Name] = field.Value.DeepClone();
+                    row.Fields[field.Name] = field.Value.Type == JTokenType.String && (string)field.Value == "now" ? Now() : field.Value.DeepClone();
             row.Account = account ?? AccountOf(row);
             row.Seq = ++seq;
             if (pk >= nextId)
                 nextId = pk + 1;
+            if (loaded)
+                changed.Add(row);
             return row;
         }
 
@@ -167,6 +219,18 @@ namespace Ixnovik.StubServer
         {
             lock (sync)
                 return users.FirstOrDefault(u => u.Key == key);
+        }
+
+        public BackEndUser User(int pk)
+        {
+            lock (sync)
+                return users.FirstOrDefault(u => u.Pk == pk);
+        }
+
+        public List<int> Accounts()
+        {
+            lock (sync)
+                return rows.Where(r => r.Model == "common.account").Select(r => r.Pk).ToList();
         }
 
         public BackEndDevice Device(string deviceId)
@@ -198,6 +262,8 @@ namespace Ixnovik.StubServer
                     fields["app_build"] = buildNumber;
                 deviceFields.TryGetValue("device_id", out var deviceId);
                 var device = RegisterDevice(deviceId, null, user, fields);
+
+                SaveState();
 
                 var profile = (JObject)Find("common.userprofile", user.Pk).Fields.DeepClone();
                 profile["account_id"] = user.Account;
@@ -238,6 +304,7 @@ namespace Ixnovik.StubServer
                     devices[deviceId] = device = new BackEndDevice { DeviceId = deviceId, Pk = 0 };
                 device.User = user.Pk;
                 device.Account = user.Account;
+                SaveState();
             }
         }
 
@@ -248,6 +315,7 @@ namespace Ixnovik.StubServer
                 var fields = (JObject)message["fields"] ?? new JObject();
                 var pk = message["pk"]?.Type == JTokenType.Integer ? message.Value<int>("pk") : (int?)null;
                 RegisterDevice(fields.Value<string>("device_id") ?? deviceId, pk, user, fields);
+                SaveState();
             }
         }
 
@@ -284,8 +352,38 @@ namespace Ixnovik.StubServer
                     transactions[uuid] = row;
                 if (isNew && !repeated && FeedModels.Contains(model))
                     AddFeed(row, user);
+                SaveState();
                 return (Record(row, true), repeated);
             }
+        }
+
+        /// <summary>
+        /// Stores a row as the back office does: a new one (pk null) gets the next global id, an
+        /// existing one takes the fields given over its own; the time of the change is stamped.
+        /// Returns the whole record and its account (null: every account).
+        /// </summary>
+        public (JObject Record, int? Account) Store(string model, int? pk, JObject fields)
+        {
+            lock (sync)
+            {
+                if (pk != null && Find(model, pk.Value) == null)
+                    throw new ArgumentException("no " + model + " " + pk);
+                fields["modification_timestamp"] = Now();
+                var row = Put(model, pk ?? nextId++, fields, null);
+                SaveState();
+                return (Record(row, true), row.Account);
+            }
+        }
+
+        /// <summary>
+        /// The rows of a model that a device asks for again with MODEL_RESYNC: the one of the
+        /// given global id, or all that its user gets for "*".
+        /// </summary>
+        public List<JObject> Resync(BackEndUser user, string model, string globalId)
+        {
+            lock (sync)
+                return Visible(user).Where(r => r.Model == model && (globalId == "*" || r.Pk.ToString() == globalId))
+                    .OrderBy(r => r.Pk).Select(r => Record(r, true)).ToList();
         }
 
         void AddFeed(BackEndRow row, BackEndUser user)
@@ -461,6 +559,7 @@ namespace Ixnovik.StubServer
                     ["is_active"] = true, ["is_manager"] = true, ["blocked"] = false,
                     ["date_joined"] = Now(), ["modification_timestamp"] = Now(), ["was_deleted"] = false }, account);
                 users.Add(user);
+                SaveState();
                 return pin;
             }
         }

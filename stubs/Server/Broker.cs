@@ -1,6 +1,7 @@
 // Stands in for the Ixnovik back end's MQTT broker (broker.example:8883, TLS) and for the server
 // side that listens on the device topics: it stores each MODEL_SAVE under a global id, echoes it
-// to the sending device, relays it to the account's other devices and answers the requests.
+// to the sending device, relays it to the account's other devices and answers the requests
+// (settings, the device's own rows, rows asked for again).
 using System;
 using System.Linq;
 using System.Net;
@@ -138,6 +139,15 @@ namespace Ixnovik.StubServer
                         await Publish(DeviceTopic(user.Account, deviceId), record);
                     }
                     break;
+                case "MODEL_RESYNC":
+                    var records = state.Resync(user, message.Value<string>("model"), message["global_id"]?.ToString());
+                    foreach (var record in records)
+                    {
+                        record.AddFirst(new JProperty("message_type", "MODEL_SAVE"));
+                        await Publish(DeviceTopic(user.Account, deviceId), record);
+                    }
+                    server.Trace("mqtt resent " + records.Count + " " + message.Value<string>("model") + " to " + deviceId);
+                    break;
                 case "STORE_LOST_MESSAGE":
                     state.StoreLostMessage(message, deviceId);
                     break;
@@ -171,12 +181,12 @@ namespace Ixnovik.StubServer
                 await Publish(DeviceTopic(user.Account, device.DeviceId), record);
         }
 
-        static string DeviceTopic(int account, string deviceId)
+        internal static string DeviceTopic(int account, string deviceId)
         {
             return account + "/control/devices/" + deviceId;
         }
 
-        Task Publish(string topic, JObject message)
+        internal Task Publish(string topic, JObject message)
         {
             var applicationMessage = new MqttApplicationMessageBuilder()
                 .WithTopic(topic)

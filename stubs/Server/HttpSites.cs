@@ -191,7 +191,7 @@ namespace Ixnovik.StubServer
             {
                 using (var target = File.Create(Path.Combine(folder, Path.GetFileName(file.FileName))))
                     await file.CopyToAsync(target);
-                received.Add(file.FileName);
+                received.Add(file.FileName + " (" + file.Length + " bytes)");
             }
             File.WriteAllText(Path.Combine(folder, "form.json"),
                 new JObject(form.Where(f => f.Key != "api_key").Select(f => new JProperty(f.Key, f.Value.ToString()))).ToString());

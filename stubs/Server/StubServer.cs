@@ -19,6 +19,11 @@ namespace Ixnovik.StubServer
         public string DataFile { get; set; } = Path.Combine(AppContext.BaseDirectory, "server-data.json");
         public string CertificateDirectory { get; set; } = DefaultCertificateDirectory;
         public string UploadDirectory { get; set; } = Path.Combine(Path.GetTempPath(), "ixnovik-stub-server", "uploads");
+        /// <summary>
+        /// Where what devices and the back office changed is kept across restarts; null keeps it
+        /// in memory only (as tests run it).
+        /// </summary>
+        public string StateFile { get; set; }
         public Action<string> Log { get; set; }
 
         public BackEndState State { get; private set; }
@@ -31,7 +36,7 @@ namespace Ixnovik.StubServer
         }
 
         /// <summary>
-        /// Loads the data file and listens on 127.0.0.1 (HTTPS and MQTT over TLS); returns once both
+        /// Loads the data file (and the state file) and listens on 127.0.0.1 (HTTPS and MQTT over TLS); returns once both
         /// accept connections.
         /// </summary>
         public void Start()
@@ -41,7 +46,7 @@ namespace Ixnovik.StubServer
             // A certificate with an exportable key, as TLS servers on every platform want it.
             var certificate = X509CertificateLoader.LoadPkcs12(pem.Export(X509ContentType.Pkcs12), null);
 
-            State = new BackEndState(DataFile);
+            State = new BackEndState(DataFile, StateFile);
             Broker = new Broker(this, State);
             sites = new HttpSites(this, State);
             try
