@@ -325,6 +325,16 @@ namespace Ixnovik.Core
             {
                 return;
             }
+            // An appointment pushed by the back end comes without its schedulings; until one is
+            // stored its message is parked like a visit's (HandleVisitSaved).
+            if (appointment.Schedulings == null)
+                Db.GetChild(appointment, "Schedulings");
+            if (appointment.BeginningScheduling == null)
+            {
+                if (!incompleteAppointments.ContainsKey(appointment.LocalId))
+                    incompleteAppointments.Add(appointment.LocalId, message);
+                return;
+            }
             if (!Appointments.Exists(cell => cell.LocalId == appointment.LocalId))
             {
                 // Deleted, done or canceled appointments are never added as new cells.

@@ -4,7 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
+using Cirrious.CrossCore;
+using Cirrious.MvvmCross.ViewModels;
+using Ixnovik.Core;
 using Ixnovik.Core.Background;
 using Ixnovik.Core.Background.Communication.RemoteModels;
 using Ixnovik.Core.DataModel;
@@ -147,6 +151,44 @@ namespace Ixnovik.Tests.Background
                 Assert.Equal(company.LocalId, Db.Get<Contact>(contact.LocalId).LocalCompanyId);
                 Assert.Equal(7301, received.GlobalId);
                 Assert.DoesNotContain(PublishingMessagesQueue.GetAwaiting(nameof(Company)), q => q.ObjectLocalId == company.LocalId);
+            }
+        }
+
+        class NoApp : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo method, object[] args) => null;
+        }
+
+        [Fact]
+        public void An_appointment_the_back_end_pushes_before_its_scheduling_joins_the_list_when_the_scheduling_comes()
+        {
+            Mvx.RegisterSingleton<IIxnovikApp>(DispatchProxy.Create<IIxnovikApp, NoApp>());
+            Mvx.RegisterSingleton<IMvxViewModelLocator>(new IxnovikViewLocator());
+            Db.Save(new User { GlobalId = 7201, FirstName = "Ana", IsActive = true });
+            Db.Save(new Company { GlobalId = 7701, BrandName = "Padaria" });
+            var list = new AppointmentsViewModel();
+            list.OnCreate();
+            Assert.True(SpinWait.SpinUntil(() => !list.IsFetching, Wait));
+
+            client.Connect();
+            client.Subscribe(new[] { DeviceTopic }, new byte[] { 1 });
+            try
+            {
+                using var pool = new MqttMessageReceivingPool(client);
+                // Raised (for the new-appointment notification) once the list has taken the message.
+                IDualPrimaryKey received = null;
+                pool.OnModelReceived += m => received = m;
+                ServerSends(pool, new JObject { ["message_type"] = "MODEL_SAVE", ["model"] = "calendr.appointment", ["pk"] = 7702,
+                    ["fields"] = new JObject { ["name"] = "Visit", ["person"] = 7201, ["status"] = "T", ["company"] = 7701 } });
+                Assert.Equal(7702, received?.GlobalId);
+                Assert.Empty(list.Appointments);
+                ServerSends(pool, new JObject { ["message_type"] = "MODEL_SAVE", ["model"] = "calendr.scheduling", ["pk"] = 7703,
+                    ["fields"] = new JObject { ["appointment"] = 7702, ["beginning"] = "2030-01-02T10:00:00", ["end"] = "2030-01-02T11:00:00" } });
+                Assert.Equal(("Visit", "Padaria"), (list.Appointments.Single().Name, list.Appointments.Single().CompanyName));
+            }
+            finally
+            {
+                list.OnClose();
             }
         }
 
