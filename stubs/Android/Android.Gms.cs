@@ -202,6 +202,7 @@ namespace Android.Gms.Location
         {
             public CircularGeofence Geofence;
             public PendingIntent Intent;
+            public int InitialTrigger;
             public bool? Inside;
         }
 
@@ -217,7 +218,7 @@ namespace Android.Gms.Location
                 foreach (var g in request.Geofences.Cast<CircularGeofence>())
                 {
                     watched.RemoveAll(w => w.Geofence.RequestId == g.RequestId);
-                    var w = new Watched { Geofence = g, Intent = pendingIntent };
+                    var w = new Watched { Geofence = g, Intent = pendingIntent, InitialTrigger = request.InitialTrigger };
                     watched.Add(w);
                     added.Add(w);
                 }
@@ -260,7 +261,12 @@ namespace Android.Gms.Location
                 var inside = IsInside(w.Geofence, location);
                 var was = w.Inside;
                 w.Inside = inside;
-                if (was.HasValue && was.Value != inside)
+                // The first position known after adding it is the initial trigger's.
+                if (!was.HasValue && (w.InitialTrigger & (inside ? GeofencingRequest.InitialTriggerEnter : GeofencingRequest.InitialTriggerExit)) != 0)
+                {
+                    Send(w, inside ? Geofence.GeofenceTransitionEnter : Geofence.GeofenceTransitionExit, location);
+                }
+                else if (was.HasValue && was.Value != inside)
                 {
                     var transition = inside ? Geofence.GeofenceTransitionEnter : Geofence.GeofenceTransitionExit;
                     if ((w.Geofence.TransitionTypes & transition) != 0)
