@@ -326,12 +326,18 @@ namespace Android.Views
 
         public virtual void AddView(View child)
         {
-            AddView(child, -1, child.LayoutParameters);
+            AddView(child, -1, child.LayoutParameters ?? GenerateDefaultLayoutParams());
         }
 
         public virtual void AddView(View child, int index)
         {
-            AddView(child, index, child.LayoutParameters);
+            AddView(child, index, child.LayoutParameters ?? GenerateDefaultLayoutParams());
+        }
+
+        /// <summary>What a child added without layout parameters gets.</summary>
+        protected virtual LayoutParams GenerateDefaultLayoutParams()
+        {
+            return new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
         }
 
         public virtual void AddView(View child, LayoutParams @params)

@@ -64,6 +64,11 @@ namespace Android.Widget
 
         public void SetGravity(GravityFlags gravity) { Gravity = gravity; }
 
+        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams()
+        {
+            return new LayoutParams(Orientation == Orientation.Vertical ? LayoutParams.MatchParent : LayoutParams.WrapContent, LayoutParams.WrapContent);
+        }
+
         public new class LayoutParams : ViewGroup.MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }

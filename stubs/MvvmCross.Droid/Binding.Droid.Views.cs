@@ -2,7 +2,8 @@
 // (each row a list item view whose data context is its item, reinflated from the item template),
 // the adapter that raises its data-set changes, the list view that carries such an adapter, and the
 // helpers that read the item template and rebuild a view group's rows when the data set changes.
-// No layout attribute is read here (nothing parses layout XML), so a template id comes from code.
+// No layout attribute is read here (only the binding context reads the layouts the app ships as files),
+// so a template id comes from code.
 using System;
 using System.Collections;
 using System.Collections.Specialized;

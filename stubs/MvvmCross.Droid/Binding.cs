@@ -1,7 +1,7 @@
 // Stands in for the portable part of MvvmCross 3's binding (Cirrious.MvvmCross.Binding): binding modes,
 // target bindings and their factory registry, binding contexts and their owners, fluent binding sets
-// (a source property copied to a target property on each change) and value converters. There is no
-// layout to bind from here: only bindings made in code run.
+// (a source property copied to a target property on each change) and value converters. The MvxBind
+// of the layouts that the app ships as files is bound by the Android binding context (Binding.Droid.cs).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
