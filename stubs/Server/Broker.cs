@@ -3,6 +3,7 @@
 // to the sending device, relays it to the account's other devices and answers the requests
 // (settings, the device's own rows, rows asked for again).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Security.Authentication;
@@ -21,6 +22,11 @@ namespace Ixnovik.StubServer
     public class Broker
     {
         const string ServerClientId = "ixnovik-back-end";
+
+        /// <summary>The rows that the app sends without awaiting an answer (its ExpectsPublishResponse false): no echo.</summary>
+        static readonly HashSet<string> Unanswered = new HashSet<string> {
+            "crm.opportunityrevoke", "notes.note", "sales_fencing.keepaliveinfo", "sales_fencing.userinofficeevent",
+            "customforms.customform", "calendr.appointmentformdata" };
 
         readonly StubServer server;
         readonly BackEndState state;
@@ -172,7 +178,8 @@ namespace Ixnovik.StubServer
             var internalId = message["fields"]?["internal_id"];
             if (internalId != null)
                 ((JObject)echo["fields"])["internal_id"] = internalId.DeepClone();
-            await Publish(DeviceTopic(user.Account, deviceId), echo);
+            if (!Unanswered.Contains(record.Value<string>("model")))
+                await Publish(DeviceTopic(user.Account, deviceId), echo);
 
             // A repeated transaction was relayed the first time.
             if (repeated)
