@@ -755,7 +755,7 @@ namespace Ixnovik.AndroidHost
                 return;
             if (rowText == null)
             {
-                if (!view.PerformClick())
+                if (!view.PerformClick() && !(view is global::Android.Widget.CompoundButton))
                     Print(name + " takes no tap");
                 return;
             }
@@ -841,13 +841,13 @@ namespace Ixnovik.AndroidHost
                 box.SetQuery(text, false);
         }
 
-        /// <summary>A value as text: its own ToString, or else its simple properties.</summary>
+        /// <summary>A value as text: its own ToString when it gives text, or else its simple properties.</summary>
         static string Describe(object value)
         {
             if (value == null)
                 return "null";
             var type = value.GetType();
-            if (IsSimple(type) || type.GetMethod("ToString", Type.EmptyTypes).DeclaringType != typeof(object))
+            if (IsSimple(type) || (type.GetMethod("ToString", Type.EmptyTypes).DeclaringType != typeof(object) && !string.IsNullOrEmpty(Convert.ToString(value, CultureInfo.InvariantCulture))))
                 return Convert.ToString(value, CultureInfo.InvariantCulture);
             var simple = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType))

@@ -173,6 +173,7 @@ namespace Ixnovik.StubServer
             if (internalId != null)
                 ((JObject)echo["fields"])["internal_id"] = internalId.DeepClone();
             await Publish(DeviceTopic(user.Account, deviceId), echo);
+            server.Trace("mqtt acknowledged " + record["model"] + " " + record["pk"] + " to " + deviceId);
 
             // A repeated transaction was relayed the first time.
             if (repeated)
