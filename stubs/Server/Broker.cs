@@ -178,6 +178,7 @@ namespace Ixnovik.StubServer
             var internalId = message["fields"]?["internal_id"];
             if (internalId != null)
                 ((JObject)echo["fields"])["internal_id"] = internalId.DeepClone();
+            server.Trace("mqtt stored " + record["model"] + " " + record["pk"] + " from " + deviceId);
             if (!Unanswered.Contains(record.Value<string>("model")))
                 await Publish(DeviceTopic(user.Account, deviceId), echo);
 
