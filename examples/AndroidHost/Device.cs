@@ -82,13 +82,7 @@ namespace Ixnovik.AndroidHost
                 Print("no job " + name + " scheduled");
                 return;
             }
-            var type = job.Service.Type ?? ClassOf(new Intent { Component = job.Service });
-            var created = !services.ContainsKey(type);
-            var service = (JobService)EnsureService(type);
-            if (created)
-                service.Finished += (s, e) => work.Add(() => StopRunningService(type));
-            if (!service.OnStartJob(new JobParameters(job.Id)))
-                StopRunningService(type);
+            StartJob(job);
         }
 
         /// <summary>The phone's state changes, broadcast as the system does.</summary>
@@ -143,10 +137,7 @@ namespace Ixnovik.AndroidHost
             var top = Top;
             if (top == null)
             {
-                var launcher = typeof(Ixnovik.Android.IxnovikApplication).Assembly.GetTypes()
-                    .First(t => Attribute<ActivityAttribute>(t) != null && Attribute<ActivityAttribute>(t).MainLauncher);
-                application.StartActivity(new Intent(application, launcher).SetAction("android.intent.action.MAIN")
-                    .AddCategory("android.intent.category.LAUNCHER").AddFlags(ActivityFlags.NewTask));
+                Launch();
                 return;
             }
             if (top.IsResumed)

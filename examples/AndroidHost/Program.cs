@@ -85,11 +85,7 @@ namespace Ixnovik.AndroidHost
             application = new IxnovikApplication();
             application.OnCreate();
 
-            var launcher = typeof(IxnovikApplication).Assembly.GetTypes()
-                .First(t => Attribute<ActivityAttribute>(t) != null && Attribute<ActivityAttribute>(t).MainLauncher);
-            var launch = new Intent(application, launcher).SetAction("android.intent.action.MAIN")
-                .AddCategory("android.intent.category.LAUNCHER").AddFlags(ActivityFlags.NewTask);
-            application.StartActivity(launch);
+            Launch();
 
             var lines = new BlockingCollection<string>();
             new Thread(() =>
@@ -156,6 +152,15 @@ namespace Ixnovik.AndroidHost
         static void Print(string line)
         {
             Console.WriteLine(line);
+        }
+
+        /// <summary>The launcher icon tapped: the app's launcher activity starts in a new task.</summary>
+        void Launch()
+        {
+            var launcher = typeof(IxnovikApplication).Assembly.GetTypes()
+                .First(t => Attribute<ActivityAttribute>(t) != null && Attribute<ActivityAttribute>(t).MainLauncher);
+            application.StartActivity(new Intent(application, launcher).SetAction("android.intent.action.MAIN")
+                .AddCategory("android.intent.category.LAUNCHER").AddFlags(ActivityFlags.NewTask));
         }
 
         static T Attribute<T>(Type type) where T : System.Attribute
@@ -383,16 +388,22 @@ namespace Ixnovik.AndroidHost
                 if (jobsDue[job.Id] > now)
                     continue;
                 jobsDue[job.Id] = job.IsPeriodic ? now + job.IntervalMillis : long.MaxValue;
-                var type = job.Service.Type ?? ClassOf(new Intent { Component = job.Service });
-                var created = !services.ContainsKey(type);
-                var service = (JobService)EnsureService(type);
-                if (created)
-                    service.Finished += (s, e) => work.Add(() => StopRunningService(type));
-                if (!service.OnStartJob(new JobParameters(job.Id)))
-                    StopRunningService(type);
+                StartJob(job);
             }
             foreach (var id in jobsDue.Keys.Where(id => pending.All(j => j.Id != id)).ToList())
                 jobsDue.Remove(id);
+        }
+
+        /// <summary>A job runs in a job service created for it, which it stops when it is done.</summary>
+        void StartJob(JobInfo job)
+        {
+            var type = job.Service.Type ?? ClassOf(new Intent { Component = job.Service });
+            var created = !services.ContainsKey(type);
+            var service = (JobService)EnsureService(type);
+            if (created)
+                service.Finished += (s, e) => work.Add(() => StopRunningService(type));
+            if (!service.OnStartJob(new JobParameters(job.Id)))
+                StopRunningService(type);
         }
 
         // ---- The screen ----

@@ -4,7 +4,6 @@
 // view to that content and binds each MvxBind through the registered custom binding factories to
 // the data context, one way; and the base of the Android target bindings.
 using System;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -89,7 +88,7 @@ namespace Cirrious.MvvmCross.Binding.Droid.BindingContext
                 if (target == null)
                     MvxBindingTrace.Warning("No binding for {0} on {1}", parts[0], name);
                 else
-                    RegisterBinding(view, new MvxLayoutBinding(target, this, parts[1].Trim()));
+                    RegisterBinding(view, new MvxSourceBinding(this, parts[1].Trim(), target.SetValue, target.Dispose));
             }
             return view;
         }
@@ -104,56 +103,6 @@ namespace Cirrious.MvvmCross.Binding.Droid.BindingContext
         }
 
         public XElement Element { get; private set; }
-    }
-
-    /// <summary>Sets the data context's source property on the target binding now and on each change of it.</summary>
-    sealed class MvxLayoutBinding : IDisposable
-    {
-        readonly IMvxTargetBinding target;
-        readonly IMvxBindingContext context;
-        readonly string sourcePath;
-        INotifyPropertyChanged observed;
-
-        public MvxLayoutBinding(IMvxTargetBinding target, IMvxBindingContext context, string sourcePath)
-        {
-            this.target = target;
-            this.context = context;
-            this.sourcePath = sourcePath;
-            context.DataContextChanged += OnDataContextChanged;
-            OnDataContextChanged(null, EventArgs.Empty);
-        }
-
-        void OnDataContextChanged(object sender, EventArgs e)
-        {
-            if (observed != null)
-                observed.PropertyChanged -= OnSourceChanged;
-            observed = context.DataContext as INotifyPropertyChanged;
-            if (observed != null)
-                observed.PropertyChanged += OnSourceChanged;
-            Update();
-        }
-
-        void OnSourceChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == sourcePath)
-                Update();
-        }
-
-        void Update()
-        {
-            var source = context.DataContext;
-            var property = source == null ? null : source.GetType().GetProperty(sourcePath);
-            if (property != null)
-                target.SetValue(property.GetValue(source));
-        }
-
-        public void Dispose()
-        {
-            context.DataContextChanged -= OnDataContextChanged;
-            if (observed != null)
-                observed.PropertyChanged -= OnSourceChanged;
-            target.Dispose();
-        }
     }
 
     public static class MvxAndroidBindingContextHelpers

@@ -315,63 +315,68 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
 
         public IDisposable Bind(IMvxBindingContext context)
         {
-            return new PropertyBinding(target, targetPath, context, sourcePath);
-        }
-
-        sealed class PropertyBinding : IDisposable
-        {
-            readonly object target;
-            readonly PropertyInfo targetProperty;
-            readonly IMvxBindingContext context;
-            readonly string sourcePath;
-            INotifyPropertyChanged observed;
-
-            public PropertyBinding(object target, string targetPath, IMvxBindingContext context, string sourcePath)
+            var targetProperty = target.GetType().GetProperty(targetPath ?? sourcePath);
+            return new MvxSourceBinding(context, sourcePath, value =>
             {
-                this.target = target;
-                this.context = context;
-                this.sourcePath = sourcePath;
-                targetProperty = target.GetType().GetProperty(targetPath ?? sourcePath);
-                context.DataContextChanged += OnDataContextChanged;
-                OnDataContextChanged(null, EventArgs.Empty);
-            }
-
-            void OnDataContextChanged(object sender, EventArgs e)
-            {
-                if (observed != null)
-                    observed.PropertyChanged -= OnSourceChanged;
-                observed = context.DataContext as INotifyPropertyChanged;
-                if (observed != null)
-                    observed.PropertyChanged += OnSourceChanged;
-                Update();
-            }
-
-            void OnSourceChanged(object sender, PropertyChangedEventArgs e)
-            {
-                if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == sourcePath)
-                    Update();
-            }
-
-            void Update()
-            {
-                var source = context.DataContext;
-                if (source == null || targetProperty == null)
+                if (targetProperty == null)
                     return;
-                var sourceProperty = source.GetType().GetProperty(sourcePath);
-                if (sourceProperty == null)
-                    return;
-                var value = sourceProperty.GetValue(source);
                 if (value != null && !targetProperty.PropertyType.IsInstanceOfType(value))
                     value = Convert.ChangeType(value, targetProperty.PropertyType, CultureInfo.InvariantCulture);
                 targetProperty.SetValue(target, value);
-            }
+            });
+        }
+    }
 
-            public void Dispose()
-            {
-                context.DataContextChanged -= OnDataContextChanged;
-                if (observed != null)
-                    observed.PropertyChanged -= OnSourceChanged;
-            }
+    /// <summary>Hands the data context's source property to apply now and on each change of it.</summary>
+    sealed class MvxSourceBinding : IDisposable
+    {
+        readonly IMvxBindingContext context;
+        readonly string sourcePath;
+        readonly Action<object> apply;
+        readonly Action disposed;
+        INotifyPropertyChanged observed;
+
+        public MvxSourceBinding(IMvxBindingContext context, string sourcePath, Action<object> apply, Action disposed = null)
+        {
+            this.context = context;
+            this.sourcePath = sourcePath;
+            this.apply = apply;
+            this.disposed = disposed;
+            context.DataContextChanged += OnDataContextChanged;
+            OnDataContextChanged(null, EventArgs.Empty);
+        }
+
+        void OnDataContextChanged(object sender, EventArgs e)
+        {
+            if (observed != null)
+                observed.PropertyChanged -= OnSourceChanged;
+            observed = context.DataContext as INotifyPropertyChanged;
+            if (observed != null)
+                observed.PropertyChanged += OnSourceChanged;
+            Update();
+        }
+
+        void OnSourceChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == sourcePath)
+                Update();
+        }
+
+        void Update()
+        {
+            var source = context.DataContext;
+            var property = source == null ? null : source.GetType().GetProperty(sourcePath);
+            if (property != null)
+                apply(property.GetValue(source));
+        }
+
+        public void Dispose()
+        {
+            context.DataContextChanged -= OnDataContextChanged;
+            if (observed != null)
+                observed.PropertyChanged -= OnSourceChanged;
+            if (disposed != null)
+                disposed();
         }
     }
 }
