@@ -829,6 +829,11 @@ namespace Ixnovik.AndroidHost
                 return;
             }
             var item = id == global::Android.Resource.Id.Home ? new global::Android.Views.MenuItem(id) : top.OptionsMenu.FindItem(id);
+            if (item == null)
+            {
+                Print("no menu item " + name + " on the screen");
+                return;
+            }
             if (!item.IsVisible)
             {
                 Print("the menu has no item " + name + " shown");

@@ -35,8 +35,8 @@ namespace Android.Support.V4.View
     public static class MenuItemCompat
     {
         /// <summary>
-        /// The item's action view. The menus' XML is not among the sources; the action views that the
-        /// app's menu items declare are search views, so an item without one gets a search view.
+        /// The item's action view, as its menu file declares it. An item of a menu that the app ships no
+        /// file for gets a search view, the action view that the app's menu items declare.
         /// </summary>
         public static Android.Views.View GetActionView(IMenuItem item)
         {

@@ -1,10 +1,12 @@
 // Stands in for Android.Views and Android.Views.Animations (Mono.Android): views and view groups that keep what
-// is set on them (no measuring by a layout pass, no drawing), menus, inflaters (no layout files: an inflated
-// layout is a plain frame), the window manager, the display and motion events.
+// is set on them (no measuring by a layout pass, no drawing), menus (read from the app's menu files),
+// inflaters (no layout files: an inflated layout is a plain frame), the window manager, the display and
+// motion events.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Util;
@@ -549,20 +551,56 @@ namespace Android.Views
         }
     }
 
-    /// <summary>No menu files here: inflating records the menu id; items appear as they are added or looked up.</summary>
+    /// <summary>
+    /// Inflates a menu from its file where the app ships one (Resources/menu/&lt;name in the app's
+    /// Resource.Menu&gt;.xml beside the app): its items in order, with their ids from the app's Resource.Id
+    /// and their action views. With no file, the menu id is recorded and items appear as they are looked up.
+    /// </summary>
     public class MenuInflater : Java.Lang.Object
     {
+        static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
+        static readonly XNamespace AppNs = "http://schemas.android.com/apk/res-auto";
+        readonly Context context;
+
         internal MenuInflater(Context context)
         {
+            this.context = context;
         }
 
         public void Inflate(int menuRes, IMenu menu)
         {
-            var m = menu as Menu;
-            if (m != null)
+            var name = ResourceFields("Menu").Where(f => Equals(f.GetValue(null), menuRes)).Select(f => f.Name).FirstOrDefault();
+            var file = name == null ? null : System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "menu", name + ".xml");
+            if (file == null || !System.IO.File.Exists(file))
             {
-                m.Inflated.Add(menuRes);
+                var m = menu as Menu;
+                if (m != null)
+                {
+                    m.Inflated.Add(menuRes);
+                }
+                return;
             }
+            foreach (var element in XDocument.Load(file).Root.Elements("item"))
+            {
+                var idName = ((string)element.Attribute(AndroidNs + "id")).Split('/').Last();
+                var item = menu.Add(0, (int)ResourceFields("Id").First(f => f.Name == idName).GetValue(null), 0, null);
+                var viewClass = (string)element.Attribute(AppNs + "actionViewClass");
+                if (viewClass != null)
+                {
+                    var type = typeof(View).Assembly.GetTypes().First(t => string.Equals(t.FullName, viewClass, StringComparison.OrdinalIgnoreCase));
+                    item.SetActionView((View)Activator.CreateInstance(type, context));
+                }
+            }
+        }
+
+        /// <summary>The int fields of the apps' Resource.&lt;kind&gt; classes, the context's own first.</summary>
+        IEnumerable<FieldInfo> ResourceFields(string kind)
+        {
+            return new[] { context.GetType().Assembly }.Concat(AppDomain.CurrentDomain.GetAssemblies()).Distinct()
+                .Where(a => a != typeof(View).Assembly)
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .Where(t => t.Name == kind && t.DeclaringType != null && t.DeclaringType.Name == "Resource")
+                .SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Static)).Where(f => f.FieldType == typeof(int));
         }
     }
 
@@ -589,12 +627,15 @@ namespace Android.Views
         IMenuItem SetActionView(View view);
     }
 
-    /// <summary>An options menu: its items are kept; looking up an id that no item has yet adds a plain item for it.</summary>
+    /// <summary>
+    /// An options menu: its items are kept. Looking up an id that no item has finds none, as on Android, unless a
+    /// menu without a file was inflated into it: then a plain item is added for it.
+    /// </summary>
     public class Menu : Java.Lang.Object, IMenu
     {
         readonly List<MenuItem> items = new List<MenuItem>();
 
-        /// <summary>The menu resources inflated into this menu.</summary>
+        /// <summary>The menu resources inflated into this menu that the app ships no file for.</summary>
         public IList<int> Inflated { get; } = new List<int>();
 
         public int Size() { return items.Count; }
@@ -608,7 +649,7 @@ namespace Android.Views
 
         public IMenuItem FindItem(int id)
         {
-            return items.FirstOrDefault(i => i.ItemId == id) ?? Add(0, id, 0, null);
+            return items.FirstOrDefault(i => i.ItemId == id) ?? (Inflated.Count > 0 ? Add(0, id, 0, null) : null);
         }
 
         public IMenuItem GetItem(int index) { return items[index]; }
