@@ -176,10 +176,16 @@ namespace Ixnovik.AndroidHost
                 return null;
             if (component.Type != null)
                 return component.Type;
-            return AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+            return TypesOf(AppDomain.CurrentDomain.GetAssemblies())
                 .FirstOrDefault(t => t.FullName == component.ClassName
                     || (Attribute<ServiceAttribute>(t) != null && Attribute<ServiceAttribute>(t).Name == component.ClassName));
+        }
+
+        /// <summary>The types of the assemblies, those that load.</summary>
+        static IEnumerable<Type> TypesOf(IEnumerable<Assembly> assemblies)
+        {
+            return assemblies
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } });
         }
 
         // ---- Activities ----
@@ -684,8 +690,7 @@ namespace Ixnovik.AndroidHost
             if (idNames != null)
                 return idNames;
             idNames = new Dictionary<int, string>();
-            foreach (var type in new[] { typeof(IxnovikApplication).Assembly }.Concat(AppDomain.CurrentDomain.GetAssemblies())
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+            foreach (var type in TypesOf(new[] { typeof(IxnovikApplication).Assembly }.Concat(AppDomain.CurrentDomain.GetAssemblies()))
                 .Where(t => t.Name == "Id" && t.DeclaringType != null && t.DeclaringType.Name == "Resource" && t.Namespace != "Android"))
                 foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
                     idNames.TryAdd((int)field.GetValue(null), field.Name);
@@ -700,8 +705,9 @@ namespace Ixnovik.AndroidHost
             if (top == null)
                 return result;
             var seen = new HashSet<object>(ReferenceEqualityComparer.Instance);
+            var dialog = ShownDialog();
             var roots = new[] { top.ContentView }.Concat(top.FragmentManager.Fragments.Select(f => f.View)).Concat(top.FoundViews)
-                .Concat(new[] { ShownDialog() == null ? null : ShownDialog().View });
+                .Concat(new[] { dialog == null ? null : dialog.View });
             foreach (var root in roots.ToList())
                 AddTree(root, result, seen);
             return result;
@@ -733,8 +739,7 @@ namespace Ixnovik.AndroidHost
                 var text = view as global::Android.Widget.TextView;
                 if (text != null)
                     line += " \"" + text.Text + "\"";
-                var list = view as global::Android.Widget.AdapterView;
-                var adapter = list == null ? null : view.GetType().GetProperty("Adapter").GetValue(view) as global::Android.Widget.IAdapter;
+                var adapter = AdapterOf(view);
                 if (adapter != null)
                     line += " " + adapter.Count + " rows";
                 if (!view.Enabled)
@@ -743,6 +748,13 @@ namespace Ixnovik.AndroidHost
                     line += " (" + view.Visibility.ToString().ToLowerInvariant() + ")";
                 Print(line);
             }
+        }
+
+        /// <summary>The rows of a list view (its adapter), or null for another view.</summary>
+        static global::Android.Widget.IAdapter AdapterOf(global::Android.Views.View view)
+        {
+            return view is global::Android.Widget.AdapterView
+                ? view.GetType().GetProperty("Adapter").GetValue(view) as global::Android.Widget.IAdapter : null;
         }
 
         /// <summary>A view of the screen by its number in `views` or its id's name.</summary>
@@ -771,7 +783,7 @@ namespace Ixnovik.AndroidHost
                 return;
             }
             var list = view as global::Android.Widget.AdapterView;
-            var adapter = list == null ? null : view.GetType().GetProperty("Adapter").GetValue(view) as global::Android.Widget.IAdapter;
+            var adapter = AdapterOf(view);
             int row;
             if (adapter == null)
                 Print(name + " has no rows");
@@ -863,8 +875,9 @@ namespace Ixnovik.AndroidHost
             if (value == null)
                 return "null";
             var type = value.GetType();
-            if (IsSimple(type) || (type.GetMethod("ToString", Type.EmptyTypes).DeclaringType != typeof(object) && !string.IsNullOrEmpty(Convert.ToString(value, CultureInfo.InvariantCulture))))
-                return Convert.ToString(value, CultureInfo.InvariantCulture);
+            var text = Convert.ToString(value, CultureInfo.InvariantCulture);
+            if (IsSimple(type) || (type.GetMethod("ToString", Type.EmptyTypes).DeclaringType != typeof(object) && !string.IsNullOrEmpty(text)))
+                return text;
             var simple = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType))
                 .Select(p => { try { return p.Name + "=" + Convert.ToString(p.GetValue(value), CultureInfo.InvariantCulture); } catch (Exception) { return null; } })

@@ -580,10 +580,14 @@ namespace Android.Views
                 }
                 return;
             }
+            var ids = new Dictionary<string, int>();
+            foreach (var field in ResourceFields("Id"))
+            {
+                ids.TryAdd(field.Name, (int)field.GetValue(null));
+            }
             foreach (var element in XDocument.Load(file).Root.Elements("item"))
             {
-                var idName = ((string)element.Attribute(AndroidNs + "id")).Split('/').Last();
-                var item = menu.Add(0, (int)ResourceFields("Id").First(f => f.Name == idName).GetValue(null), 0, null);
+                var item = menu.Add(0, ids[((string)element.Attribute(AndroidNs + "id")).Split('/').Last()], 0, null);
                 var viewClass = (string)element.Attribute(AppNs + "actionViewClass");
                 if (viewClass != null)
                 {

@@ -104,7 +104,7 @@ namespace Ixnovik.StubServer
             if (userId != null)
             {
                 var user = server.State.User(userId.Value) ?? throw new ArgumentException("no user " + userId);
-                topic = user.Account + "/control/user/" + user.Pk;
+                topic = Broker.UserTopic(user.Account, user.Pk);
             }
             else if (deviceId != null)
             {
@@ -124,7 +124,7 @@ namespace Ixnovik.StubServer
             var (record, account) = server.State.Store(model, pk, fields);
             record.AddFirst(new JProperty("message_type", "MODEL_SAVE"));
             var topics = record["fields"]["user"] != null && account != null
-                ? new[] { account + "/control/user/" + record["fields"].Value<int>("user") }
+                ? new[] { Broker.UserTopic(account.Value, record["fields"].Value<int>("user")) }
                 : (account != null ? new[] { account.Value } : server.State.Accounts().ToArray()).Select(a => a + "/data/" + model).ToArray();
             foreach (var topic in topics)
                 server.Broker.Publish(topic, record).GetAwaiter().GetResult();

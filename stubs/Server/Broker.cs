@@ -189,6 +189,11 @@ namespace Ixnovik.StubServer
                 await Publish(DeviceTopic(user.Account, device.DeviceId), record);
         }
 
+        internal static string UserTopic(int account, int user)
+        {
+            return account + "/control/user/" + user;
+        }
+
         internal static string DeviceTopic(int account, string deviceId)
         {
             return account + "/control/devices/" + deviceId;
