@@ -507,7 +507,7 @@ namespace Ixnovik.Core
 
            
             dialog.PositiveButton = new AlertAction(Localization.LocalizeText("yes"), DoCancelAppointment);
-            dialog.NeutralButton = new AlertAction(Localization.LocalizeText("no"), null);
+            dialog.NeutralButton = new AlertAction(Localization.LocalizeText("no"));
 
 
             builder.Show(dialog);
