@@ -4,7 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
+using System.Threading.Tasks;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.Core;
 using Cirrious.CrossCore.Plugins;
@@ -86,7 +86,8 @@ namespace Cirrious.MvvmCross.Plugins.Messenger
         public MvxSubscriptionToken SubscribeOnThreadPoolThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null)
             where TMessage : MvxMessage
         {
-            return Add(deliveryAction, reference, tag, action => ThreadPool.QueueUserWorkItem(_ => action()));
+            // As MvvmCross's async dispatcher: a task, so a subscriber's exception stays in it.
+            return Add(deliveryAction, reference, tag, action => Task.Run(action));
         }
 
         public void Unsubscribe<TMessage>(MvxSubscriptionToken token) where TMessage : MvxMessage
