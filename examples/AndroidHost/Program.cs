@@ -282,11 +282,15 @@ namespace Ixnovik.AndroidHost
                 if (!below.IsResumed)
                     below.PerformResume();
             }
-            if (activity.IsStarted)
-                activity.PerformStop();
-            activity.PerformDestroy();
-            if (stack.Count == 0)
-                Print("no activity");
+            // As on Android, an activity that starts meanwhile resumes before the finished one stops and goes.
+            work.Add(() =>
+            {
+                if (activity.IsStarted)
+                    activity.PerformStop();
+                activity.PerformDestroy();
+                if (stack.Count == 0)
+                    Print("no activity");
+            });
         }
 
         public bool MoveTaskToBack(Activity activity, bool nonRoot)
@@ -551,7 +555,9 @@ namespace Ixnovik.AndroidHost
                 Print("no activity");
                 return;
             }
-            Print("screen " + top.GetType().Name + " " + ViewModelName(top) + (top.IsResumed ? "" : " (not shown)"));
+            // The title the action bar shows: its own, else the activity's.
+            var title = (top as global::Android.Support.V7.App.ActionBarActivity)?.SupportActionBar.Title ?? top.Title;
+            Print("screen " + top.GetType().Name + " " + ViewModelName(top) + (title == null ? "" : " \"" + title + "\"") + (top.IsResumed ? "" : " (not shown)"));
             var fragment = top.FragmentManager.Fragments.LastOrDefault(f => ViewModelOf(f) != null);
             if (fragment != null)
                 Print("fragment " + fragment.GetType().Name + " " + ViewModelName(fragment));
@@ -835,6 +841,9 @@ namespace Ixnovik.AndroidHost
             }
             if (top.OptionsMenu == null)
                 top.InvalidateOptionsMenu();
+            else if (id != global::Android.Resource.Id.Home)
+                // The menus show no item as an action, so an item is tapped in the overflow, and opening it prepares the menu.
+                top.OnPrepareOptionsMenu(top.OptionsMenu);
             if (top.OptionsMenu == null && id != global::Android.Resource.Id.Home)
             {
                 Print("no menu on this screen");
