@@ -34,16 +34,9 @@ namespace Android.Support.V4.View
 {
     public static class MenuItemCompat
     {
-        /// <summary>
-        /// The item's action view, as its menu file declares it. An item of a menu that the app ships no
-        /// file for gets a search view, the action view that the app's menu items declare.
-        /// </summary>
+        /// <summary>The item's action view, as its menu file declares it (null when it declares none).</summary>
         public static Android.Views.View GetActionView(IMenuItem item)
         {
-            if (item.ActionView == null)
-            {
-                item.SetActionView(new Android.Support.V7.Widget.SearchView());
-            }
             return item.ActionView;
         }
     }

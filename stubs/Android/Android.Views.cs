@@ -554,7 +554,7 @@ namespace Android.Views
     /// <summary>
     /// Inflates a menu from its file where the app ships one (Resources/menu/&lt;name in the app's
     /// Resource.Menu&gt;.xml beside the app): its items in order, with their ids from the app's Resource.Id
-    /// and their action views. With no file, the menu id is recorded and items appear as they are looked up.
+    /// and their action views.
     /// </summary>
     public class MenuInflater : Java.Lang.Object
     {
@@ -573,11 +573,6 @@ namespace Android.Views
             var file = name == null ? null : System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "menu", name + ".xml");
             if (file == null || !System.IO.File.Exists(file))
             {
-                var m = menu as Menu;
-                if (m != null)
-                {
-                    m.Inflated.Add(menuRes);
-                }
                 return;
             }
             var ids = new Dictionary<string, int>();
@@ -639,9 +634,6 @@ namespace Android.Views
     {
         readonly List<MenuItem> items = new List<MenuItem>();
 
-        /// <summary>The menu resources inflated into this menu that the app ships no file for.</summary>
-        public IList<int> Inflated { get; } = new List<int>();
-
         public int Size() { return items.Count; }
 
         public IMenuItem Add(int groupId, int itemId, int order, string title)
@@ -653,7 +645,7 @@ namespace Android.Views
 
         public IMenuItem FindItem(int id)
         {
-            return items.FirstOrDefault(i => i.ItemId == id) ?? (Inflated.Count > 0 ? Add(0, id, 0, null) : null);
+            return items.FirstOrDefault(i => i.ItemId == id);
         }
 
         public IMenuItem GetItem(int index) { return items[index]; }
@@ -663,7 +655,6 @@ namespace Android.Views
         public void Clear()
         {
             items.Clear();
-            Inflated.Clear();
         }
     }
 
