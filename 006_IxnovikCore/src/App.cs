@@ -60,9 +60,6 @@ namespace Ixnovik.Core
 				IxnovikSettings.SetDefaultValues();
 			}
 
-			// Built once the settings have their defaults, since it reads its radius when built.
-			Mvx.ConstructAndRegisterSingleton<IRegionManagerService, RegionManagerService>();
-
 			if (MigrationService.IsMigrationRequired)
 			{
 				MigrationService.MigrateDatabase();
