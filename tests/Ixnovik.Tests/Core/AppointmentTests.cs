@@ -94,11 +94,15 @@ namespace Ixnovik.Tests.Core
         }
 
         [Fact]
-        public void Cancelling_an_appointment_answered_yes_sets_it_canceled()
+        public void Cancelling_an_appointment_answered_no_keeps_it_and_yes_sets_it_canceled()
         {
             var appointment = Visit(AppointmentStatus.ToDo);
             var view = new AppointmentViewModel();
             view.Init(appointment.LocalId);
+
+            view.CancelAppointment.Execute(null);
+            screen.Next<AlertDialog>().NeutralButton.Action();
+            Assert.Equal(AppointmentStatus.ToDo, Db.Get<Appointment>(appointment.LocalId).Status);
 
             view.CancelAppointment.Execute(null);
             screen.Next<AlertDialog>().PositiveButton.Action();
