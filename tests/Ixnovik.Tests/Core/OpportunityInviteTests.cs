@@ -1,11 +1,6 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using Cirrious.CrossCore;
-using Cirrious.MvvmCross.ViewModels;
-using Cirrious.MvvmCross.Views;
-using Cyroto.MvxPlugins.UI.Core;
 using Ixnovik.Core;
 using Ixnovik.Core.DataModel;
 using Ixnovik.Core.Shared;
@@ -17,31 +12,10 @@ namespace Ixnovik.Tests.Core
     [Collection("Database")]
     public class OpportunityInviteTests
     {
-        class Overlay : IOverlayMessageBuilder
-        {
-            public OverlayMessage Create() => new OverlayMessage { Close = () => { } };
-            public void Show(OverlayMessage message) { }
-        }
-
-        class Screens : IMvxViewDispatcher
-        {
-            public bool ShowViewModel(MvxViewModelRequest request) => true;
-            public bool ChangePresentation(MvxPresentationHint hint) => true;
-            public bool RequestMainThreadAction(Action action) { action(); return true; }
-        }
-
-        /// <summary>The background service as far as a save asks it: to sync now.</summary>
-        public class Background : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo method, object[] args) => null;
-        }
-
         public OpportunityInviteTests(Database database)
         {
             CoreHost.Start();
-            Mvx.RegisterSingleton<IOverlayMessageBuilder>(new Overlay());
-            Mvx.RegisterSingleton<IMvxViewDispatcher>(new Screens());
-            Mvx.RegisterSingleton<IBackgroundService>(DispatchProxy.Create<IBackgroundService, Background>());
+            CoreHost.StartEditScreens();
         }
 
         [Fact]

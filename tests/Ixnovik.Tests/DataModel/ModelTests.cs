@@ -125,5 +125,22 @@ namespace Ixnovik.Tests.DataModel
             Assert.Equal(read.LocalId, Db.GetWithChildren<Visit>(read.Visit.LocalId).Appointment.LocalId);
             Assert.Equal(read.LocalId, Assert.Single(Db.GetWithChildren<Suggestion>(suggestion.LocalId).Appointments).LocalId);
         }
+
+        [Fact]
+        public void Refusing_a_suggestion_stores_its_refusal_date_and_takes_it_out_of_the_open_ones()
+        {
+            var user = new User { Username = "rep-refusing" };
+            user.Save(sync: false);
+            var company = new Company { BrandName = "Not now" };
+            company.Save();
+            var suggestion = new Suggestion { SuggestedTo = user, Company = company, SuggestionDate = DateTime.Now };
+            suggestion.Save();
+            Assert.Equal(suggestion.LocalId, Assert.Single(Suggestion.GetActiveSuggestions(user)).LocalId);
+
+            Suggestion.RefuseSuggestion(suggestion);
+
+            Assert.InRange(Db.Get<Suggestion>(suggestion.LocalId).RefusalDate, DateTime.Now.AddMinutes(-1), DateTime.Now);
+            Assert.Empty(Suggestion.GetActiveSuggestions(user));
+        }
     }
 }
