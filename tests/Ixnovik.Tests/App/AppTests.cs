@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Android.App;
 using Android.Content;
+using Android.Gms.Maps.Model;
 using Android.OS;
+using Android.Telephony;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.Droid;
 using Cirrious.CrossCore.Droid.Platform;
@@ -18,22 +21,29 @@ using Cirrious.MvvmCross.Plugins.Location;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.Plugins.ResourceLoader;
 using Cirrious.MvvmCross.ViewModels;
+using Cirrious.MvvmCross.Views;
 using Cyroto.MvxPlugins.Extensions.Core;
 using Cyroto.MvxPlugins.IO.Core;
 using Cyroto.MvxPlugins.Net.Core;
 using Cyroto.MvxPlugins.Telephony.Core;
 using Cyroto.MvxPlugins.UI.Core;
+using Cyroto.MvxPlugins.UI.Core.Maps;
+using Cyroto.MvxPlugins.UI.Droid.Maps;
 using Ixnovik.Android;
 using Ixnovik.Android.BackgroundServices;
 using Ixnovik.Android.Services.JobServices;
 using Ixnovik.Core;
 using Ixnovik.Core.DataModel;
 using Ixnovik.Core.Shared;
+using Ixnovik.Tests.Core;
 using Ixnovik.Tests.DataModel;
 using Mirevo.MvxPlugins.Application;
 using Mirevo.MvxPlugins.Connectivity;
 using Mirevo.MvxPlugins.Settings.Interfaces;
 using Xunit;
+using DeviceFix = Android.Locations.Location;
+using Gps = Android.Locations.LocationManager;
+using Location = Ixnovik.Core.DataModel.Location;
 
 namespace Ixnovik.Tests.AndroidApp
 {
@@ -96,6 +106,65 @@ namespace Ixnovik.Tests.AndroidApp
             Application.Context = application;
             application.OnCreate();
             return application;
+        }
+
+        /// <summary>
+        /// The app as the services and view models below find it once it has started: its Android
+        /// globals, views and main thread, its app and location plugins, its position request, the
+        /// sync kick of its background service, texts and settings, and a rep of the test's own
+        /// signed in.
+        /// </summary>
+        User SignIn(int userId)
+        {
+            var setup = new Setup(CreateApplication());
+            Mvx.RegisterSingleton<IMvxAndroidGlobals>(setup);
+            Mvx.RegisterSingleton<IMvxAndroidViewModelRequestTranslator>(new MvxAndroidViewsContainer(setup));
+            Mvx.RegisterSingleton<IMvxAndroidCurrentTopActivity>(new MvxAndroidLifetimeMonitor());
+            Mvx.RegisterSingleton<IMvxViewDispatcher>(new MvxAndroidViewDispatcher(new DroidPresenter()));
+            CoreHost.Start();
+            Plugins.PluginTests.Load<Mirevo.MvxPlugins.Application.PluginLoader, IApplication>();
+            Plugins.PluginTests.Load<Cirrious.MvvmCross.Plugins.Location.PluginLoader, IMvxLocationWatcher>();
+            Mvx.RegisterSingleton<ILocationRequest>(new LocationRequest());
+            Mvx.RegisterSingleton<IBackgroundService>(new BackgroundService());
+            var rep = new User { GlobalId = userId, Username = "rep-" + userId };
+            Db.Save(rep);
+            IxnovikInfo.SetSetting("user_id", userId.ToString());
+            IxnovikInfo.DeviceId = "device-" + userId;
+            return rep;
+        }
+
+        /// <summary>An address whose place the back end has sent.</summary>
+        static Address Place(string name, double latitude, double longitude)
+        {
+            var address = new Address { Name = name };
+            address.Save(sync: false);
+            using (var conn = IxnovikDatabase.GetConnection())
+                conn.Insert(new Location { LocalAddressId = address.LocalId,
+                    Point = FormattableString.Invariant($"POINT({longitude} {latitude})") });
+            return address;
+        }
+
+        static Appointment Visit(User rep, string name, Address address, string status)
+        {
+            var appointment = new Appointment { Name = name, Person = rep, Status = status };
+            appointment.Save(sync: false);
+            appointment.Visit = new Visit { Appointment = appointment, Address = address };
+            appointment.Visit.Save(sync: false);
+            return appointment;
+        }
+
+        /// <summary>The device is there: its GPS gives the app a 5 m fix of it every 100 ms until done (10 s at most).</summary>
+        static bool GpsAt(double latitude, double longitude, Func<bool> done)
+        {
+            var gps = (Gps)Application.Context.GetSystemService(Context.LocationService);
+            for (var giveUp = DateTime.UtcNow.AddSeconds(10); DateTime.UtcNow < giveUp; Thread.Sleep(100))
+            {
+                gps.SetTestProviderLocation(Gps.GpsProvider, new DeviceFix(Gps.GpsProvider) { Latitude = latitude, Longitude = longitude,
+                    Accuracy = 5, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
+                if (done())
+                    return true;
+            }
+            return false;
         }
 
         [Theory]
@@ -187,6 +256,103 @@ namespace Ixnovik.Tests.AndroidApp
             Assert.Equal(Resource.Style.MyTextViewStyleLabel, form.GetIntExtra("style_label", 0));
             Assert.Equal(Resource.Style.MyTextViewStyleReadOnly, form.GetIntExtra("style_readonly", 0));
             Assert.Equal(typeof(ContactView), host.Activities[1].Component.Type);
+        }
+
+        [Fact]
+        public void A_call_from_a_company_phone_that_connects_is_kept_when_it_hangs_up_as_a_done_appointment_with_its_times()
+        {
+            var rep = SignIn(8331);
+            Plugins.PluginTests.Load<Cyroto.MvxPlugins.Telephony.PluginLoader, ITelephonyManager>();
+            var company = new Company { BrandName = "Acme" };
+            company.Save(sync: false);
+
+            new PhoneCellViewModel(new Phone { PhoneNumber = "11 5555-0101", Company = company }).MakeCall.Execute(null);
+            var started = DateTime.Now;
+            // The call connects and hangs up: the phone's states broadcast as Android does, to the receivers registered at run time.
+            foreach (var state in new[] { TelephonyManager.ExtraStateOffhook, TelephonyManager.ExtraStateIdle })
+            {
+                Thread.Sleep(50);
+                var intent = new Intent(TelephonyManager.ActionPhoneStateChanged);
+                intent.PutExtra(TelephonyManager.ExtraState, state);
+                Application.Context.SendBroadcast(intent);
+            }
+
+            using (var conn = IxnovikDatabase.GetConnection())
+            {
+                var appointment = conn.Table<Appointment>().Where(a => a.LocalCompanyId == company.LocalId).Single();
+                Assert.Equal((AppointmentStatus.Done, rep.LocalId, rep.LocalId), (appointment.Status, appointment.LocalPersonId, appointment.LocalCreatedById));
+                var call = conn.Table<PhoneCall>().Where(c => c.LocalAppointmentId == appointment.LocalId).Single();
+                Assert.InRange(call.StartTime, started, DateTime.Now);
+                Assert.InRange(call.EndTime - call.StartTime, TimeSpan.FromMilliseconds(50), TimeSpan.FromSeconds(5));
+            }
+            Assert.Contains("IxnoVik.Android.MqttService.PublishNow", host.ServiceActions);
+        }
+
+        [Fact]
+        public void The_location_service_ends_the_visit_left_behind_and_starts_the_due_one_where_the_rep_is()
+        {
+            var rep = SignIn(8332);
+            Mvx.ConstructAndRegisterSingleton<ILocationService, Ixnovik.Core.LocationService>();
+            IxnovikInfo.SetSetting("initial_sync_complete", true);
+            IxnovikInfo.SetSetting("appointment_auto_start_distance", 150);
+            IxnovikInfo.SetSetting("appointment_auto_stop_distance", 1000);
+            Db.Save(new AccountWorkingDay { Day = (int)DateTime.Now.DayOfWeek, StartHour = 0, EndHour = TimeSpan.FromDays(1).Ticks - 1 });
+
+            // The visit to the bakery was started there; the one at the market, 5.5 km south, is due now.
+            var left = Visit(rep, "Padaria", Place("Padaria", -22.90, -47.06), AppointmentStatus.ToDo);
+            Appointment.StartAppointment(left, new Location { Latitude = -22.90, Longitude = -47.06, Accuracy = 5 });
+            var due = Visit(rep, "Mercado", Place("Mercado", -22.95, -47.06), AppointmentStatus.ToDo);
+            new Scheduling { Appointment = due, Beginning = DateTime.Now.AddMinutes(10), End = DateTime.Now.AddMinutes(70) }.Save(sync: false);
+
+            // Started as Android starts it for the alarm: created, then given the start.
+            var service = new Ixnovik.Android.LocationService();
+            service.OnCreate();
+            service.OnStartCommand(new Intent(Application.Context, typeof(Ixnovik.Android.LocationService)), 0, 1);
+            Assert.True(GpsAt(-22.9502, -47.0601, () => Db.Get<Appointment>(due.LocalId).Status == AppointmentStatus.InProgress));
+            Assert.Equal(AppointmentStatus.RatingPending, Db.Get<Appointment>(left.LocalId).Status);
+        }
+
+        [Fact]
+        public void Find_address_fills_the_address_from_the_back_ends_reverse_geocoding_of_where_the_rep_is()
+        {
+            BackEnd.BackEnd.EnsureRunning();
+            SignIn(8333);
+            Plugins.PluginTests.Load<Cyroto.MvxPlugins.UI.PluginLoader, IOverlayMessageBuilder>();
+            // The address's screen is on top, to show the overlay while the position is sought.
+            ((MvxAndroidLifetimeMonitor)Mvx.Resolve<IMvxAndroidCurrentTopActivity>()).OnResume(new Activity());
+            var edit = new AddressEditViewModel();
+            edit.Init(0, 0);
+            var filled = new ManualResetEventSlim();
+            edit.PropertyChanged += (sender, e) => filled.Set();
+
+            edit.FindAddress.Execute(null);
+            // Beside the back end's place on Avenida Paulista.
+            Assert.True(GpsAt(-23.5616, -46.6561, () => filled.IsSet));
+            var address = edit.Address;
+            Assert.Equal(("Avenida Paulista", "1578", "São Paulo", "SP", "01310-200"),
+                (address.StreetName, address.Number, address.City, address.State, address.ZipCode));
+        }
+
+        [Fact]
+        public void The_map_tab_marks_the_to_do_visits_in_green_and_the_open_suggestions_in_blue()
+        {
+            var rep = SignIn(8334);
+            Plugins.PluginTests.Load<Cyroto.MvxPlugins.UI.PluginLoader, ICyrotoMap>();
+            Mvx.RegisterSingleton<IMvxViewModelLocator>(new IxnovikViewLocator());
+            Visit(rep, "Padaria", Place("Padaria", -22.90, -47.06), AppointmentStatus.ToDo);
+            Visit(rep, "Feira", Place("Feira", -22.91, -47.07), AppointmentStatus.Done);
+            var market = new Company { BrandName = "Mercado" };
+            market.Save(sync: false);
+            new Suggestion { SuggestedTo = rep, Company = market, Address = Place("Mercado", -22.95, -47.06), SuggestionDate = DateTime.Now }.Save(sync: false);
+
+            var map = new MapViewModel();
+            var tab = new Activity();
+            tab.FragmentManager.BeginTransaction().Replace(Resource.Id.content_frame, new MapFragment { ViewModel = map }).Commit();
+
+            var google = ((CyrotoMap)map.CyrotoMap).Map;
+            Assert.True(SpinWait.SpinUntil(() => google.Markers.Count >= 2, TimeSpan.FromSeconds(10)));
+            Assert.Equal(new[] { ("Padaria", -22.90, -47.06, BitmapDescriptorFactory.HueGreen), ("Mercado", -22.95, -47.06, BitmapDescriptorFactory.HueBlue) },
+                google.Markers.Select(m => (m.Title, m.Position.Latitude, m.Position.Longitude, m.Icon.Hue)));
         }
     }
 }
