@@ -110,7 +110,7 @@ namespace Ixnovik.Tests.BackEnd
             Mvx.RegisterSingleton<IAlertDialogBuilder>(alerts);
             Mvx.RegisterSingleton<IOverlayMessageBuilder>(new Overlay());
             Mvx.RegisterSingleton<IMvxViewDispatcher>(screens);
-            Mvx.RegisterSingleton<IBackgroundService>(DispatchProxy.Create<IBackgroundService, OpportunityInviteTests.Background>());
+            Mvx.RegisterSingleton<IBackgroundService>(DispatchProxy.Create<IBackgroundService, CoreHost.Background>());
 
             // Ana on a device of her own, as her login and first sync left it.
             IxnovikInfo.SetSetting("account_id", BackEnd.AccountId.ToString());
@@ -135,7 +135,7 @@ namespace Ixnovik.Tests.BackEnd
         {
             // Not running, as when the rep opens the settings screen offline.
             Mvx.RegisterSingleton<IMqttService>(new MqttService(Mvx.Resolve<IMqttClient>(),
-                DispatchProxy.Create<IConnectivity, OpportunityInviteTests.Background>(), Mvx.Resolve<IMvxMessenger>()));
+                DispatchProxy.Create<IConnectivity, CoreHost.Background>(), Mvx.Resolve<IMvxMessenger>()));
             var company = new Company { BrandName = "Padaria" };
             company.Save(sync: false);
 
@@ -173,7 +173,7 @@ namespace Ixnovik.Tests.BackEnd
         {
             Db.Save(new User { GlobalId = BackEnd.UserId, GlobalAccountId = BackEnd.AccountId, FirstName = "Ana", IsActive = true });
             Mvx.RegisterSingleton<IDevice>(DispatchProxy.Create<IDevice, Phone>());
-            Mvx.RegisterSingleton<IConnectivity>(DispatchProxy.Create<IConnectivity, OpportunityInviteTests.Background>());
+            Mvx.RegisterSingleton<IConnectivity>(DispatchProxy.Create<IConnectivity, CoreHost.Background>());
             PluginTests.Load<Cyroto.MvxPlugins.Location.PluginLoader, IRegionManager>();
             new App().Initialize();
             var service = (MqttService)Mvx.GetSingleton<IMqttService>();

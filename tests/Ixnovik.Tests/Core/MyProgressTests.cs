@@ -19,13 +19,13 @@ namespace Ixnovik.Tests.Core
         [Fact]
         public void My_progress_shows_the_open_goals_progress_and_the_users_stats_marking_those_the_user_is_champion_of()
         {
-            var account = new Account { GlobalId = 8500, AccountName = "Acme Sales", AchievementsEnabled = true };
+            var account = new Account { GlobalId = 8700, AccountName = "Acme Sales", AchievementsEnabled = true };
             Db.Save(account);
-            IxnovikInfo.SetSetting("account_id", "8500");
-            var user = new User { GlobalId = 8501, Username = "ana-progress" };
+            IxnovikInfo.SetSetting("account_id", "8700");
+            var user = new User { GlobalId = 8701, Username = "ana-progress" };
             user.Save(sync: false);
-            IxnovikInfo.SetSetting("user_id", "8501");
-            var colleague = new User { GlobalId = 8502, Username = "bia-progress" };
+            IxnovikInfo.SetSetting("user_id", "8701");
+            var colleague = new User { GlobalId = 8702, Username = "bia-progress" };
             colleague.Save(sync: false);
             new GoalAttributionStats { GoalName = "Ten visits", GoalStatus = "O", GoalIsActive = true, DueDate = DateTime.Today.AddDays(10),
                 User = user, UserProgress = 40, GroupAverageProgress = 55 }.Save(sync: false);
