@@ -124,9 +124,9 @@ namespace Ixnovik.Core.DataModel
 			double phi2 = (Math.PI * destination.Latitude) / 180;
 			double lambda2 = (Math.PI * destination.Longitude) / 180;
 			// Spherical law of cosines. Rounding can push the Acos argument just above 1 for
-			// identical points, giving NaN.
-			double arccos = Math.Acos((Math.Cos(phi1) * Math.Cos(phi2) * Math.Cos(lambda1) * Math.Cos(lambda2)) +
-					  (Math.Cos(phi1) * Math.Sin(lambda1) * Math.Cos(phi2) * Math.Sin(lambda2)) + (Math.Sin(phi1) * Math.Sin(phi2)));
+			// identical points, so it is held at 1 (distance 0) rather than giving NaN.
+			double arccos = Math.Acos(Math.Min(1, (Math.Cos(phi1) * Math.Cos(phi2) * Math.Cos(lambda1) * Math.Cos(lambda2)) +
+					  (Math.Cos(phi1) * Math.Sin(lambda1) * Math.Cos(phi2) * Math.Sin(lambda2)) + (Math.Sin(phi1) * Math.Sin(phi2))));
 			var d = EARTH_RADIUS * arccos;
 			// EARTH_RADIUS is in km, so the result is scaled to metres; 0.001 rad gives 6.371 km,
 			// which becomes 6371 m.

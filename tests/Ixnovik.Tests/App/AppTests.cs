@@ -308,7 +308,8 @@ namespace Ixnovik.Tests.AndroidApp
             var service = new Ixnovik.Android.LocationService();
             service.OnCreate();
             service.OnStartCommand(new Intent(Application.Context, typeof(Ixnovik.Android.LocationService)), 0, 1);
-            Assert.True(GpsAt(-22.9502, -47.0601, () => Db.Get<Appointment>(due.LocalId).Status == AppointmentStatus.InProgress));
+            // Right at the market's point, where the distance is 0.
+            Assert.True(GpsAt(-22.95, -47.06, () => Db.Get<Appointment>(due.LocalId).Status == AppointmentStatus.InProgress));
             Assert.Equal(AppointmentStatus.RatingPending, Db.Get<Appointment>(left.LocalId).Status);
         }
 
