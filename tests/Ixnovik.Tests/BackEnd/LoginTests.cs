@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Concurrent;
 using System.Reflection;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
-using Cirrious.MvvmCross.Views;
 using Cyroto.MvxPlugins.Net.Core;
 using Cyroto.MvxPlugins.UI.Core;
 using Ixnovik.Core;
@@ -23,29 +21,6 @@ namespace Ixnovik.Tests.BackEnd
     [Collection("Database")]
     public class LoginTests
     {
-        static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
-
-        class Alerts : IAlertDialogBuilder
-        {
-            public readonly BlockingCollection<string> Shown = new BlockingCollection<string>();
-            public AlertDialog Create() => new AlertDialog();
-            public void Show(AlertDialog alert) => Shown.Add(alert.Message);
-        }
-
-        class Overlay : IOverlayMessageBuilder
-        {
-            public OverlayMessage Create() => new OverlayMessage { Close = () => { } };
-            public void Show(OverlayMessage message) { }
-        }
-
-        class Screens : IMvxViewDispatcher
-        {
-            public readonly BlockingCollection<Type> Shown = new BlockingCollection<Type>();
-            public bool ShowViewModel(MvxViewModelRequest request) { Shown.Add(request.ViewModelType); return true; }
-            public bool ChangePresentation(MvxPresentationHint hint) => true;
-            public bool RequestMainThreadAction(Action action) { action(); return true; }
-        }
-
         /// <summary>The phone as far as device registration reads it.</summary>
         public class Phone : DispatchProxy
         {
@@ -58,18 +33,14 @@ namespace Ixnovik.Tests.BackEnd
             };
         }
 
-        readonly Alerts alerts = new Alerts();
-        readonly Screens screens = new Screens();
+        readonly Screen screen;
 
         public LoginTests(Database database)
         {
             BackEnd.EnsureRunning();
-            CoreHost.Start();
+            screen = Screen.Start();
             PluginTests.Load<Cyroto.MvxPlugins.Net.PluginLoader, IHttpWebRequest>();
             Mvx.RegisterSingleton<IDevice>(DispatchProxy.Create<IDevice, Phone>());
-            Mvx.RegisterSingleton<IAlertDialogBuilder>(alerts);
-            Mvx.RegisterSingleton<IOverlayMessageBuilder>(new Overlay());
-            Mvx.RegisterSingleton<IMvxViewDispatcher>(screens);
         }
 
         [Fact]
@@ -77,21 +48,19 @@ namespace Ixnovik.Tests.BackEnd
         {
             var login = new LoginViewModel { Email = "Ana@Demo.example", Password = "wrong" };
             login.Login.Execute(null);
-            Assert.True(alerts.Shown.TryTake(out var message, Wait));
-            Assert.Equal(Localization.LocalizeText("login_invalid"), message);
+            Assert.Equal(Localization.LocalizeText("login_invalid"), screen.Next<AlertDialog>().Message);
             Assert.False(login.IsAuthenticating);
 
             login.Password = "ana-secret-1";
             login.Login.Execute(null);
-            Assert.True(screens.Shown.TryTake(out var next, Wait));
-            Assert.Equal(typeof(LoadDataViewModel), next);
+            Assert.Equal(typeof(LoadDataViewModel), screen.Next<MvxViewModelRequest>().ViewModelType);
             Assert.Equal((BackEnd.AccountId.ToString(), BackEnd.UserId.ToString(), BackEnd.UserName, BackEnd.ApiKey, "1234"),
                 (IxnovikInfo.GetSetting<string>("account_id"), IxnovikInfo.GetSetting<string>("user_id"), IxnovikInfo.GetSetting<string>("username"),
                  IxnovikInfo.GetSetting<string>("apikey"), IxnovikInfo.GetSetting<string>("pincode")));
             Assert.True(int.Parse(IxnovikInfo.GetSetting<string>("mobile_id")) > 0);
             var user = Db.GetByGlobalId<User>(BackEnd.UserId);
             Assert.Equal(("ana@demo.example", "Ana Costa", BackEnd.AccountId), (user.Email, user.FullName, user.GlobalAccountId));
-            Assert.Empty(alerts.Shown);
+            Assert.Empty(screen.Rest);
         }
     }
 }

@@ -12,7 +12,6 @@ using Cirrious.MvvmCross.Plugins.Json;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.Plugins.ResourceLoader;
 using Cirrious.MvvmCross.ViewModels;
-using Cirrious.MvvmCross.Views;
 using Cyroto.MvxPlugins.IO.Core;
 using Cyroto.MvxPlugins.Location.Core;
 using Cyroto.MvxPlugins.UI.Core;
@@ -45,27 +44,6 @@ namespace Ixnovik.Tests.BackEnd
         static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
         static readonly FieldInfo Container = typeof(MvxSimpleIoCContainer).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
 
-        class Alerts : IAlertDialogBuilder
-        {
-            public readonly BlockingCollection<AlertDialog> Shown = new BlockingCollection<AlertDialog>();
-            public AlertDialog Create() => new AlertDialog();
-            public void Show(AlertDialog alert) => Shown.Add(alert);
-        }
-
-        class Overlay : IOverlayMessageBuilder
-        {
-            public OverlayMessage Create() => new OverlayMessage { Close = () => { } };
-            public void Show(OverlayMessage message) { }
-        }
-
-        class Screens : IMvxViewDispatcher
-        {
-            public readonly BlockingCollection<Type> Shown = new BlockingCollection<Type>();
-            public bool ShowViewModel(MvxViewModelRequest request) { Shown.Add(request.ViewModelType); return true; }
-            public bool ChangePresentation(MvxPresentationHint hint) => true;
-            public bool RequestMainThreadAction(Action action) { action(); return true; }
-        }
-
         /// <summary>The installed app (CoreHost's version 20), which the jobs also ask to end.</summary>
         public class Installed : CoreHost.AppVersion
         {
@@ -87,8 +65,7 @@ namespace Ixnovik.Tests.BackEnd
         }
 
         readonly object previousContainer = Container.GetValue(null);
-        readonly Alerts alerts = new Alerts();
-        readonly Screens screens = new Screens();
+        readonly Screen screen;
         readonly IApplication application = DispatchProxy.Create<IApplication, Installed>();
         readonly string deviceId = Guid.NewGuid().ToString("N").Substring(0, 22);
 
@@ -103,14 +80,10 @@ namespace Ixnovik.Tests.BackEnd
             Mvx.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
             Mvx.RegisterSingleton<IMvxResourceLoader>(new MvxFileResourceLoader(AppContext.BaseDirectory));
             Mvx.RegisterSingleton<IMvxJsonConverter>(new MvxJsonConverter());
-            CoreHost.Start();
+            screen = Screen.Start();
             PluginTests.Load<Cyroto.MvxPlugins.IO.PluginLoader, IFile>();
             PluginTests.Load<global::Mqtt.Plugin.M2Mqtt.PluginLoader, IMqttClient>();
             Mvx.RegisterSingleton(application);
-            Mvx.RegisterSingleton<IAlertDialogBuilder>(alerts);
-            Mvx.RegisterSingleton<IOverlayMessageBuilder>(new Overlay());
-            Mvx.RegisterSingleton<IMvxViewDispatcher>(screens);
-            Mvx.RegisterSingleton<IBackgroundService>(DispatchProxy.Create<IBackgroundService, CoreHost.Background>());
 
             // Ana on a device of her own, as her login and first sync left it.
             IxnovikInfo.SetSetting("account_id", BackEnd.AccountId.ToString());
@@ -135,13 +108,12 @@ namespace Ixnovik.Tests.BackEnd
         {
             // Not running, as when the rep opens the settings screen offline.
             Mvx.RegisterSingleton<IMqttService>(new MqttService(Mvx.Resolve<IMqttClient>(),
-                DispatchProxy.Create<IConnectivity, CoreHost.Background>(), Mvx.Resolve<IMvxMessenger>()));
+                DispatchProxy.Create<IConnectivity, Screen.Nothing>(), Mvx.Resolve<IMvxMessenger>()));
             var company = new Company { BrandName = "Padaria" };
             company.Save(sync: false);
 
             new SettingsViewModel().SignOut.Execute(null);
-            Assert.True(alerts.Shown.TryTake(out var confirm, Wait));
-            confirm.PositiveButton.Action();
+            screen.Next<AlertDialog>().PositiveButton.Action();
 
             Assert.True(Ended.Finished.TryTake(out _, Wait));
             Assert.False(IxnovikInfo.ContainsSetting("user_id") || IxnovikInfo.ContainsSetting("apikey"));
@@ -153,14 +125,11 @@ namespace Ixnovik.Tests.BackEnd
         public void Sending_diagnostics_uploads_the_database_to_the_back_end_and_tells_the_rep_it_went()
         {
             new SettingsViewModel().SendDiagnostics.Execute(null);
-            Assert.True(alerts.Shown.TryTake(out var confirm, Wait));
-            confirm.PositiveButton.Action();
-            Assert.True(screens.Shown.TryTake(out var next, Wait));
-            Assert.Equal(typeof(DiagnosticsViewModel), next);
+            screen.Next<AlertDialog>().PositiveButton.Action();
+            Assert.Equal(typeof(DiagnosticsViewModel), screen.Next<MvxViewModelRequest>().ViewModelType);
             new DiagnosticsViewModel().OnCreate();
 
-            Assert.True(alerts.Shown.TryTake(out var done, Wait));
-            Assert.Equal(Localization.LocalizeText("send_diagnostics_success"), done.Message);
+            Assert.Equal(Localization.LocalizeText("send_diagnostics_success"), screen.Next<AlertDialog>().Message);
             // What the back end kept of this device's upload.
             var uploads = Path.Combine(Path.GetTempPath(), "ixnovik-stub-server", "uploads", BackEnd.UserName);
             var received = Directory.GetDirectories(uploads).Single(d => File.ReadAllText(Path.Combine(d, "form.json")).Contains(deviceId));
@@ -173,7 +142,7 @@ namespace Ixnovik.Tests.BackEnd
         {
             Db.Save(new User { GlobalId = BackEnd.UserId, GlobalAccountId = BackEnd.AccountId, FirstName = "Ana", IsActive = true });
             Mvx.RegisterSingleton<IDevice>(DispatchProxy.Create<IDevice, Phone>());
-            Mvx.RegisterSingleton<IConnectivity>(DispatchProxy.Create<IConnectivity, CoreHost.Background>());
+            Mvx.RegisterSingleton<IConnectivity>(DispatchProxy.Create<IConnectivity, Screen.Nothing>());
             PluginTests.Load<Cyroto.MvxPlugins.Location.PluginLoader, IRegionManager>();
             new App().Initialize();
             var service = (MqttService)Mvx.GetSingleton<IMqttService>();
@@ -202,11 +171,11 @@ namespace Ixnovik.Tests.BackEnd
                 string Reset(string device) => "{\"message_type\": \"RESET_APP_DATA\", \"account\": 1, \"user\": 11, \"device_id\": \"" + device + "\"}";
 
                 Send(userTopic, Version(21));
-                Assert.True(alerts.Shown.TryTake(out var update));
+                var update = screen.Next<AlertDialog>();
                 Assert.Equal(("Update required", "Please update."), (update.Title, update.Message));
                 // The version that the next start checks.
                 Send(userTopic, Version(19));
-                Assert.Empty(alerts.Shown);
+                Assert.Empty(screen.Rest);
                 Assert.Equal(19, IxnovikInfo.GetSetting<int>("new_version_number"));
 
                 Send("control/system/all", "{\"message_type\": \"CHANGE_SETTINGS\", \"settings\": {\"appointment_auto_start_distance\": 300, \"appointment_auto_stop_distance\": 2500}}");

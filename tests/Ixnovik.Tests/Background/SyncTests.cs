@@ -12,6 +12,7 @@ using Ixnovik.Core;
 using Ixnovik.Core.Background;
 using Ixnovik.Core.Background.Communication.RemoteModels;
 using Ixnovik.Core.DataModel;
+using Ixnovik.Tests.Core;
 using Ixnovik.Tests.DataModel;
 using MqttApplicationMessageBuilder = MQTTnet.MqttApplicationMessageBuilder;
 using MQTTnet.Server;
@@ -154,15 +155,10 @@ namespace Ixnovik.Tests.Background
             }
         }
 
-        class NoApp : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo method, object[] args) => null;
-        }
-
         [Fact]
         public void An_appointment_the_back_end_pushes_before_its_scheduling_joins_the_list_when_the_scheduling_comes()
         {
-            Mvx.RegisterSingleton<IIxnovikApp>(DispatchProxy.Create<IIxnovikApp, NoApp>());
+            Mvx.RegisterSingleton<IIxnovikApp>(DispatchProxy.Create<IIxnovikApp, Screen.Nothing>());
             Mvx.RegisterSingleton<IMvxViewModelLocator>(new IxnovikViewLocator());
             Db.Save(new User { GlobalId = 7201, FirstName = "Ana", IsActive = true });
             Db.Save(new Company { GlobalId = 7701, BrandName = "Padaria" });

@@ -8,10 +8,7 @@ using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Localization;
 using Cirrious.MvvmCross.Plugins.Json;
 using Cirrious.MvvmCross.Plugins.ResourceLoader;
-using Cirrious.MvvmCross.ViewModels;
-using Cirrious.MvvmCross.Views;
 using Cyroto.MvxPlugins.Extensions.Core;
-using Cyroto.MvxPlugins.UI.Core;
 using Ixnovik.Core;
 using Mirevo.MvxPlugins.Application;
 using Mirevo.MvxPlugins.Settings.Interfaces;
@@ -45,36 +42,6 @@ namespace Ixnovik.Tests.Core
                 Mvx.RegisterSingleton<IStringExtensions>(new Accents());
                 Mvx.RegisterSingleton<IApplication>(DispatchProxy.Create<IApplication, AppVersion>());
             }
-        }
-
-        /// <summary>
-        /// What an edit screen's save asks for beside the data: the saving overlay, the view
-        /// dispatcher that closes the screen, and the background service told to sync now.
-        /// </summary>
-        public static void StartEditScreens()
-        {
-            Mvx.RegisterSingleton<IOverlayMessageBuilder>(new Overlay());
-            Mvx.RegisterSingleton<IMvxViewDispatcher>(new Screens());
-            Mvx.RegisterSingleton<IBackgroundService>(DispatchProxy.Create<IBackgroundService, Background>());
-        }
-
-        class Overlay : IOverlayMessageBuilder
-        {
-            public OverlayMessage Create() => new OverlayMessage { Close = () => { } };
-            public void Show(OverlayMessage message) { }
-        }
-
-        class Screens : IMvxViewDispatcher
-        {
-            public bool ShowViewModel(MvxViewModelRequest request) => true;
-            public bool ChangePresentation(MvxPresentationHint hint) => true;
-            public bool RequestMainThreadAction(Action action) { action(); return true; }
-        }
-
-        /// <summary>The background service as far as a save asks it: to sync now.</summary>
-        public class Background : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo method, object[] args) => null;
         }
 
         class MemorySettings : ISettings

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Windows.Input;
-using Cirrious.CrossCore;
 using Cyroto.MvxPlugins.UI.Core;
 using Ixnovik.Core;
 using Ixnovik.Core.DataModel;
@@ -19,18 +18,11 @@ namespace Ixnovik.Tests.Core
     [Collection("Database")]
     public class EditScreenTests
     {
-        /// <summary>The list picker a tap on the expiration opens: the test taps one of its rows.</summary>
-        class Picker : IListItemPickerBuilder
-        {
-            public ListItemPicker Shown;
-            public ListItemPicker Create() => new ListItemPicker();
-            public void Show(ListItemPicker picker) => Shown = picker;
-        }
+        readonly Screen screen;
 
         public EditScreenTests(Database database)
         {
-            CoreHost.Start();
-            CoreHost.StartEditScreens();
+            screen = Screen.Start();
             Db.Save(new Account { GlobalId = 8400, AccountName = "Acme Sales" });
             IxnovikInfo.SetSetting("account_id", "8400");
             new User { GlobalId = 8401, Username = "ana-edits" }.Save(sync: false);
@@ -104,8 +96,6 @@ namespace Ixnovik.Tests.Core
         [Fact]
         public void A_proposal_needs_a_code_and_a_value_and_is_stored_on_the_opportunity_with_its_expiration_and_appraisal()
         {
-            var picker = new Picker();
-            Mvx.RegisterSingleton<IListItemPickerBuilder>(picker);
             var company = new Company { BrandName = "Padaria Estrela" };
             company.Save(sync: false);
             var opportunity = new Opportunity { Name = "Fornos", Company = company };
@@ -119,7 +109,8 @@ namespace Ixnovik.Tests.Core
             edit.ExternalAppCode = "P-17";
             edit.ValueText = "1234.5";
             edit.ShowExpirationPicker.Execute(null);
-            picker.Shown.OnItemSelected(picker.Shown.Items.Single(row => row.Value == "60 days").Key);
+            var picker = screen.Next<ListItemPicker>();
+            picker.OnItemSelected(picker.Items.Single(row => row.Value == "60 days").Key);
             edit.Appraisal = 70;
             Save(edit, edit.Save);
 

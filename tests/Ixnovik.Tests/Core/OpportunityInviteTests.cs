@@ -14,8 +14,7 @@ namespace Ixnovik.Tests.Core
     {
         public OpportunityInviteTests(Database database)
         {
-            CoreHost.Start();
-            CoreHost.StartEditScreens();
+            Screen.Start();
         }
 
         [Fact]

@@ -1,9 +1,5 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
-using Cirrious.MvvmCross.Views;
 using Cyroto.MvxPlugins.UI.Core;
 using Ixnovik.Core;
 using Ixnovik.Core.Shared;
@@ -15,29 +11,11 @@ namespace Ixnovik.Tests.Core
     [Collection("Database")]
     public class PinInputTests
     {
-        class Alerts : IAlertDialogBuilder
-        {
-            public readonly List<AlertDialog> Shown = new List<AlertDialog>();
-            public AlertDialog Create() => new AlertDialog();
-            public void Show(AlertDialog alert) => Shown.Add(alert);
-        }
-
-        class Screens : IMvxViewDispatcher
-        {
-            public readonly List<MvxViewModelRequest> Shown = new List<MvxViewModelRequest>();
-            public bool ShowViewModel(MvxViewModelRequest request) { Shown.Add(request); return true; }
-            public bool ChangePresentation(MvxPresentationHint hint) => true;
-            public bool RequestMainThreadAction(Action action) { action(); return true; }
-        }
-
-        readonly Alerts alerts = new Alerts();
-        readonly Screens screens = new Screens();
+        readonly Screen screen;
 
         public PinInputTests(Database database)
         {
-            CoreHost.Start();
-            Mvx.RegisterSingleton<IAlertDialogBuilder>(alerts);
-            Mvx.RegisterSingleton<IMvxViewDispatcher>(screens);
+            screen = Screen.Start();
             Mvx.RegisterSingleton<IIxnovikApp>(new App());
         }
 
@@ -51,17 +29,17 @@ namespace Ixnovik.Tests.Core
             pin.PinCode = "1111";
             Assert.Equal((Localization.LocalizeText("pin_incorrect"), ""), (pin.Message, pin.PinCode));
             pin.PinCode = "2222";
-            Assert.Empty(alerts.Shown);
+            Assert.Empty(screen.Rest);
             pin.PinCode = "3333";
-            var recovery = Assert.Single(alerts.Shown);
+            var recovery = screen.Next<AlertDialog>();
             Assert.Equal(Localization.LocalizeText("pin_recover_message"), recovery.Message);
             recovery.PositiveButton.Action();
-            var login = Assert.Single(screens.Shown);
+            var login = screen.Next<MvxViewModelRequest>();
             Assert.Equal((typeof(LoginViewModel), "True"), (login.ViewModelType, login.ParameterValues["RecoverPin"]));
 
             pin.PinCode = "1234";
-            Assert.Equal(typeof(TabBarViewModel), screens.Shown.Last().ViewModelType);
-            Assert.Single(alerts.Shown);
+            Assert.Equal(typeof(TabBarViewModel), screen.Next<MvxViewModelRequest>().ViewModelType);
+            Assert.Empty(screen.Rest);
         }
     }
 }

@@ -15,7 +15,8 @@ namespace Ixnovik.Tests.Core
     /// The phone's side of core's screens, for jobs that a person works through: every view model
     /// shown or closed, dialog and list, date or time picker asked for is kept in order for the test
     /// to answer as the person would (overlays close at once). The device (location off), the
-    /// location request (no fix), notifications and the background sync do nothing.
+    /// location request (no fix), notifications and the background sync do nothing; the installed
+    /// app has CoreHost's version.
     /// </summary>
     public class Screen : IMvxViewDispatcher, IAlertDialogBuilder, IListItemPickerBuilder, IDatePickerBuilder, ITimePickerBuilder, IOverlayMessageBuilder
     {
@@ -25,6 +26,13 @@ namespace Ixnovik.Tests.Core
         {
             protected override object Invoke(MethodInfo method, object[] args) =>
                 method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+        }
+
+        /// <summary>The installed app: CoreHost's version; the rest (notifications, links) does nothing.</summary>
+        public class Installed : CoreHost.AppVersion
+        {
+            protected override object Invoke(MethodInfo method, object[] args) =>
+                method.Name.Contains("Version") ? base.Invoke(method, args) : null;
         }
 
         public static Screen Start()
@@ -39,7 +47,7 @@ namespace Ixnovik.Tests.Core
             Mvx.RegisterSingleton<IOverlayMessageBuilder>(screen);
             Mvx.RegisterSingleton<IDevice>(DispatchProxy.Create<IDevice, Nothing>());
             Mvx.RegisterSingleton<ILocationRequest>(DispatchProxy.Create<ILocationRequest, Nothing>());
-            Mvx.RegisterSingleton<IApplication>(DispatchProxy.Create<IApplication, Nothing>());
+            Mvx.RegisterSingleton<IApplication>(DispatchProxy.Create<IApplication, Installed>());
             Mvx.RegisterSingleton<IBackgroundService>(DispatchProxy.Create<IBackgroundService, Nothing>());
             return screen;
         }
@@ -50,6 +58,9 @@ namespace Ixnovik.Tests.Core
             Assert.True(shown.TryTake(out var item, TimeSpan.FromSeconds(10)), "nothing shown, waiting for a " + typeof(T).Name);
             return Assert.IsType<T>(item);
         }
+
+        /// <summary>What was shown and not taken yet.</summary>
+        public object[] Rest => shown.ToArray();
 
         public bool ShowViewModel(MvxViewModelRequest request) { shown.Add(request); return true; }
         public bool ChangePresentation(MvxPresentationHint hint) { shown.Add(hint); return true; }
