@@ -81,9 +81,11 @@ namespace Ixnovik.Tests.Core
                 // A to-do call has no area, and is left unwatched.
                 new Appointment { Name = "Ligar", Person = ana, Status = AppointmentStatus.ToDo }.Save(sync: false);
 
-                LocationServices.DeviceLocation = At(-22.9, -47.06);
                 var service = new RegionManagerService(new MvxMessengerHub(), regions);
                 service.RegisterGeofences();
+                // The first position after the geofence is added gives its initial trigger; as the app
+                // registers it on the main thread, Android's service start comes after the add.
+                LocationServices.DeviceLocation = At(-22.9, -47.06);
                 Assert.True(Notices.Shown.TryTake(out var entered, TimeSpan.FromSeconds(10)));
                 Assert.StartsWith("Você entrou no perimetro do compromisso \"Visita\"", entered);
 
