@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -44,19 +43,6 @@ namespace Ixnovik.Tests.BackEnd
         static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
         static readonly FieldInfo Container = typeof(MvxSimpleIoCContainer).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
 
-        /// <summary>The installed app (CoreHost's version 20), which the jobs also ask to end.</summary>
-        public class Installed : CoreHost.AppVersion
-        {
-            public readonly BlockingCollection<string> Finished = new BlockingCollection<string>();
-            protected override object Invoke(MethodInfo method, object[] args)
-            {
-                if (method.Name != nameof(IApplication.Finish))
-                    return base.Invoke(method, args);
-                Finished.Add(method.Name);
-                return null;
-            }
-        }
-
         /// <summary>The phone as App reads it at start: an Android one in English.</summary>
         public class Phone : LoginTests.Phone
         {
@@ -66,10 +52,10 @@ namespace Ixnovik.Tests.BackEnd
 
         readonly object previousContainer = Container.GetValue(null);
         readonly Screen screen;
-        readonly IApplication application = DispatchProxy.Create<IApplication, Installed>();
         readonly string deviceId = Guid.NewGuid().ToString("N").Substring(0, 22);
 
-        Installed Ended => (Installed)(object)application;
+        // The installed app that Screen registers, which the jobs ask to end.
+        Screen.Installed Ended => (Screen.Installed)(object)Mvx.Resolve<IApplication>();
 
         public SettingsAndBackOfficeTests(Database database)
         {
@@ -83,7 +69,6 @@ namespace Ixnovik.Tests.BackEnd
             screen = Screen.Start();
             PluginTests.Load<Cyroto.MvxPlugins.IO.PluginLoader, IFile>();
             PluginTests.Load<global::Mqtt.Plugin.M2Mqtt.PluginLoader, IMqttClient>();
-            Mvx.RegisterSingleton(application);
 
             // Ana on a device of her own, as her login and first sync left it.
             IxnovikInfo.SetSetting("account_id", BackEnd.AccountId.ToString());

@@ -28,11 +28,16 @@ namespace Ixnovik.Tests.Core
                 method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
         }
 
-        /// <summary>The installed app: CoreHost's version; the rest (notifications, links) does nothing.</summary>
+        /// <summary>The installed app: CoreHost's version; each time the app is asked to end is kept; the rest (notifications, links) does nothing.</summary>
         public class Installed : CoreHost.AppVersion
         {
-            protected override object Invoke(MethodInfo method, object[] args) =>
-                method.Name.Contains("Version") ? base.Invoke(method, args) : null;
+            public readonly BlockingCollection<string> Finished = new BlockingCollection<string>();
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (method.Name == nameof(IApplication.Finish))
+                    Finished.Add(method.Name);
+                return method.Name.Contains("Version") ? base.Invoke(method, args) : null;
+            }
         }
 
         public static Screen Start()
