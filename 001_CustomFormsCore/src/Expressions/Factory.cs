@@ -54,6 +54,10 @@ namespace CustomForms.Core.Expressions
         {
             // The first element names the function and is removed, so the remaining items are its
             // arguments.
+            if (expression.Count == 0)
+            {
+                return null;
+            }
             var function = expression[0];
             expression.RemoveAt(0);
 
