@@ -15,7 +15,7 @@ namespace CustomForms.Core.Expressions
             // A null set gives null rather than false; otherwise the check is whether the set
             // contains an element equal to the value.
             if (set == null) return null;
-            return System.Array.Exists((set as JArray).ToObject<object[]>(), obj => obj.Equals(val));
+            return System.Array.Exists(set as object[] ?? (set as JArray).ToObject<object[]>(), obj => obj.Equals(val));
         }
     }
 }
