@@ -16,8 +16,12 @@ namespace CustomForms.Core.Expressions
       {
 	      return null;
       }
-      // Only object[] arrays are counted; any other array type makes the cast yield null and the
+      // JSON arrays and object[] arrays are counted; any other array type makes the cast yield null and the
       // call throw. Otherwise the text length is returned.
+      if(argument is JArray)
+      {
+        return ((JArray)argument).Count;
+      }
       if(argument.GetType().IsArray)
       {
         return (argument as object[]).Count();
