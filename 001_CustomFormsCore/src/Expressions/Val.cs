@@ -15,7 +15,7 @@ namespace CustomForms.Core.Expressions
             var predicate = Convert.ToBoolean(arguments[0]);
             if (!predicate) return null;
 
-            return arguments[1].ToString();
+            return arguments[1]?.ToString();
         }
     }
 }
