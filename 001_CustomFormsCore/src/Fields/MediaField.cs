@@ -33,8 +33,8 @@ namespace CustomForms.Core.Fields
 
         public override void UpdateValue(object value, Actor actor)
         {
-            // An empty incoming value keeps the previously held media.
-            if (!string.IsNullOrEmpty(Convert.ToString(value)))
+            // An empty incoming value, or the marker itself, keeps the previously held media.
+            if (!string.IsNullOrEmpty(Convert.ToString(value)) && !Convert.ToString(value).Equals("image/jpeg"))
             {
                 realValue = Convert.ToString(value);
             }
