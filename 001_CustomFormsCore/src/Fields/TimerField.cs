@@ -73,7 +73,7 @@ namespace CustomForms.Core.Fields
 
             Label = string.Format(LabelFormat, timer);
 
-            if (!stopped)
+            if (!stopped && Interval > 0)
                 StartTimer();
         }
 
