@@ -401,7 +401,7 @@ namespace CustomForms.Core
         /// </summary>
         public void Dispose()
         {
-            CurrentPage.Dispose ();
+            CurrentPage?.Dispose ();
             CurrentPage = null;
         }
     }
