@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Android.Locations;
 using Android.App;
 using Cyroto.MvxPlugins.Location.Core;
@@ -9,12 +11,30 @@ namespace Cyroto.MvxPlugins.Location.Droid
 {
 	public class RegionManager : IRegionManager
 	{
-		public GeofenceIntentService Service { get; set; }
+		private GeofenceIntentService service;
+		private readonly List<Action<GeofenceIntentService>> pending = new List<Action<GeofenceIntentService>>();
+		public GeofenceIntentService Service
+		{
+			get { return service; }
+			set
+			{
+				lock (pending)
+				{
+					service = value;
+					if (value != null)
+					{
+						foreach (var action in pending)
+							action(value);
+						pending.Clear();
+					}
+				}
+			}
+		}
 		internal Context context = Application.Context;
 		/// <summary>
 		/// Binding completes asynchronously, so Service stays unset until GeofenceServiceConnection
-		/// receives the binder; AddProximityAlert and RemoveProximityAlert rely on that callback
-		/// having run.
+		/// receives the binder; calls to AddProximityAlert and RemoveProximityAlert made before then
+		/// are held and applied once it has.
 		/// </summary>
 		public RegionManager()
 		{
@@ -24,12 +44,32 @@ namespace Cyroto.MvxPlugins.Location.Droid
 
 		public void AddProximityAlert(RegionRadar radar)
 		{
-			Service.AddGeofence(radar);
+			GeofenceIntentService current;
+			lock (pending)
+			{
+				current = service;
+				if (current == null)
+				{
+					pending.Add(s => s.AddGeofence(radar));
+					return;
+				}
+			}
+			current.AddGeofence(radar);
 		}
 
 		public void RemoveProximityAlert(RegionRadar radar)
 		{
-			Service.RemoveGeofence(radar);
+			GeofenceIntentService current;
+			lock (pending)
+			{
+				current = service;
+				if (current == null)
+				{
+					pending.Add(s => s.RemoveGeofence(radar));
+					return;
+				}
+			}
+			current.RemoveGeofence(radar);
 		}
 
 		public bool IsInPerimeter(double latitude, double longitude, Region region)
