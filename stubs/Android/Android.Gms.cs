@@ -53,6 +53,7 @@ namespace Android.Gms.Common.Apis
     {
         bool IsConnected { get; }
         void Connect();
+        void BlockingConnect();
         void Disconnect();
     }
 
@@ -85,6 +86,7 @@ namespace Android.Gms.Common.Apis
             public Api[] Apis { get; private set; }
             public bool IsConnected { get; private set; }
             public void Connect() { IsConnected = true; }
+            public void BlockingConnect() { IsConnected = true; }
             public void Disconnect() { IsConnected = false; }
         }
     }

@@ -65,7 +65,11 @@ namespace Cyroto.MvxPlugins.Location.Droid.Services
 				return;
 			}
 
-			var radar = registeredReceivers[triggeringGeofences.RequestId];
+			RegionRadar radar;
+			if (!registeredReceivers.TryGetValue(triggeringGeofences.RequestId, out radar))
+			{
+				return;
+			}
 			if (geofencingEvent.GeofenceTransition == Geofence.GeofenceTransitionEnter)
 			{
 				radar.PerformRegionEntered();
@@ -93,6 +97,24 @@ namespace Cyroto.MvxPlugins.Location.Droid.Services
 			return new GeofenceBuilder().SetRequestId(radar.Identifier).SetCircularRegion(radar.Region.Latitude, radar.Region.Longitude, (float)radar.Region.Radius).SetExpirationDuration(-1).SetTransitionTypes(Geofence.GeofenceTransitionEnter | Geofence.GeofenceTransitionExit).Build();
 		}
 
+		/// <summary>
+		/// Play Services calls need a connected client; BlockingConnect must not run on the UI thread,
+		/// which adds and removes geofences, so a client still connecting is waited for on a worker.
+		/// </summary>
+		private void WhenConnected(Action call)
+		{
+			if (client.IsConnected)
+			{
+				call();
+				return;
+			}
+			System.Threading.Tasks.Task.Run(() =>
+			{
+				client.BlockingConnect();
+				call();
+			});
+		}
+
 		public void AddGeofence(RegionRadar radar)
 		{
 			var gf = MakeGeofence(radar);
@@ -104,7 +126,7 @@ namespace Cyroto.MvxPlugins.Location.Droid.Services
 			// all transitions arrive at OnHandleIntent.
 			var pendingIntent = PendingIntent.GetService(this, 0, requestIntent, PendingIntentFlags.UpdateCurrent);
 
-			LocationServices.GeofencingApi.AddGeofences(client, request.Build(), pendingIntent);
+			WhenConnected(() => LocationServices.GeofencingApi.AddGeofences(client, request.Build(), pendingIntent));
 			lock (registeredReceivers)
 			{
 				// Add throws if the identifier is already registered.
@@ -117,7 +139,7 @@ namespace Cyroto.MvxPlugins.Location.Droid.Services
 			// Unknown identifiers are ignored and nothing is sent to Play Services.
 			if (registeredReceivers.ContainsKey(radar.Identifier))
 			{
-				LocationServices.GeofencingApi.RemoveGeofences(client, new List<string>() { radar.Identifier });
+				WhenConnected(() => LocationServices.GeofencingApi.RemoveGeofences(client, new List<string>() { radar.Identifier }));
 				lock (registeredReceivers)
 				{
 					registeredReceivers.Remove(radar.Identifier);
