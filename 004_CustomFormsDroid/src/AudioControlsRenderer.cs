@@ -224,6 +224,12 @@ namespace CustomForms.Droid
             PlayButton.Click -= PlayButton_Click;
             StopButton.Click -= StopButton_Click;
 
+            // StopRecording reloads the player, so it has to run before Dispose.
+            if (IsRecording)
+            {
+                StopRecording();
+            }
+
             // StopPlayer reads player.Duration, so it has to run before Dispose.
             if (player.IsPlaying)
             {
@@ -432,7 +438,19 @@ namespace CustomForms.Droid
             }
             catch (Exception)
             {
-                // pass
+                // Stop failed: release the recorder and drop the unusable file
+                if (recorder != null)
+                {
+                    recorder.Release();
+                    recorder.Dispose();
+                    recorder = null;
+
+                    if (MediaFile != null)
+                    {
+                        MediaFile.Delete();
+                        MediaFile = null;
+                    }
+                }
             }
             finally
             {
@@ -452,6 +470,11 @@ namespace CustomForms.Droid
             try
             {
                 player.Reset();  // most stable option - takes care of everything (recreates inner MediaPlayer instance)
+
+                if (playerInputStream != null)
+                {
+                    playerInputStream.Dispose();
+                }
 
                 playerInputStream = new FileInputStream(MediaFile);
                 player.SetDataSource(playerInputStream.FD);
