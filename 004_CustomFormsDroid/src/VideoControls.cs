@@ -381,9 +381,16 @@ namespace CustomForms.Droid
             try
             {
                 if (recorder != null) {
-                    // Stop throws when nothing usable was recorded; the finally block still
-                    // returns the control to idle in that case.
-                    recorder.Stop();
+                    // Stop throws when nothing usable was recorded; the partial file is then
+                    // discarded and the finally block returns the control to idle.
+                    try {
+                        recorder.Stop();
+                    } catch (Java.Lang.RuntimeException) {
+                        ReleaseRecorder ();
+                        ReleaseCamera ();
+                        ClearTempFile (MediaUri);
+                        return;
+                    }
                 }
 
 				ReleaseRecorder ();
