@@ -101,8 +101,8 @@ namespace Ixnovik.Android.Adapters
 		}
 
 		/// <summary>
-		/// Counts sections whose header lies at or before the position; with headers at 0 and 3,
-		/// position 4 gives 2.
+		/// Returns the index of the last section whose header lies at or before the position; with
+		/// headers at 0 and 3, position 4 gives 1.
 		/// </summary>
 		public int GetSectionForPosition(int position)
 		{
@@ -115,7 +115,7 @@ namespace Ixnovik.Android.Adapters
 				}
 				sectionIndex++;
 			}
-			return sectionIndex;
+			return Math.Max(0, sectionIndex - 1);
 		}
 
 		public Java.Lang.Object[] GetSections()
