@@ -33,6 +33,7 @@ namespace Ixnovik.Android
 
         public override bool OnPrepareOptionsMenu(IMenu menu)
         {            
+            menu.Clear();
             MenuInflater.Inflate(2131361795, menu);
             return true;
         }
