@@ -41,7 +41,7 @@ namespace Ixnovik.Android
             set
             {
                 this.count = value;
-                this.PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("Name"));
+                this.PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("Count"));
             }
         }
 
