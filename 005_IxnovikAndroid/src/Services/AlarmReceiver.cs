@@ -83,6 +83,7 @@ namespace Ixnovik.Android.Services
 			{
 				var am = (AlarmManager)appContext.GetSystemService(Context.AlarmService);
 				am.Cancel(operation);
+				operation.Cancel();
 			}
 		}
 	}
