@@ -16,8 +16,8 @@ namespace Ixnovik.Android.Services.JobServices
 		private const string LogTag = "LocationJobService";
 
 		/// <summary>
-		/// Returning true from OnStartJob tells the scheduler the job is still running, so every
-		/// path here leaves the job open rather than finishing it.
+		/// Returning true from OnStartJob tells the scheduler the job is still running, so paths
+		/// that finish their work here return false instead.
 		/// </summary>
 		public override bool OnStartJob(JobParameters @params)
 		{
@@ -30,7 +30,7 @@ namespace Ixnovik.Android.Services.JobServices
 			if (!IsMvxLoaded)
 			{
 				Mvx.Error("LocationJobService.OnStartCommand: MVX not loaded yet!");
-				return true;
+				return false;
 			}
 
 			// Location work only runs after the first sync has stored its settings and only inside
@@ -47,11 +47,11 @@ namespace Ixnovik.Android.Services.JobServices
 					Mvx.Trace("LocationJobService.OnStartCommand: ignoring job - out of working hours");
 				}
 
-				return true;
+				return false;
 			}
 
 			Mvx.Warning("LocationJobService.OnStartCommand: canceled - initial sync incomplete");
-			return true;
+			return false;
 
 		}
 
