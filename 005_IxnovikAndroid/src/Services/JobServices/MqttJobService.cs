@@ -49,7 +49,7 @@ namespace Ixnovik.Android.Services.JobServices
 			if (!IsMvxLoaded)
 			{
 				Mvx.Error("MqttJobService.OnStartCommand: MVX not loaded yet!");
-				return true;
+				return false;
 			}
 
 
@@ -63,13 +63,14 @@ namespace Ixnovik.Android.Services.JobServices
 				else
 				{
 					Mvx.Trace("MqttJobService.OnStartCommand: ignoring job - out of working hours");
+					return false;
 				}
 
 				return true;
 			}
 
 			Mvx.Warning("MqttJobService.OnStartCommand: canceled - initial sync incomplete");
-			return true;
+			return false;
 		}
 
 		private void StartService()
@@ -110,6 +111,7 @@ namespace Ixnovik.Android.Services.JobServices
 		private void HandleOnStop(object sender, EventArgs e)
 		{
 			// False means the work does not need rescheduling.
+			MqttServiceTask.Instance.OnStop -= HandleOnStop;
 			JobFinished(CurrentParameters, false);
 		}
 	}
