@@ -237,7 +237,7 @@ namespace Ixnovik.Android
 		}
 
 		/// <summary>
-		/// "my_progress" always reselects position 5. Otherwise appointments is chosen only when no
+		/// "my_progress" selects position 5 once and is then cleared. Otherwise appointments is chosen only when no
 		/// screen is shown yet, so a restart keeps the current screen.
 		/// </summary>
 		private void ShowTab()
@@ -247,6 +247,7 @@ namespace Ixnovik.Android
 				// A fresh row view is built only to satisfy the click call; the null convertView
 				// means it is never reused.
 				_drawerList.PerformItemClick(menuAdapter.GetView(5, null, null), 5, menuAdapter.GetItemId(5));
+				ViewModel.DisplayTab = null;
 			}
 			else if (CurrentFragment == null)
 			{
@@ -394,6 +395,7 @@ namespace Ixnovik.Android
 				// IsChecked still holds the state shown before the tap, so the filter becomes its
 				// inverse.
 				vm.MineOnly = !item.IsChecked;
+				item.SetChecked(vm.MineOnly);
 				SetFeedTitle();
 			}
 		}
