@@ -56,10 +56,9 @@ namespace Ixnovik.Android
 
         private void DrawTags()
         {
-            // An empty tag set returns before RemoveAllViews, so rows drawn earlier stay on
-            // screen.
-            if (tags.Count() == 0) return;
+            // Rows drawn earlier are removed before an empty tag set returns.
             RemoveAllViews();
+            if (tags.Count() == 0) return;
 
             var tagRow = new LinearLayout(Context);
             // The width comes from the display, not from this layout, so rows assume the layout
@@ -133,21 +132,25 @@ namespace Ixnovik.Android
         {
             if (tagView == null || tagAttributions == null) return;
             var tag = tagView.TagModel;
-            // A tag shows as checked when any attribution carries its local id, including ones
-            // marked WasDeleted.
-            tagView.IsChecked = tagAttributions.Any(attr => attr.LocalTagId == tag.LocalId);
+            // A tag shows as checked when any attribution not marked WasDeleted carries its local
+            // id.
+            tagView.IsChecked = tagAttributions.Any(attr => attr.LocalTagId == tag.LocalId && !attr.WasDeleted);
         }
 
         private void SetTagAttribution(TagTextView tagView)
         {
+            if (tagAttributions == null) return;
             var tag = tagView.TagModel;
             var tagAttr = tagAttributions.FirstOrDefault(attr => attr.LocalTagId == tag.LocalId);
             if (!tagView.IsChecked)
             {
-                // Unchecking keeps the attribution in the collection and marks it deleted. It
-                // expects a matching attribution to exist.
-                tagAttr.UnattributionDate = System.DateTime.Now;
-                tagAttr.WasDeleted = true;
+                // Unchecking keeps the attribution in the collection and marks it deleted, when a
+                // matching attribution exists.
+                if (tagAttr != null)
+                {
+                    tagAttr.UnattributionDate = System.DateTime.Now;
+                    tagAttr.WasDeleted = true;
+                }
             }
             else
             {
