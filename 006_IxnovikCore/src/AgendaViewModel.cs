@@ -24,7 +24,7 @@ namespace Ixnovik.Core
             appointmentsViewModel.PropertyChanged += (sender, e) =>
             {
                 // Compared against the property name as text. Updates reach the view only while
-                // the appointments tab (0) is selected; switching tabs does not refresh them.
+                // the appointments tab (0) is selected; switching to a tab refreshes it.
                 if (e.PropertyName == "IsFetching" && SelectedTab == 0)
                 {
                     RaisePropertyChanged(() => Appointments);
@@ -84,7 +84,31 @@ namespace Ixnovik.Core
             suggestionsViewModel.OnHide();
         }
 
-        public int SelectedTab { get; set; }
+        int selectedTab;
+
+        public int SelectedTab
+        {
+            get
+            {
+                return selectedTab;
+            }
+            set
+            {
+                selectedTab = value;
+                if (value == 0)
+                {
+                    RaisePropertyChanged(() => Appointments);
+                    RaisePropertyChanged(() => ShowAppointmentsEmptyListMessage);
+                    RaisePropertyChanged(() => IsFetchingAppointments);
+                }
+                else if (value == 1)
+                {
+                    RaisePropertyChanged(() => Suggestions);
+                    RaisePropertyChanged(() => ShowSuggestionsEmptyListMessage);
+                    RaisePropertyChanged(() => IsFetchingSuggestions);
+                }
+            }
+        }
         
         public List<AppointmentCellViewModel> Appointments
         {
