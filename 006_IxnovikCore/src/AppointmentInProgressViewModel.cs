@@ -360,6 +360,8 @@ namespace Ixnovik.Core
 			// made here are raised from that thread.
 			Task.Run(() =>
 			{
+				try
+				{
 				// Reloads the visit before editing it so changes saved elsewhere, such as by the
 				// location service, are not overwritten with stale data.
 				ReloadVisit ();
@@ -383,8 +385,18 @@ namespace Ixnovik.Core
 				// Switches the screen to the ended state only after EndAppointment has recorded
 				// EndTime, which GetElapsedTimeMessage now reads.
 				AppointmentEndedState ();
-
-				IsLoading = false;
+				}
+				catch (Exception e)
+				{
+					Mvx.Trace ("End appointment failed: {0}", e.Message);
+					// A visit that was ended before the failure still shows its ended state.
+					if (Appointment.Status == AppointmentStatus.RatingPending)
+						AppointmentEndedState ();
+				}
+				finally
+				{
+					IsLoading = false;
+				}
 			});
 		}
 
@@ -403,6 +415,8 @@ namespace Ixnovik.Core
 
 			Task.Run(() =>
 			{
+				try
+				{
 				ReloadVisit ();
 
 				IxnovikNotification.CancelAppointmentNotification (Appointment);
@@ -440,6 +454,12 @@ namespace Ixnovik.Core
 					PostSave.Invoke (this);
 
 				Close (this);
+				}
+				catch (Exception e)
+				{
+					Mvx.Trace ("Send visit report failed: {0}", e.Message);
+					IsLoading = false;
+				}
 			});
 		}
 
