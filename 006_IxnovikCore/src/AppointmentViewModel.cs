@@ -96,20 +96,20 @@ namespace Ixnovik.Core
         public string Date
         {
             // LastScheduling is null when there are no schedulings, so Date, Time and Duration
-            // throw in that case.
-            get { return LastScheduling.Beginning.ToString("dd/MM/yyyy"); }
+            // return empty values in that case.
+            get { return LastScheduling == null ? string.Empty : LastScheduling.Beginning.ToString("dd/MM/yyyy"); }
         }
 
         public string Time
         {
-            get { return LastScheduling.Beginning.ToString("HH:mm"); }
+            get { return LastScheduling == null ? string.Empty : LastScheduling.Beginning.ToString("HH:mm"); }
         }
 
         public int Duration
         {
             // For example, a visit from 09:00 to 10:30 gives 90. Partial minutes are truncated by
             // the int cast.
-            get { return (int)( LastScheduling.End - LastScheduling.Beginning ).TotalMinutes; }
+            get { return LastScheduling == null ? 0 : (int)( LastScheduling.End - LastScheduling.Beginning ).TotalMinutes; }
         }
 
 
@@ -118,9 +118,11 @@ namespace Ixnovik.Core
         {
             get
             {
-                // Last() throws when Schedulings is empty. The getter always rebuilds the text, so
+                // The text is empty when there are no schedulings. The getter always rebuilds the text, so
                 // the setter's value is overwritten on the next read.
-                Scheduling lastScheduling = this.Schedulings.Last();
+                Scheduling lastScheduling = this.LastScheduling;
+                if (lastScheduling == null)
+                    return string.Empty;
                 string infoText = Localization.LocalizeText("scheduling_info");
 
                 string longDate = lastScheduling.Beginning.ToString(Localization.LocalizeText("long_date_format"));
