@@ -27,6 +27,8 @@ namespace Ixnovik.Core
         private bool CompanyPermissionEnabled { get; set; }
 
         private int _companyCount;
+        private int _loadVersion;
+        private readonly object _loadLock = new object();
 
         public event Action OnFilterResult;
 
@@ -192,6 +194,7 @@ namespace Ixnovik.Core
 		{
 			try
 			{	
+                lock (_loadLock) { _loadVersion++; }
                 // Searches of zero or one character fall back to the full list. For example, "a"
                 // lists everything, while "ab" filters.
                 if (string.IsNullOrEmpty(_search) || _search.Length < 2) 
@@ -292,10 +295,12 @@ namespace Ixnovik.Core
         {
             // Loading the full list runs off the calling thread. Property notifications are raised
             // from that worker thread.
+            var version = _loadVersion;
             Task.Run(() =>
             {
                 try
                 {
+                    List<CompanyCellViewModel> companies;
                     this.IsFetching = true;
                     this.ShowEmptyMessage = false;
 
@@ -305,27 +310,36 @@ namespace Ixnovik.Core
                     {
                         // Above the cap, the unfiltered list is left empty on purpose and the
                         // limit banner takes the empty message's place.
-                        this.Companies = new List<CompanyCellViewModel>();
+                        companies = new List<CompanyCellViewModel>();
                     } 
                     else 
                     {
                         if (this.CompanyPermissionEnabled && !this.CurrentUser.IsManager) 
                         {
-							this.Companies = Company.GetAllActiveAllowedToUser(CurrentUser)
+							companies = Company.GetAllActiveAllowedToUser(CurrentUser)
                                                     .OrderBy(t => t.BrandName, new CaseInsensitiveComparer())
                                                     .Select(company => new CompanyCellViewModel(company, stateUpdater))
                                                     .Evaluate();		
                         } 
                         else 
                         {
-                            this.Companies = Company.GetAllActive()
+                            companies = Company.GetAllActive()
                                                     .OrderBy(t => t.BrandName, new CaseInsensitiveComparer())
                                                     .Select(company => new CompanyCellViewModel(company, stateUpdater))
                                                     .Evaluate();    
                         }
                     }
 
-                    stateUpdater.StartChecking(this.Companies);
+                    lock (_loadLock)
+                    {
+                        // A newer load has started since this one; its result takes precedence.
+                        if (version != _loadVersion)
+                        {
+                            return;
+                        }
+                        this.Companies = companies;
+                        stateUpdater.StartChecking(this.Companies);
+                    }
                     RaisePropertyChanged(() => Companies);
                     this.IsFetching = false;
                     // Empty is only reported when the list is genuinely empty, not when it was
