@@ -27,7 +27,7 @@ namespace Ixnovik.Core
 
             // A form assigned to the visit wins over the default visit form; when neither exists,
             // the in-progress appointment screen opens instead.
-            if (appointment.Visit.LocalFormId != null)
+            if (appointment.Visit.LocalFormId != null && HasForm(appointment.Visit.LocalFormId.Value))
             {
                 ShowCustomForm(DataModel.CustomForm.GetForm(appointment.Visit.LocalFormId), new Dictionary<string, string>
                 {
