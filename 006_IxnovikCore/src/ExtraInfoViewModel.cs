@@ -120,6 +120,7 @@ namespace Ixnovik.Core
 			set {
 				this._extraText = value;
 				RaisePropertyChanged (() => ExtraText);
+				RaisePropertyChanged (() => HasExtraText);
 			}
 		}
 
@@ -178,9 +179,11 @@ namespace Ixnovik.Core
 		void BuildTable( JObject spec, JArray items ) {
 			JArray specColumns = (JArray)spec ["columns"];
 			// Rows are appended, so calling Build twice keeps the rows from the first call.
+			var rows = new List<RowViewModel> (Rows);
 			foreach (JObject row in items.Children()) {
-				Rows.Add(BuildTableRow( specColumns, row ));
+				rows.Add(BuildTableRow( specColumns, row ));
 			}
+			Rows = rows;
 		}
 
 		RowViewModel BuildTableRow( JArray columns, JObject row ) {
