@@ -167,8 +167,11 @@ namespace Ixnovik.Core
         _opportunities.Add (new OpportunityCellViewModel (opportunity));
       } else {
         // FindIndex returns -1 when the cell is absent, so an update or delete for an unlisted
-        // opportunity would fail on RemoveAt or the indexer.
+        // opportunity is ignored.
         var index = _opportunities.FindIndex (cell => cell.LocalId == opportunity.LocalId);
+        if (index < 0) {
+          return;
+        }
 
         if (opportunity.WasDeleted) {
           _opportunities.RemoveAt (index);
