@@ -225,7 +225,9 @@ namespace Ixnovik.Core
 
       var user = GetUser;
 
-      Opportunity.CreatedAt = DateTime.Now;
+      if (Opportunity.LocalId == 0) {
+        Opportunity.CreatedAt = DateTime.Now;
+      }
       if (Opportunity.OpenBy == null) {
         Opportunity.OpenBy = user;
       }
