@@ -56,10 +56,10 @@ namespace Ixnovik.Core
         }
 
         /// <summary>
-        /// Because this is async void, the main task finishes at the first await; the returned Task
-        /// does not track the loop after the initial delay.
+        /// Runs synchronously within the main task, so the returned Task tracks the whole loop,
+        /// including the initial delay.
         /// </summary>
-        private static async void MainPeriodicTaskAction(int intervalInMilliseconds,
+        private static void MainPeriodicTaskAction(int intervalInMilliseconds,
                                 int delayInMilliseconds,
                                 int duration,
                                 int maxIterations,
@@ -77,7 +77,7 @@ namespace Ixnovik.Core
             //If there was a specified delay before starting, then wait that amount of time before proceeding onto the loop.
             if (delayInMilliseconds > 0)
             {
-                await Task.Delay(delayInMilliseconds);
+                Task.Delay(delayInMilliseconds).Wait();
             }
 
             //This is an optimization to skip execution if it was specified to execute 0 times.  This essentially generates a no-op or empty Task.
