@@ -78,6 +78,8 @@ namespace Ixnovik.Core
         private void StartTrackingCall()
         {
             var telephonyManager = Mvx.Resolve<ITelephonyManager>();
+            // Restarting drops the handlers of an earlier call that never connected, from any row.
+            telephonyManager.StopMonitoring();
             telephonyManager.StartMonitoring();
             telephonyManager.InCall += this.HandleCallStarted;
             telephonyManager.Hangup += this.HandleCallEnded;
