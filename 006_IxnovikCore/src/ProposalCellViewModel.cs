@@ -154,7 +154,7 @@ namespace Ixnovik.Core
         {
             get
             {
-                return Proposal.Value.ToString();
+                return Proposal.Value.ToString(CultureInfo.InvariantCulture);
             }
 
             set
