@@ -63,7 +63,7 @@ namespace Ixnovik.Core
         /// </summary>
         public string ValueText
         {
-            get { return Proposal.Value.ToString(); }
+            get { return Proposal.Value.ToString(CultureInfo.InvariantCulture); }
             set { 
                 if (string.IsNullOrEmpty(value))
                 {
