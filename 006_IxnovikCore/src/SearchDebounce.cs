@@ -17,14 +17,14 @@ namespace Ixnovik.Core
     class SearchDebounce
     {
         /// <summary>
-        /// All debounce state is static, so every SearchDebounce instance shares one timer and one
+        /// Debounce state is per instance, so each SearchDebounce instance has its own timer and
         /// pending run.
         /// </summary>
         static readonly TimeSpan DebounceWait = TimeSpan.FromSeconds(1.3);
-        static AutoResetEvent debounceEvent = new AutoResetEvent(false);
-        static ManualResetEvent filteringEvent = new ManualResetEvent(false);
-        static object debounceLock = new object();
-        static Task debounceTask;
+        AutoResetEvent debounceEvent = new AutoResetEvent(false);
+        ManualResetEvent filteringEvent = new ManualResetEvent(false);
+        object debounceLock = new object();
+        Task debounceTask;
 
         internal SearchDebounce(Action callback) {
             Callback = callback;
