@@ -23,7 +23,7 @@ namespace Ixnovik.Core
 		bool isFetching = false;
 		bool showLimitMessage = false;
 		bool isEmpty = false;
-		string SearchText { get; set; }
+		string SearchText { get; set; } = "";
 		ISearchProvider searchProvider;
 		public bool IsNewItemAdded { get; private set; }
 		public bool CloseOnItemAdded => searchProvider.CloseOnItemAdded;
