@@ -62,8 +62,8 @@ namespace Ixnovik.Core
             catch (Exception e)
             {
                 Mvx.Error("LongRunningTask.DoInBackground : " + e.ToString());
-                // Rethrowing after logging means the await in Execute throws, so OnPostExecute is
-                // skipped and the overlay is never closed.
+                // Rethrowing after logging means the await in Execute throws; Execute handles it
+                // and still runs OnPostExecute so the overlay is closed.
                 throw e;
             }
         }
@@ -74,11 +74,21 @@ namespace Ixnovik.Core
         public async void Execute()
         {
             OnPreExecute();
-            await Task.Run(() =>
+            try
             {
-                DoInBackground();
-            });
-            OnPostExecute();
+                await Task.Run(() =>
+                {
+                    DoInBackground();
+                });
+            }
+            catch (Exception)
+            {
+                // Already logged in DoInBackground.
+            }
+            finally
+            {
+                OnPostExecute();
+            }
         }
 
         protected virtual void OnPostExecute()
