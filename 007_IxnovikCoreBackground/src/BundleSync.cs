@@ -54,13 +54,15 @@ namespace Ixnovik.Core.Background
                 // are not counted.
                 CharsRead += line.Length;
 
+                int received = batch == null ? 0 : batch.TotalReceived;
                 try
                 {
                     if (line.StartsWith("@"))
                     {
                         // Every "@" is removed, not only the leading one.
                         ChangeModel(line.Replace("@", ""));
-                        DispatchModelChange();
+                        if (remoteModel != null)
+                            DispatchModelChange();
 
                         // Holds back the row count for five seconds after a model change so the
                         // "loading" status stays visible before counts replace it; later counts
@@ -81,12 +83,17 @@ namespace Ixnovik.Core.Background
                 }
                 catch (Exception)
                 {
+                    // Only a row that cannot be parsed or converted is dropped; a failed model change
+                    // or flush stops the load.
+                    if (line.StartsWith("@") || (batch != null && batch.TotalReceived != received))
+                        throw;
                 }
             }
 
             // Writes the rows still buffered for the last model; earlier models were flushed by
             // ChangeModel.
-            batch.Flush();
+            if (batch != null)
+                batch.Flush();
             Completed = true;
         }
 
@@ -104,7 +111,12 @@ namespace Ixnovik.Core.Background
             if (batch != null)
                 batch.Flush();
 
+            batch = null;
             remoteModel = RemoteModelSet.Instance.GetByRemoteModelName(name);
+            // Rows of a model not known locally are skipped, as the journal skips them.
+            if (remoteModel == null)
+                return;
+
             // Empties the local table before loading, so the bundle fully replaces its contents.
             DeleteTable(remoteModel);
             batch = new BatchConvertInsert(remoteModel, maxInMemoryItems: 1000);
