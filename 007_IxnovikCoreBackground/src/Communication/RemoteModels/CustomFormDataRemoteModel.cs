@@ -21,9 +21,9 @@ namespace Ixnovik.Core.Background.Communication.RemoteModels
 
         public override IEnumerable<JsonToSqlCustomDeserializer> CustomJsonToSqlDeserializers ()
         {
-            // The column name is "data", while CustomFormModel uses the property name. The base
-            // mapping skips a property only when its name matches exactly.
-            yield return new JsonToSqlCustomDeserializer ("data", DefinitionAsString);
+            // Named as the property, as CustomFormRemoteModel does: the base mapping skips a
+            // property only when its name matches exactly.
+            yield return new JsonToSqlCustomDeserializer ("Data", DefinitionAsString);
 		}
 
         private string DefinitionAsString(JObject obj)
