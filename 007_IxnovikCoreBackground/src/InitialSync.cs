@@ -86,48 +86,54 @@ namespace Ixnovik.Core.Background
         }
 
         /// <summary>
-        /// Runs the whole first sync and blocks until it succeeds; downloads and connection waits
-        /// retry forever. The "complete" flags are cleared first so an interrupted run is not taken
-        /// as finished.
+        /// Runs the whole first sync and blocks until it succeeds or a step fails; downloads and
+        /// connection waits retry forever. The "complete" flags are cleared first so an interrupted
+        /// run is not taken as finished.
         /// </summary>
         public void Sync()
         {
             progressTask.Start(OnProgress);
+            try
+            {
+                BundleSyncComplete = false;
+                InitialSyncComplete = false;
 
-            BundleSyncComplete = false;
-            InitialSyncComplete = false;
+                // Clears leftover files from an earlier, interrupted run before downloading.
+                DeleteTempFiles();
 
-            // Clears leftover files from an earlier, interrupted run before downloading.
-            DeleteTempFiles();
+                CleanMqttSession();
 
-            CleanMqttSession();
+                SyncBundle();
 
-            SyncBundle();
+                DeviceInfoUpdateRequired = true;
 
-            DeviceInfoUpdateRequired = true;
+                // The MQTT connection must be up before the device data request is queued and the
+                // journal is applied.
+                ConnectMqttClient();
+                SendDeviceSpecificDataRequest();
 
-            // The MQTT connection must be up before the device data request is queued and the
-            // journal is applied.
-            ConnectMqttClient();
-            SendDeviceSpecificDataRequest();
+                SyncJournal();
 
-            SyncJournal();
+                // Runs after both the bundle and the journal are loaded, so foreign keys can be
+                // matched against every row.
+                ReconstructRelations();
 
-            // Runs after both the bundle and the journal are loaded, so foreign keys can be
-            // matched against every row.
-            ReconstructRelations();
+                InitialSyncComplete = true;
+                IsFirstSync = false;
+                IxnovikInfo.ReloadCurrentUser();
 
-            InitialSyncComplete = true;
-            IsFirstSync = false;
-            IxnovikInfo.ReloadCurrentUser();
+                FireFinishedEvents();
 
-            FireFinishedEvents();
-
-            // Files are deleted again only after success; a failed run leaves them for the next
-            // run's first cleanup.
-            DeleteTempFiles();
-
-            progressTask.Stop();
+                // Files are deleted again only after success; a failed run leaves them for the next
+                // run's first cleanup.
+                DeleteTempFiles();
+            }
+            finally
+            {
+                // A failed step rethrows; the progress thread must not go on reporting to the
+                // abandoned run's screen.
+                progressTask.Stop();
+            }
         }
 
         private void DeleteTempFiles()
@@ -156,7 +162,7 @@ namespace Ixnovik.Core.Background
                 ProcessBundle(reader, GetFileSize(DecompressedBundleFilePath));
             }
 
-            // Set even if ProcessBundle logged a failure, since it swallows exceptions.
+            // Reached only when ProcessBundle completed, since it rethrows failures.
             BundleSyncComplete = true;
         }
 
@@ -182,6 +188,7 @@ namespace Ixnovik.Core.Background
             catch (Exception ex)
             {
                 Mvx.Error("Failure downloading bundle: " + ex.ToString());
+                throw;
             }
             finally
             {
@@ -245,7 +252,7 @@ namespace Ixnovik.Core.Background
         }
 
         /// <summary>
-        /// Journal failures are logged and not rethrown, so the sync continues to relation
+        /// Journal failures are logged and rethrown, so the sync stops before relation
         /// rebuilding.
         /// </summary>
         private void ProcessJournal(System.IO.StreamReader reader)
@@ -262,6 +269,7 @@ namespace Ixnovik.Core.Background
             catch (Exception ex)
             {
                 Mvx.Error("Failure processing journal: " + ex);
+                throw;
             }
 
             progressTask.Progress = 1;
