@@ -60,6 +60,8 @@ namespace Ixnovik.Core.Background
 		public int Publish()
 		{
 			idleEvent.Reset ();
+			try
+			{
 			var payload = PublishingMessagesQueue.GetItemsIdsToPublish ();
 
 			int freeChannels = (MaxPendingPublishes - MqttClient.PendingPublishesCount);
@@ -115,6 +117,11 @@ namespace Ixnovik.Core.Background
             idleEvent.Set ();
             
             return sentMessages;
+			}
+			finally
+			{
+				idleEvent.Set ();
+			}
 		}
 
 		private PublishingItem Prepare(PublishingMessagesQueue item)
