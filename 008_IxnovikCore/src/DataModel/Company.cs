@@ -123,7 +123,7 @@ namespace Ixnovik.Core.DataModel
 				AND O.WasDeleted = 0
 				AND O.LocalId IN (
 					SELECT DISTINCT O2.LocalId
-					FROM Opportunity O2, OpportunityInvite I 
+					FROM Opportunity O2 LEFT JOIN OpportunityInvite I ON I.LocalOpportunityId = O2.LocalId
 					WHERE O2.IsActive = 1 AND O2.WasDeleted = 0
 					AND (O2.LocalOpenById = ? OR (
 						I.LocalOpportunityId = O2.LocalId
@@ -232,7 +232,7 @@ namespace Ixnovik.Core.DataModel
 
 		public int OpenProposalsCount(User user)
 		{
-			// {1} is this company's LocalId and {0} is an optional join; both are put in with
+			// {1} is this company's LocalId and {0} is an optional join condition; both are put in with
 			// string.Format, so the SQL text changes per user.
 			var query = @"
                 select count(P.LocalId)
@@ -251,10 +251,10 @@ namespace Ixnovik.Core.DataModel
 			if (!user.IsManager)
 			{
 				adtPart += string.Format(@"
-                    join OpportunityInvite I
-                      on I.LocalOpportunityId = O.LocalId
-                     and (O.LocalOpenById = {0} or (
-                        I.LocalInvitesId = {0}
+                     and (O.LocalOpenById = {0} or exists (
+                        select 1 from OpportunityInvite I
+                        where I.LocalOpportunityId = O.LocalId
+                        and I.LocalInvitesId = {0}
                         and I.WasDeleted = 0
                         and I.Status = 'A'
                      ))
