@@ -28,7 +28,10 @@ namespace Ixnovik.Core.DataModel
 		{
 			// Data must be valid JSON, since parsing throws before anything is stored.
 			var jobj = JObject.Parse (Data);
+			var hasTemporary = jobj ["temporary"] != null;
 			RemoveTemporary (jobj);
+			if (hasTemporary)
+				Data = jobj.ToString ();
 
 			var mediaObj = jobj ["media"];
 			if (mediaObj != null)
