@@ -14,9 +14,17 @@ namespace Ixnovik.Core.DataModel {
 			Db = db;
 			Connection = connection;
 			// Lock taken before BEGIN so no other thread can use the shared connection
-			// mid-transaction; released only in Dispose.
+			// mid-transaction; released in Dispose, or at once when BEGIN fails.
 			Monitor.Enter (IxnovikDatabase.Lock, ref lockTaken);
-			Connection.BeginTransaction ();
+			try {
+				Connection.BeginTransaction ();
+			} catch {
+				if ( lockTaken ) {
+					Monitor.Exit (IxnovikDatabase.Lock);
+					lockTaken = false;
+				}
+				throw;
+			}
 			Commited = false;
 		}
 
