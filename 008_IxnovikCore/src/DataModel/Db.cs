@@ -220,7 +220,7 @@ namespace Ixnovik.Core.DataModel
                 }
                 catch (InvalidOperationException)
                 {
-                    Mvx.Warning("{0} not found -> pk {1}", typeof(E).Name);
+                    Mvx.Warning("{0} not found -> {1}", typeof(E).Name, property.Name);
                 }
             }
         }
