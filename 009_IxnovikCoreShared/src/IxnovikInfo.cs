@@ -584,7 +584,7 @@ namespace Ixnovik.Core.Shared
 
             cnpj = cnpj.Trim();
             cnpj = cnpj.Replace(".", "").Replace("-", "").Replace("/", "");
-            if (cnpj.Length != 14)
+            if (cnpj.Length != 14 || !cnpj.All(c => c >= '0' && c <= '9'))
                 return false;
 
             var tempCnpj = cnpj.Substring(0, 12);
