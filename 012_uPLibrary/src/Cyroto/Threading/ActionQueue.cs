@@ -43,8 +43,10 @@ namespace Cyroto.Threading
                 } else {
                     // Several Run signals may merge into one, but HasActions is checked before
                     // every wait, so no queued action is left waiting.
-                    runEvent.WaitOne ();
-                    cont = KeepRunning;
+                    if (KeepRunning)
+                        runEvent.WaitOne ();
+                    else
+                        cont = false;
                 }
             }
         }
@@ -66,8 +68,8 @@ namespace Cyroto.Threading
         }
 
         /// <summary>
-        /// Actions queued before the call still run: the signal stays set while the worker drains
-        /// the queue, so its next wait returns at once and only then reads KeepRunning. Join blocks
+        /// Actions queued before the call still run: the worker reads KeepRunning only when the
+        /// queue is empty, so it drains the queue first. Join blocks
         /// until that happens.
         /// </summary>
         public void Stop ()
