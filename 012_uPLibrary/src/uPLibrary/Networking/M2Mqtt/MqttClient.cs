@@ -803,9 +803,7 @@ namespace uPLibrary.Networking.M2Mqtt
 
         private ushort NextMessageId()
         {
-            // 0 is no message id, and the persistence counters pass it when they wrap
-            ushort messageId = this.persistence.NextMessageId();
-            return (messageId != 0) ? messageId : this.persistence.NextMessageId();
+            return this.persistence.NextMessageId();
         }
 
         /// <summary>

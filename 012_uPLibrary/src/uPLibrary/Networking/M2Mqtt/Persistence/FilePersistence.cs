@@ -122,7 +122,7 @@ namespace uPLibrary.Networking.M2Mqtt.Persistence
                 // check for overflow starting from one, a value of one will still follow the overflow.
                 if (MessageIdCounter >= ushort.MaxValue)
                 {
-                    MessageIdCounter = 0;
+                    MessageIdCounter = 1;
                 }
                 else
                 {
@@ -366,9 +366,16 @@ namespace uPLibrary.Networking.M2Mqtt.Persistence
             lock(OutboundTransactions)
             {
                 var i = IndexOf(messageId);
-                // An unknown id is ignored. The cache is only cleared when the id was also still
-                // in the queue; a cached transaction that was already taken off the queue is not
-                // cleared here.
+                // An unknown id is ignored. A cached transaction that was already taken off the
+                // queue is cleared here together with its files.
+                if (i < 0
+                    && _currentOutboundTransaction != null
+                    && _currentOutboundTransaction.MessageId == messageId)
+                {
+                    RemoveFile(_currentOutboundTransaction);
+                    RemoveCurrentOutboundFile(_currentOutboundTransaction);
+                    _currentOutboundTransaction = null;
+                }
                 if (i >= 0)
                 {
                      var transaction = OutboundTransactions[i];
