@@ -74,11 +74,11 @@ namespace uPLibrary.Networking.M2Mqtt.Persistence
 
         public UInt16 NextMessageId()
         {
-            // Wraps after 65535 to 0, then continues 1, 2, and so on; the first id after start or
+            // Wraps after 65535 to 1, then continues 2, 3, and so on; the first id after start or
             // Clear is 1.
             if (MessageIdCounter >= UInt16.MaxValue)
             {
-                MessageIdCounter = 0;
+                MessageIdCounter = 1;
             }
             else
             {
@@ -129,6 +129,10 @@ namespace uPLibrary.Networking.M2Mqtt.Persistence
                 {
                     transactionToRemove = OutboundMessages[index];
                 }
+                else if (_currentOutboundTransaction != null && _currentOutboundTransaction.MessageId == messageId)
+                {
+                    transactionToRemove = _currentOutboundTransaction;
+                }
             }
             if (transactionToRemove != null)
             {
@@ -142,10 +146,14 @@ namespace uPLibrary.Networking.M2Mqtt.Persistence
             {
                 int index = IndexOf(transaction);
 
-                // Nothing in the list with this id means nothing is removed and current is left as
-                // it is.
+                // Nothing in the list with this id means nothing is removed from the list; current
+                // is still cleared when its id matches.
                 if (index < 0)
                 {
+                    if (_currentOutboundTransaction != null && _currentOutboundTransaction.MessageId == transaction.MessageId)
+                    {
+                        _currentOutboundTransaction = null;
+                    }
                     return;
                 }
 
