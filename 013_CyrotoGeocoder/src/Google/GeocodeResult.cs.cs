@@ -81,8 +81,8 @@ namespace Cyroto.Geocoder.Google
 
             FormattedAddress = result["formatted_address"].ToString();
 
-            Latitude = double.Parse(result["geometry"]["location"]["lat"].ToString(), CultureInfo.InvariantCulture);
-            Longitude = double.Parse(result["geometry"]["location"]["lng"].ToString(), CultureInfo.InvariantCulture);
+            Latitude = double.Parse(((JValue)result["geometry"]["location"]["lat"]).ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+            Longitude = double.Parse(((JValue)result["geometry"]["location"]["lng"]).ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
         }
     }
 }
