@@ -314,7 +314,7 @@ namespace Cyroto.MvxPlugins.Net.Droid
 						errorCallback (ex);
 						return;
 					} else
-						throw;
+						return;
 				}
 			}, null);
 
