@@ -45,12 +45,12 @@ namespace Cyroto.MvxPlugins.UI.Droid
                 {
                     alertDialogBuilder.SetMessage(alertDialog.Message);
                     var input = this.SetupTextInputComponent(alertDialog, activity, alertDialogBuilder);
-                    // A limit of zero or less means no limit. A positive limit also replaces the
-                    // input type set by GetTextInputType with the multi-line flag alone.
+                    // A limit of zero or less means no limit. A positive limit also adds the
+                    // multi-line flag to the input type set by GetTextInputType.
                     if (alertDialog.TextInput.LengthLimit > 0)
                     {
                         input.SetFilters(new IInputFilter[] { new InputFilterLengthFilter(alertDialog.TextInput.LengthLimit) });
-                        input.InputType = InputTypes.TextFlagMultiLine;
+                        input.InputType = input.InputType | InputTypes.TextFlagMultiLine;
                     }
                     this.CreateTextFieldBoundButtons(alertDialog, alertDialogBuilder, input);
                 }
