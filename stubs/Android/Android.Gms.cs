@@ -569,8 +569,8 @@ namespace Android.Gms.Maps.Model
             Longitude = longitude;
         }
 
-        public double Latitude { get; set; }
-        public double Longitude { get; set; }
+        public double Latitude { get; private set; }
+        public double Longitude { get; private set; }
     }
 
     public class LatLngBounds : Java.Lang.Object

@@ -33,8 +33,7 @@ namespace Cyroto.MvxPlugins.UI.Droid.Maps
         {
             get => initialPosition == null ? 0 : initialPosition.Latitude;
             set {
-                initialPosition = initialPosition ?? new LatLng(0, 0);
-                initialPosition.Latitude = value;
+                initialPosition = new LatLng(value, initialPosition == null ? 0 : initialPosition.Longitude);
             }
         }
 
@@ -42,8 +41,7 @@ namespace Cyroto.MvxPlugins.UI.Droid.Maps
         {
             get => initialPosition == null ? 0 : initialPosition.Longitude;
             set {
-                initialPosition = initialPosition ?? new LatLng(0, 0);
-                initialPosition.Longitude = value;
+                initialPosition = new LatLng(initialPosition == null ? 0 : initialPosition.Latitude, value);
             }
         }
 
