@@ -16,6 +16,8 @@ namespace Cyroto.MvxPlugins.UI.Droid
         public void Show(TimePicker timePicker)
         {
             var activity = Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity;
+            activity.RunOnUiThread(() =>
+            {
             var timerDialog = new TimePickerDialog(
                 activity,
                 (object sender, TimePickerDialog.TimeSetEventArgs e) =>
@@ -36,8 +38,9 @@ namespace Cyroto.MvxPlugins.UI.Droid
                 timePicker.Time.Minutes,
                 true
             );
-            // The dialog is built on the caller's thread but shown on the UI thread.
-            activity.RunOnUiThread(() => timerDialog.Show());
+            // The dialog is built and shown on the UI thread.
+            timerDialog.Show();
+            });
         }
     }
 }
