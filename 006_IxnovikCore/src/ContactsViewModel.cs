@@ -165,9 +165,13 @@ namespace Ixnovik.Core
 			}
 			else
 			{
-				// An existing contact that is not found gives an index of -1, which makes RemoveAt
-				// or the indexer throw.
+				// An existing contact that is not found gives an index of -1, and the change is
+				// ignored.
 				int index = Contacts.FindIndex(cell => cell.LocalId == contact.LocalId);
+				if (index < 0)
+				{
+					return;
+				}
 
 				if (contact.WasDeleted)
 				{
