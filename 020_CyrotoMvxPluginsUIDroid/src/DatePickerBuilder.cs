@@ -50,9 +50,12 @@ namespace Cyroto.MvxPlugins.UI.Droid
         public void Show(DatePicker datePicker)
         {
             var activity = Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity;
-            // The dialog opens on the picker's current date.
-            var dateDialog = new DatePickerDialog(activity, new DatePickerListener(datePicker), datePicker.Date.Year, datePicker.Date.Month - 1, datePicker.Date.Day);
-            activity.RunOnUiThread(() => dateDialog.Show());
+            // The dialog opens on the picker's current date; it is built and shown on the UI thread.
+            activity.RunOnUiThread(() =>
+            {
+                var dateDialog = new DatePickerDialog(activity, new DatePickerListener(datePicker), datePicker.Date.Year, datePicker.Date.Month - 1, datePicker.Date.Day);
+                dateDialog.Show();
+            });
         }
     }
 }
