@@ -265,7 +265,11 @@ namespace Ixnovik.Tests.AndroidApp
             Plugins.PluginTests.Load<Cyroto.MvxPlugins.Telephony.PluginLoader, ITelephonyManager>();
             var company = new Company { BrandName = "Acme" };
             company.Save(sync: false);
+            var other = new Company { BrandName = "Rio Papéis" };
+            other.Save(sync: false);
 
+            // A call dialed first from another row never connects; it is not the one kept.
+            new PhoneCellViewModel(new Phone { PhoneNumber = "21 5555-0202", Company = other }).MakeCall.Execute(null);
             new PhoneCellViewModel(new Phone { PhoneNumber = "11 5555-0101", Company = company }).MakeCall.Execute(null);
             var started = DateTime.Now;
             // The call connects and hangs up: the phone's states broadcast as Android does, to the receivers registered at run time.
@@ -279,6 +283,7 @@ namespace Ixnovik.Tests.AndroidApp
 
             using (var conn = IxnovikDatabase.GetConnection())
             {
+                Assert.Equal(0, conn.Table<Appointment>().Count(a => a.LocalCompanyId == other.LocalId));
                 var appointment = conn.Table<Appointment>().Where(a => a.LocalCompanyId == company.LocalId).Single();
                 Assert.Equal((AppointmentStatus.Done, rep.LocalId, rep.LocalId), (appointment.Status, appointment.LocalPersonId, appointment.LocalCreatedById));
                 var call = conn.Table<PhoneCall>().Where(c => c.LocalAppointmentId == appointment.LocalId).Single();

@@ -205,6 +205,9 @@ namespace Ixnovik.Tests.Background
                 "@tagging.tag",
                 "{\"pk\": 7401, \"fields\": {\"account\": 7400, \"value\": \"VIP\", \"applicable_to\": \"crm.company\", \"display_order\": 2}}",
                 "{\"pk\": 7402, \"fields\": {\"account\": 7400, \"value\": \"Top seller\", \"applicable_to\": \"common.userprofile\"}}",
+                // a model this app doesn't know: its rows are skipped, as the journal skips them
+                "@reports.unknown",
+                "{\"pk\": 7409, \"fields\": {\"account\": 7400, \"value\": \"Report\", \"applicable_to\": \"crm.company\"}}",
                 "@gamification.achievement",
                 "{\"pk\": 7403, \"fields\": {\"aggregation_code\": \"done_visits_count\", \"title\": \"Ten visits\", \"predicate\": [\"gte\", \"@value\", 10], \"points\": 5}}",
             });

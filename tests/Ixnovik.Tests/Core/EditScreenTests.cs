@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Windows.Input;
@@ -108,6 +109,11 @@ namespace Ixnovik.Tests.Core
 
             edit.ExternalAppCode = "P-17";
             edit.ValueText = "1234.5";
+            // A Brazilian phone shows the value and a bound field writes the shown text back.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
+            edit.ValueText = edit.ValueText;
+            CultureInfo.CurrentCulture = culture;
             edit.ShowExpirationPicker.Execute(null);
             var picker = screen.Next<ListItemPicker>();
             picker.OnItemSelected(picker.Items.Single(row => row.Value == "60 days").Key);

@@ -64,7 +64,9 @@ namespace Ixnovik.Tests.CustomForms
               'len': [['len', '$s'], 3], 'page': ['#next', 'next'],
               'val': [['val', ['eq', '$s', 'abc'], 'hit'], 'hit'],
               'switch': [['switch', [false, 'x'], [['in', 'a', '$tags'], 'y']], 'y'],
-              'collect': [['collect', ['val', false, 'a'], ['val', true, 'b']], ['b']]
+              'collect': [['collect', ['val', false, 'a'], ['val', true, 'b']], ['b']],
+              'inList': [['in', 'b', ['a', 'b']], true], 'inEmpty': [['in', 'a', []], false],
+              'lenList': [['len', '$tags'], 2], 'valUnset': [['collect', ['val', true, '$missing']], []]
             }");
 
             foreach (var item in cases.Properties())

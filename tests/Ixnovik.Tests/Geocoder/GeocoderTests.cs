@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -46,6 +47,9 @@ namespace Ixnovik.Tests.Geocoder
                     ctx.Response.Close();
                 }
             });
+            // on a Brazilian phone, whose numbers have decimal commas
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
             try
             {
                 var service = new GeocodeService(new Uri($"http://127.0.0.1:{port}/geo/"));
@@ -67,6 +71,7 @@ namespace Ixnovik.Tests.Geocoder
             }
             finally
             {
+                CultureInfo.CurrentCulture = culture;
                 listener.Close();
             }
         }
