@@ -362,29 +362,29 @@ namespace Ixnovik.Core
 			{
 				try
 				{
-				// Reloads the visit before editing it so changes saved elsewhere, such as by the
-				// location service, are not overwritten with stale data.
-				ReloadVisit ();
+					// Reloads the visit before editing it so changes saved elsewhere, such as by the
+					// location service, are not overwritten with stale data.
+					ReloadVisit ();
 
-				// Reapplies the chosen opportunity because the reload may have replaced the
-				// appointment's visit graph.
-				if (_opportunity != null)
-				{
-					Appointment.Opportunity = _opportunity;
-				}
+					// Reapplies the chosen opportunity because the reload may have replaced the
+					// appointment's visit graph.
+					if (_opportunity != null)
+					{
+						Appointment.Opportunity = _opportunity;
+					}
 
-				var mvxDevice = Mvx.Resolve<IDevice> ();
-				Appointment.Visit.EndLocationEnabled = mvxDevice.LocationEnabled;
-				Appointment.Visit.ManuallyStopped = true;
-				Appointment.EndAppointment (Appointment);
+					var mvxDevice = Mvx.Resolve<IDevice> ();
+					Appointment.Visit.EndLocationEnabled = mvxDevice.LocationEnabled;
+					Appointment.Visit.ManuallyStopped = true;
+					Appointment.EndAppointment (Appointment);
 
-				VisitLocationImproveService.RunForEnd (Appointment.Visit);
+					VisitLocationImproveService.RunForEnd (Appointment.Visit);
 	
-				SegmentHelper.TrackEvent ("Compromisso Encerrado");
-				SyncService.PublishNow ();
-				// Switches the screen to the ended state only after EndAppointment has recorded
-				// EndTime, which GetElapsedTimeMessage now reads.
-				AppointmentEndedState ();
+					SegmentHelper.TrackEvent ("Compromisso Encerrado");
+					SyncService.PublishNow ();
+					// Switches the screen to the ended state only after EndAppointment has recorded
+					// EndTime, which GetElapsedTimeMessage now reads.
+					AppointmentEndedState ();
 				}
 				catch (Exception e)
 				{
@@ -417,43 +417,43 @@ namespace Ixnovik.Core
 			{
 				try
 				{
-				ReloadVisit ();
+					ReloadVisit ();
 
-				IxnovikNotification.CancelAppointmentNotification (Appointment);
+					IxnovikNotification.CancelAppointmentNotification (Appointment);
 				
-				if (_opportunity != null)
-				{
-					Appointment.Opportunity = _opportunity;
-				}
+					if (_opportunity != null)
+					{
+						Appointment.Opportunity = _opportunity;
+					}
 				
-				Appointment.Status = AppointmentStatus.Done;
-				// The status is saved before the rating and note so that Done is recorded even if
-				// a later save fails.
-				Appointment.Save (publish: true);
+					Appointment.Status = AppointmentStatus.Done;
+					// The status is saved before the rating and note so that Done is recorded even if
+					// a later save fails.
+					Appointment.Save (publish: true);
 
-				Appointment.Visit.Rating = _rating;
-				Appointment.Visit.Save (publish: true);
+					Appointment.Visit.Rating = _rating;
+					Appointment.Visit.Save (publish: true);
 
-				// An empty note is never saved; SaveNote checks this again, and here it also
-				// publishes and notifies.
-				if (! string.IsNullOrEmpty (Appointment.Note.Value))
-				{
-					SaveNote (true);
-				}
+					// An empty note is never saved; SaveNote checks this again, and here it also
+					// publishes and notifies.
+					if (! string.IsNullOrEmpty (Appointment.Note.Value))
+					{
+						SaveNote (true);
+					}
 
-				SaveTagAttribution ();
-				SyncService.PublishNow();
+					SaveTagAttribution ();
+					SyncService.PublishNow();
 
-				SegmentHelper.TrackEvent("Relatório Enviado");
+					SegmentHelper.TrackEvent("Relatório Enviado");
 
-				IsLoading = false;
+					IsLoading = false;
 
-				// PostSave runs before Close so listeners can refresh while this instance is still
-				// valid.
-				if (PostSave != null)
-					PostSave.Invoke (this);
+					// PostSave runs before Close so listeners can refresh while this instance is still
+					// valid.
+					if (PostSave != null)
+						PostSave.Invoke (this);
 
-				Close (this);
+					Close (this);
 				}
 				catch (Exception e)
 				{

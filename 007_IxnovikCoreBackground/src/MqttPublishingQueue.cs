@@ -62,61 +62,61 @@ namespace Ixnovik.Core.Background
 			idleEvent.Reset ();
 			try
 			{
-			var payload = PublishingMessagesQueue.GetItemsIdsToPublish ();
+				var payload = PublishingMessagesQueue.GetItemsIdsToPublish ();
 
-			int freeChannels = (MaxPendingPublishes - MqttClient.PendingPublishesCount);
+				int freeChannels = (MaxPendingPublishes - MqttClient.PendingPublishesCount);
 
-            // The event is set again on this early return, otherwise WaitStop would hang.
-            if (freeChannels < 1 || payload.Count < 1)
-            {
-                idleEvent.Set();
-                return 0;
-            }
-
-            Publishing?.Invoke(this, EventArgs.Empty);
-            
-			int sentMessages = 0;
-			PublishingItem keepAliveItem = null;
-          
-            foreach (var ids in payload)
-            {
-                //we get again because the item may have been removed before we could publish it
-
-                var item = PublishingMessagesQueue.Get(ids);
-
-                var preparedItem = Prepare(item);
-                if (preparedItem != null)
+                // The event is set again on this early return, otherwise WaitStop would hang.
+                if (freeChannels < 1 || payload.Count < 1)
                 {
-                    try
+                    idleEvent.Set();
+                    return 0;
+                }
+
+                Publishing?.Invoke(this, EventArgs.Empty);
+            
+				int sentMessages = 0;
+				PublishingItem keepAliveItem = null;
+          
+                foreach (var ids in payload)
+                {
+                    //we get again because the item may have been removed before we could publish it
+
+                    var item = PublishingMessagesQueue.Get(ids);
+
+                    var preparedItem = Prepare(item);
+                    if (preparedItem != null)
                     {
-                        Send(preparedItem);
-                        sentMessages++;
-                        if (preparedItem.Object is KeepAliveInfo)
+                        try
                         {
-                            keepAliveItem = preparedItem;
+                            Send(preparedItem);
+                            sentMessages++;
+                            if (preparedItem.Object is KeepAliveInfo)
+                            {
+                                keepAliveItem = preparedItem;
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Mvx.Error("Could not send message: " + ex.ToString());
+                        }
+
+                        // The limit counts only successful sends. Failed or skipped items do not use
+                        // up a channel.
+                        if ((freeChannels - sentMessages) < 1)
+                        {
+                            //no more room for messages!
+                            break;
                         }
                     }
-                    catch (Exception ex)
-                    {
-                        Mvx.Error("Could not send message: " + ex.ToString());
-                    }
-
-                    // The limit counts only successful sends. Failed or skipped items do not use
-                    // up a channel.
-                    if ((freeChannels - sentMessages) < 1)
-                    {
-                        //no more room for messages!
-                        break;
-                    }
                 }
-            }
 
-            // This runs only if a keep-alive was actually sent during this run.
-            SearchRetrials(keepAliveItem);
+                // This runs only if a keep-alive was actually sent during this run.
+                SearchRetrials(keepAliveItem);
 
-            idleEvent.Set ();
+                idleEvent.Set ();
             
-            return sentMessages;
+                return sentMessages;
 			}
 			finally
 			{

@@ -18,28 +18,28 @@ namespace Cyroto.MvxPlugins.UI.Droid
             var activity = Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity;
             activity.RunOnUiThread(() =>
             {
-            var timerDialog = new TimePickerDialog(
-                activity,
-                (object sender, TimePickerDialog.TimeSetEventArgs e) =>
-                {
-                    var time = new TimeSpan(e.HourOfDay, e.Minute, 0);
+                var timerDialog = new TimePickerDialog(
+                    activity,
+                    (object sender, TimePickerDialog.TimeSetEventArgs e) =>
+                    {
+                        var time = new TimeSpan(e.HourOfDay, e.Minute, 0);
 
-                    // A MinTime of zero counts as unset. Otherwise an earlier pick is raised to
-                    // MinTime, e.g. 08:15 with MinTime 09:00 stores 09:00.
-                    if (timePicker.MinTime != default(TimeSpan) &&
-                        timePicker.MinTime > time)
-                        time = timePicker.MinTime;
-                    timePicker.Time = time;
+                        // A MinTime of zero counts as unset. Otherwise an earlier pick is raised to
+                        // MinTime, e.g. 08:15 with MinTime 09:00 stores 09:00.
+                        if (timePicker.MinTime != default(TimeSpan) &&
+                            timePicker.MinTime > time)
+                            time = timePicker.MinTime;
+                        timePicker.Time = time;
 
-                    if (timePicker.OnTimeSelected != null)
-                        timePicker.OnTimeSelected(timePicker.Time);
-                },
-                timePicker.Time.Hours,
-                timePicker.Time.Minutes,
-                true
-            );
-            // The dialog is built and shown on the UI thread.
-            timerDialog.Show();
+                        if (timePicker.OnTimeSelected != null)
+                            timePicker.OnTimeSelected(timePicker.Time);
+                    },
+                    timePicker.Time.Hours,
+                    timePicker.Time.Minutes,
+                    true
+                );
+                // The dialog is built and shown on the UI thread.
+                timerDialog.Show();
             });
         }
     }
