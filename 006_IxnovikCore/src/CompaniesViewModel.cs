@@ -117,7 +117,7 @@ namespace Ixnovik.Core
             {
                 // The 1000 here must match the threshold in IsLimitExceed, or the banner will
                 // quote the wrong cap.
-                return string.Format(Localization.LocalizeText("company_limit_list"), 1000);
+                return string.Format(Localization.LocalizeText("company_limit_list"), Constants.Views.LIST_LIMIT_DISPLAY);
             }
         }
 
@@ -125,7 +125,7 @@ namespace Ixnovik.Core
         {
             get 
             {
-                return _companyCount > 1000;
+                return _companyCount > Constants.Views.LIST_LIMIT_DISPLAY;
             }
         }
 

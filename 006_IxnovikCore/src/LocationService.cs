@@ -26,7 +26,7 @@ namespace Ixnovik.Core
 			get {
 				// Integer division: 5 gives 4 minutes, 7 gives 4, values under 5 give zero and
 				// allow every run.
-				return TimeSpan.FromMinutes(IxnovikInfo.GetSetting<int>("keepalive_short_period", 5) / 5 * 4);
+				return TimeSpan.FromMinutes(IxnovikInfo.GetSetting<int>("keepalive_short_period", Constants.KeepAlive.SHORT_PERIOD_DEFAULT_VALUE) / 5 * 4);
 			}
 		}
 

@@ -31,7 +31,7 @@ namespace Ixnovik.Core
 
 		private static int DatabaseVersion
 		{
-			get { return 9; }
+			get { return Constants.Database.VERSION; }
 		}
 
 		private static bool InitialSyncComplete

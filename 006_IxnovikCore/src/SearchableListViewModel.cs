@@ -74,8 +74,8 @@ namespace Ixnovik.Core
 		/// Above 1000 items an unfiltered list is not loaded; the user must type at least two
 		/// characters.
 		/// </summary>
-		public bool IsLimitExceed => searchProvider.Count > 1000;
-		public string LimitMessage => Localization.LocalizeText("limit_list_message").FormatString(1000);
+		public bool IsLimitExceed => searchProvider.Count > Constants.Views.LIST_LIMIT_DISPLAY;
+		public string LimitMessage => Localization.LocalizeText("limit_list_message").FormatString(Constants.Views.LIST_LIMIT_DISPLAY);
 		/// <summary>
 		/// Computed from other flags, so Search raises its change notification by hand after
 		/// updating them.
