@@ -340,10 +340,9 @@ namespace Ixnovik.Core.Background
 				DebugLogEnabled = false
 			};
 
-			var brokerPort = 8883;
 			client.ConnectOptions = new MqttConnectionOptions {
 				BrokerAddress = "broker.example",
-				BrokerPort = brokerPort,
+				BrokerPort = Constants.MQTT.PORT,
 				CleanSession = false,
 				ClientId = IxnovikInfo.DeviceId,
 				UserName = IxnovikInfo.ApiUserName,
