@@ -452,27 +452,27 @@ namespace Ixnovik.Core.Shared
             var currentAccount = GetAccount();
             if (currentAccount == null)
             {
-                return GetKeepAlivePeriod("keepalive_default_period", 15);
+                return GetKeepAlivePeriod("keepalive_default_period", Constants.KeepAlive.DEFAULT_PERIOD_DEFAULT_VALUE);
             }
 
             var todayWorkingDay = AccountWorkingDay.GetForToday();
             if (todayWorkingDay == null)
             {
-                return GetKeepAlivePeriod("keepalive_long_period", 120);
+                return GetKeepAlivePeriod("keepalive_long_period", Constants.KeepAlive.LONG_PERIOD_DEFAULT_VALUE);
             }
 
             if (todayWorkingDay.StartHour == 0 && todayWorkingDay.EndHour == 0)
             {
-                return GetKeepAlivePeriod("keepalive_default_period", 15);
+                return GetKeepAlivePeriod("keepalive_default_period", Constants.KeepAlive.DEFAULT_PERIOD_DEFAULT_VALUE);
             }
 
             if (todayWorkingDay.IsInWorkingHour(DateTime.Now) || Appointment.GetCurrentAppointment(GetUser()) != null)
                 if (currentAccount.EstimateDistance)
-                    return GetKeepAlivePeriod("keepalive_short_period", 5);
+                    return GetKeepAlivePeriod("keepalive_short_period", Constants.KeepAlive.SHORT_PERIOD_DEFAULT_VALUE);
                 else
-                    return GetKeepAlivePeriod("keepalive_default_period", 15);
+                    return GetKeepAlivePeriod("keepalive_default_period", Constants.KeepAlive.DEFAULT_PERIOD_DEFAULT_VALUE);
             
-            var longPeriod = GetKeepAlivePeriod("keepalive_long_period", 120);
+            var longPeriod = GetKeepAlivePeriod("keepalive_long_period", Constants.KeepAlive.LONG_PERIOD_DEFAULT_VALUE);
             // If the shift starts within the long period, wait only until the start. Example: at
             // 07:00 with a 08:00 start and 120 minutes, this returns 60 minutes, not 120.
             if (todayWorkingDay.IsBeforeWorkingHour(DateTime.Now) && todayWorkingDay.IsInWorkingHour(DateTime.Now + longPeriod))

@@ -46,13 +46,13 @@ namespace Ixnovik.Core.Shared
         {
             // The keep-alive defaults here must match the fallbacks used in
             // IxnovikInfo.GetKeepAlivePeriod (15, 5, 120 minutes).
-            _settingsOptions.Add(new IxnovikIntegerSetting("appointment_auto_start_distance", 100));
-            _settingsOptions.Add(new IxnovikIntegerSetting("appointment_auto_stop_distance", 2000));
-            _settingsOptions.Add(new IxnovikIntegerSetting("enter_office_distance", 100));
-            _settingsOptions.Add(new IxnovikIntegerSetting("quit_office_distance", 100));
-            _settingsOptions.Add(new IxnovikIntegerSetting("keepalive_default_period", 15));
-            _settingsOptions.Add(new IxnovikIntegerSetting("keepalive_short_period", 5));
-            _settingsOptions.Add(new IxnovikIntegerSetting("keepalive_long_period", 120));
+            _settingsOptions.Add(new IxnovikIntegerSetting("appointment_auto_start_distance", Constants.Geolocation.APPOINTMENT_AUTO_START_DISTANCE_DEFAULT_VALUE));
+            _settingsOptions.Add(new IxnovikIntegerSetting("appointment_auto_stop_distance", Constants.Geolocation.APPOINTMENT_AUTO_STOP_DISTANCE_DEFAULT_VALUE));
+            _settingsOptions.Add(new IxnovikIntegerSetting("enter_office_distance", Constants.Geolocation.ENTER_OFFICE_DISTANCE_DEFAULT_VALUE));
+            _settingsOptions.Add(new IxnovikIntegerSetting("quit_office_distance", Constants.Geolocation.QUIT_OFFICE_DISTANCE_DEFAULT_VALUE));
+            _settingsOptions.Add(new IxnovikIntegerSetting("keepalive_default_period", Constants.KeepAlive.DEFAULT_PERIOD_DEFAULT_VALUE));
+            _settingsOptions.Add(new IxnovikIntegerSetting("keepalive_short_period", Constants.KeepAlive.SHORT_PERIOD_DEFAULT_VALUE));
+            _settingsOptions.Add(new IxnovikIntegerSetting("keepalive_long_period", Constants.KeepAlive.LONG_PERIOD_DEFAULT_VALUE));
         }
         /// <summary>
         /// Overwrites every listed setting with its default, including values received earlier,
