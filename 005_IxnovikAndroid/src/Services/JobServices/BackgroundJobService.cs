@@ -63,13 +63,13 @@ namespace Ixnovik.Android.Services.JobServices
 
 			// Job ids 1 and 2 must stay distinct; scheduling with an existing id replaces that
 			// job.
-			var mqttJobInfo = CreateJobBuilderUsingJobId<MqttJobService>(ApplicationContext, 1)
+			var mqttJobInfo = CreateJobBuilderUsingJobId<MqttJobService>(ApplicationContext, MqttJobService.JobId)
 				.SetPeriodic((long)period)
 				.SetRequiredNetworkType(NetworkType.Any)
 				.SetPersisted(true)
 				.Build();
 
-			var locationInfo = CreateJobBuilderUsingJobId<LocationJobService>(ApplicationContext, 2)
+			var locationInfo = CreateJobBuilderUsingJobId<LocationJobService>(ApplicationContext, LocationJobService.JobId)
 				.SetPeriodic((long)period)
 				.SetPersisted(true)
 				.Build();
