@@ -387,7 +387,7 @@ namespace CustomForms.Droid
         void MediaRecorder.IOnInfoListener.OnInfo(MediaRecorder mr, [GeneratedEnum] MediaRecorderInfo what, int extra)
         {
             // 800 = MAX_DURATION_REACHED
-            if ((int) what == 800)
+            if (what == MediaRecorderInfo.MaxDurationReached)
             {
                 StopRecording();
             }

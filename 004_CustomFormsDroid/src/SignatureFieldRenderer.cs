@@ -75,7 +75,7 @@ namespace CustomForms.Droid
         {
             // -1 is MatchParent for both sizes when the canvas has no parameters; only the height
             // is overridden.
-            var parms = Element.SignaturePadCanvas.LayoutParameters ?? new Android.Views.ViewGroup.LayoutParams(-1, -1);
+            var parms = Element.SignaturePadCanvas.LayoutParameters ?? new Android.Views.ViewGroup.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.MatchParent);
             parms.Height = (int)Field.Height;
 
             Element.SignaturePadCanvas.LayoutParameters = parms;

@@ -518,7 +518,7 @@ namespace CustomForms.Droid
 			{
 				// Value 800 is MediaRecorder's max-duration-reached code; recording is finalised
 				// as if Stop were tapped.
-				if ((int)what == 800) { // max duration reached
+				if (what == MediaRecorderInfo.MaxDurationReached) { // max duration reached
 					View.StopRecording ();
 				}
 			}
