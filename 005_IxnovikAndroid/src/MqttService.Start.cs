@@ -21,8 +21,8 @@ namespace Ixnovik.Android
 			// Run blocks for as long as the connection loop lasts.
 			ServiceThread = Task.Factory.StartNew (Service.Run, TaskCreationOptions.LongRunning);
 
-			Log.Debug (LogTag, "service thread: " + ts (ServiceThread.Status));
-			Cirrious.CrossCore.Mvx.Trace ("MqttService.StartService: service thread " + ts (ServiceThread.Status));
+			Log.Debug (LogTag, "service thread: " + TaskStatusName (ServiceThread.Status));
+			Cirrious.CrossCore.Mvx.Trace ("MqttService.StartService: service thread " + TaskStatusName (ServiceThread.Status));
 		}
 	}
 }

@@ -67,7 +67,7 @@ namespace Ixnovik.Android
 			UpdateConnectionStopTime ();
 		}
 
-		private string ts(TaskStatus status)
+		private string TaskStatusName(TaskStatus status)
 		{
 			switch (status)
 			{

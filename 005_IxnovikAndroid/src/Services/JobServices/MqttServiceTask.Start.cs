@@ -22,7 +22,7 @@ namespace Ixnovik.Android.Services.JobServices
 			// Run blocks for as long as the connection loop lasts.
 			ServiceThread = Task.Factory.StartNew(Service.Run, TaskCreationOptions.LongRunning);
 
-			Mvx.Trace("MqttServiceTask.StartService: service thread " + ts(ServiceThread.Status));
+			Mvx.Trace("MqttServiceTask.StartService: service thread " + TaskStatusName(ServiceThread.Status));
 		}
 	}
 }

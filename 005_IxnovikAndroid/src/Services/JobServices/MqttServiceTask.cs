@@ -205,7 +205,7 @@ namespace Ixnovik.Android.Services.JobServices
 		/// Maps a task status to its name for logging; unknown values fall through to a fixed
 		/// marker string.
 		/// </summary>
-		private string ts(global::System.Threading.Tasks.TaskStatus status)
+		private string TaskStatusName(global::System.Threading.Tasks.TaskStatus status)
 		{
 			switch (status)
 			{
