@@ -49,18 +49,18 @@ namespace Ixnovik.Android.Adapters
 			}
 
 			var newItems = new List<object>();
-			var castened = list.Cast<object>();
+			var items = list.Cast<object>();
 
-			var alphabeticalList = castened.GroupBy(item => GetGroupHeader(item));
+			var alphabeticalList = items.GroupBy(item => GetGroupHeader(item));
 			// Counts each group in the original order; the Skip/Take slicing below assumes items
 			// with the same header are adjacent, as in a sorted list.
-			var l2 = alphabeticalList.ToDictionary(groupKey => groupKey.Key, groupKey => castened.Count(item => GetGroupHeader(item) == groupKey.Key));
+			var itemCountPerHeader = alphabeticalList.ToDictionary(groupKey => groupKey.Key, groupKey => items.Count(item => GetGroupHeader(item) == groupKey.Key));
 
-			foreach (var kvp in l2)
+			foreach (var kvp in itemCountPerHeader)
 			{
 				newItems.Add(kvp.Key);
 
-				newItems.AddRange(castened.Skip(position).Take(kvp.Value));
+				newItems.AddRange(items.Skip(position).Take(kvp.Value));
 				// Header position counts earlier headers too: with groups A (2 items) and B (3), A
 				// sits at 0 and B at 2 + 1 = 3.
 				sectionToPosition.Add(kvp.Key, position + sectionIndex++);
@@ -91,12 +91,12 @@ namespace Ixnovik.Android.Adapters
 		/// </summary>
 		public int GetPositionForSection(int sectionIndex)
 		{
-			var l1 = sectionToPosition.Keys.ToList();
-			if (l1.Count == 0)
+			var keyList = sectionToPosition.Keys.ToList();
+			if (keyList.Count == 0)
 			{
 				return 0;
 			}
-			var key = l1[sectionIndex];
+			var key = keyList[sectionIndex];
 			return sectionToPosition[key];
 		}
 
