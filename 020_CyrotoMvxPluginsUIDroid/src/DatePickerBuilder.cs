@@ -23,13 +23,13 @@ namespace Cyroto.MvxPlugins.UI.Droid
             {
                 // Android months run 0–11, so one is added here and subtracted in Show.
                 var selectedDate = new DateTime(year, monthOfYear + 1, dayOfMonth);
-                var amanha = DateTime.Now;
+                var today = DateTime.Now;
 
                 // A date before today is replaced by today's date. Either way the stored value
                 // carries no time of day.
-                if (selectedDate.Date < amanha.Date)
+                if (selectedDate.Date < today.Date)
                 {
-                    datePicker.Date = amanha.Date;
+                    datePicker.Date = today.Date;
                 }
                 else
                 {
