@@ -833,12 +833,12 @@ namespace uPLibrary.Networking.M2Mqtt.Persistence
 
         private T ReadFile<T>(string filename)
         {
-            var fi = Path.Combine(SessionPath, filename);
+            var path = Path.Combine(SessionPath, filename);
             Stream openFileStream = null;
             try
             {
                 var binaryFormatter = new BinaryFormatter();
-                openFileStream = File.OpenRead(fi);
+                openFileStream = File.OpenRead(path);
                 return (T)binaryFormatter.Deserialize(openFileStream);
             }
             finally
