@@ -598,15 +598,15 @@ namespace Ixnovik.Core.Background
 		{
 			if (!UserDataLoaded)
 				return;
-			var mqb = new MessageQueueBackup ();
+			var backup = new MessageQueueBackup ();
 			var messagesToStore = client.GetPendingPublishes ();
 			// Reversed before each insert at the start, so the saved backup keeps the client's
 			// original order ahead of any older backup entries.
 			messagesToStore.Reverse ();
 			foreach (var message in messagesToStore) {
-				mqb.InsertAtBeginning (message);
+				backup.InsertAtBeginning (message);
 			}
-			mqb.Save ();
+			backup.Save ();
 		}
 
 		void WaitSessionCleanup()
@@ -689,21 +689,21 @@ namespace Ixnovik.Core.Background
 		/// </summary>
 		void PublishLostMessages ()
 		{
-			MessageQueueBackup mqb;
+			MessageQueueBackup backup;
 			try {
-				mqb = new MessageQueueBackup ();
+				backup = new MessageQueueBackup ();
 			} catch (Exception e) {
 				Mvx.Error ("Error when loading lost messages: " + e.ToString ());
 				return;
 			}
-			if (String.IsNullOrEmpty (mqb.TextContent))
+			if (String.IsNullOrEmpty (backup.TextContent))
 				return;
 
 			TraceThreadState("Publishing lost messages");
 			Task.Factory.StartNew (delegate {
 				try {
-					var lostMessages = JArray.Parse (mqb.TextContent);
-					var remainingMessages = JArray.Parse (mqb.TextContent);
+					var lostMessages = JArray.Parse (backup.TextContent);
+					var remainingMessages = JArray.Parse (backup.TextContent);
 					foreach (var lostMessage in lostMessages) {
 						var context = new JObject ();
 						context ["message_type"] = new JValue ("STORE_LOST_MESSAGE");
@@ -713,9 +713,9 @@ namespace Ixnovik.Core.Background
 						// The two arrays are parsed from the same text, so element 0 of
 						// remainingMessages is always the message just queued.
 						remainingMessages.ElementAt (0).Remove ();
-						mqb.ReplaceContent (remainingMessages);
+						backup.ReplaceContent (remainingMessages);
 					}
-					mqb.ClearContent ();
+					backup.ClearContent ();
 				} catch (Exception e) {
 					Mvx.Error ("Error when sending lost messages: " + e.ToString ());
 				}
