@@ -65,11 +65,11 @@ namespace CustomForms.Core.Expressions
     {
       JToken node = json [Name];
       if (node == null) {
-        node = ((JToken)Context.Data).SelectToken (Name);
+        node = Context.Data.SelectToken (Name);
         if (node == null) {
           //Field is not in the main state; we need to prefix the state's key
           string newKey = string.Format ("{0}.{1}", key, Name);
-          node = ((JToken)Context.Data).SelectToken (newKey);
+          node = Context.Data.SelectToken (newKey);
         }
       }
       return node?.ToObject<object> ();
