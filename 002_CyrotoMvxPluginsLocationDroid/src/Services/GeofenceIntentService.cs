@@ -94,7 +94,7 @@ namespace Cyroto.MvxPlugins.Location.Droid.Services
 		private IGeofence MakeGeofence(RegionRadar radar)
 		{
 			// An expiration of -1 keeps the geofence until it is removed.
-			return new GeofenceBuilder().SetRequestId(radar.Identifier).SetCircularRegion(radar.Region.Latitude, radar.Region.Longitude, (float)radar.Region.Radius).SetExpirationDuration(-1).SetTransitionTypes(Geofence.GeofenceTransitionEnter | Geofence.GeofenceTransitionExit).Build();
+			return new GeofenceBuilder().SetRequestId(radar.Identifier).SetCircularRegion(radar.Region.Latitude, radar.Region.Longitude, radar.Region.Radius).SetExpirationDuration(-1).SetTransitionTypes(Geofence.GeofenceTransitionEnter | Geofence.GeofenceTransitionExit).Build();
 		}
 
 		/// <summary>
