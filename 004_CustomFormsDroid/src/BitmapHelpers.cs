@@ -96,8 +96,8 @@ namespace CustomForms.Droid
             int width2 = src.Width;
             // Fits inside a square. Example: 480x640 in 500 gives min(1.04, 0.78) = 0.78, so the
             // result is 375x500; smaller images are scaled up.
-            float s_x = (float)(boundingSize) / (float)width2;
-            float s_y = (float)boundingSize / (float)height2;
+            float s_x = (float)(boundingSize) / width2;
+            float s_y = (float)boundingSize / height2;
 
             float scale = (s_x <= s_y ? s_x : s_y);
             // Get Matrix
@@ -111,7 +111,7 @@ namespace CustomForms.Droid
         {
             float density = Application.Context.Resources.DisplayMetrics.Density;
             // Rounded, so 250dp at density 1.5 gives 375px.
-            return (int)System.Math.Round((double)((float)dp * density));
+            return (int)System.Math.Round((double)(dp * density));
         }
 
         /// <summary>

@@ -96,7 +96,7 @@ namespace CustomForms.Droid
             // Register before setting the source, so the first data change is not missed.
             adapter.RegisterDataSetObserver(new DataObserver(RefreshLayout));
 
-			var items = (((FieldRenderer)CurrentField).Field as BaseDynamicListField).Source;
+			var items = (CurrentField.Field as BaseDynamicListField).Source;
 			adapter.SetItemsSource(items);
         }
 

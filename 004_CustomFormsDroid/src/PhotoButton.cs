@@ -197,7 +197,7 @@ namespace CustomForms.Droid
             // Unsubscribed in SetImage's finally block or in ContextPhotoDismissed, so each launch
             // gets exactly one result.
             activity.ActivityResultReceived += HandleActivityResult;
-            (activity as Activity).StartActivityForResult(intent, CustomForm.REQUEST_CAMERA);
+            activity.StartActivityForResult(intent, CustomForm.REQUEST_CAMERA);
         }
 
         private bool CreateTempFile(Context context)

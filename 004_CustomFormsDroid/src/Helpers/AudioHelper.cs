@@ -52,7 +52,7 @@ namespace CustomForms.Droid.Helpers
                 preset.BitRate = 96000;
             }
 
-            var qualityFactor = (double) quality / 100.0;
+            var qualityFactor = quality / 100.0;
             
             preset.BitRate = (int) (qualityFactor * preset.BitRate);
 
