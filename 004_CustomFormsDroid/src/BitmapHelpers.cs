@@ -159,8 +159,7 @@ namespace CustomForms.Droid
             var bytes = Convert.FromBase64String(content);
             // Returns null for bytes that do not decode; an invalid Base64 string throws
             // FormatException first.
-            var result = BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length);
-            return result;
+            return BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length);
         }
     }
 

@@ -56,8 +56,7 @@ namespace CustomForms.Droid
             // Throws KeyNotFoundException for an unregistered field type; the renderer needs a
             // (Context, CustomField) constructor.
             var rendererType = fields[fieldType];
-            FieldRenderer element = Activator.CreateInstance(rendererType, activity, field) as FieldRenderer;
-            return element;
+            return Activator.CreateInstance(rendererType, activity, field) as FieldRenderer;
         }
     }
 }

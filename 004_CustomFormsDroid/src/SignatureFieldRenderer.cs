@@ -107,9 +107,7 @@ namespace CustomForms.Droid
 
         private Point[][] ConvertStrokes()
         {
-            var floatStrokes = Element.Strokes.Select(points => points.Select(point => new Point(point.X, point.Y)).ToArray()).ToArray();
-
-            return floatStrokes;
+            return Element.Strokes.Select(points => points.Select(point => new Point(point.X, point.Y)).ToArray()).ToArray();
         }
 
         /// <summary>

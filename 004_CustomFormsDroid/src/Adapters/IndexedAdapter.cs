@@ -150,8 +150,7 @@ namespace CustomForms.Droid.Adapters
 
         public Java.Lang.Object[] GetSections()
         {
-            Java.Lang.Object[] obj = sections;
-            return obj;
+            return sections;
         }
 
         public override int GetItemViewType(int position)

@@ -64,8 +64,7 @@ namespace CustomForms.Droid.UI
 			// Keeps items whose index is ticked, e.g. items {A,B,C} with {true,false,true} gives
 			// "A, C".
 			IEnumerable<string> selectedItems = Items.Where((item, index) => Selected[index]);
-			string result = String.Join(", ", selectedItems);
-			return result;
+			return String.Join(", ", selectedItems);
 		}
 
 		void UpdateAdapter()
