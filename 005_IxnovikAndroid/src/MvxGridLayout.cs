@@ -77,8 +77,8 @@ namespace Ixnovik.Android
 					existing.DataSetChanged -= AdapterOnDataSetChanged;
 					if (value != null)
 					{
-						((IMvxAdapter)value).ItemsSource = ((IMvxAdapter)existing).ItemsSource;
-						((IMvxAdapter)value).ItemTemplateId = ((IMvxAdapter)existing).ItemTemplateId;
+						value.ItemsSource = existing.ItemsSource;
+						value.ItemTemplateId = existing.ItemTemplateId;
 					}
 				}
 				_adapter = value;
@@ -93,7 +93,7 @@ namespace Ixnovik.Android
 
 				if (existing != null)
 				{
-					((IMvxAdapter)existing).ItemsSource = null;
+					existing.ItemsSource = null;
 				}
 			}
 		}
