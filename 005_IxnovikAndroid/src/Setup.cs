@@ -31,8 +31,7 @@ namespace Ixnovik.Android
 		protected override IMvxApplication CreateApp()
 		{
 			Mvx.Trace ("Setup - CREATING APP");
-			Core.App a = new Core.App();
-			return a;
+			return new Core.App();
 		}
 
 		public override void InitializeSecondary()
@@ -147,9 +146,7 @@ namespace Ixnovik.Android
 
 		protected override IMvxAndroidViewPresenter CreateViewPresenter ()
 		{ 
-			DroidPresenter presenter = new DroidPresenter ();
-
-			return presenter;
+			return new DroidPresenter ();
 		}
 	}
 }

@@ -120,8 +120,7 @@ namespace Ixnovik.Android.Adapters
 
 		public Java.Lang.Object[] GetSections()
 		{
-			Java.Lang.Object[] result = sections;
-			return result;
+			return sections;
 		}
 
 

@@ -15,8 +15,7 @@ namespace Ixnovik.Android.ExtensionMethods
 			try
 			{
 				var bundle = intent.Extras;
-				var data = new MvxStringDictionaryParser().Parse(bundle.GetString("MvxLaunchData"));
-				return data;
+				return new MvxStringDictionaryParser().Parse(bundle.GetString("MvxLaunchData"));
 			}
 			catch
 			{
@@ -32,8 +31,7 @@ namespace Ixnovik.Android.ExtensionMethods
 			try
 			{
 				var data = intent.GetMvvmCrossRequestData();
-				var requestParams = new MvxStringDictionaryParser().Parse(data["Params"]);
-				return requestParams;
+				return new MvxStringDictionaryParser().Parse(data["Params"]);
 			}
 			catch
 			{
