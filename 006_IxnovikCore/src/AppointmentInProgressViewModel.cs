@@ -624,7 +624,7 @@ namespace Ixnovik.Core
 
 		void HandleVisitUpdate (VisitMessage message)
 		{
-			var visit = message.Sender as Visit;
+			var visit = message.Sender;
 			// Messages for other visits are ignored; the sender is assumed to be a Visit.
 			if (visit.LocalId == Appointment.Visit.LocalId)
 			{

@@ -622,7 +622,7 @@ namespace Ixnovik.Core
         /// </summary>
         void CheckAppointmentStatus(AppointmentMessage message)
         {
-            Appointment appointment = message.Sender as Appointment;
+            Appointment appointment = message.Sender;
             if (appointment.LocalId != Appointment.LocalId)
                 return;
 

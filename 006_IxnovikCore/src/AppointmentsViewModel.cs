@@ -246,7 +246,7 @@ namespace Ixnovik.Core
 
         private void HandleVisitSaved(VisitMessage message)
         {
-            var visit = message.Sender as Visit;
+            var visit = message.Sender;
             visit = Db.GetWithChildren(visit);
             AppointmentMessage newMessage;
             if (incompleteAppointments.ContainsKey(visit.LocalAppointmentId))
@@ -257,7 +257,7 @@ namespace Ixnovik.Core
             {
                 newMessage = new AppointmentMessage(Db.GetWithChildren(visit.Appointment), message.Created);
             }
-            var appointment = newMessage.Sender as Appointment;
+            var appointment = newMessage.Sender;
             var currentUser = GetUser;
 
             if (currentUser.LocalId == 0 || currentUser.GlobalId == 0 || appointment.GlobalPersonId != currentUser.GlobalId)
@@ -299,7 +299,7 @@ namespace Ixnovik.Core
                 newMessage = new AppointmentMessage(Db.GetWithChildren(scheduling.Appointment), message.Created);
 
             }
-            var appointment = newMessage.Sender as Appointment;
+            var appointment = newMessage.Sender;
             var currentUser = GetUser;
 
             if (currentUser.LocalId == 0 || currentUser.GlobalId == 0 || appointment.GlobalPersonId != currentUser.GlobalId)
@@ -317,7 +317,7 @@ namespace Ixnovik.Core
 
         private void HandleAppointmentSaved(AppointmentMessage message)
         {
-            var appointment = message.Sender as Appointment;
+            var appointment = message.Sender;
             var user = GetUser;
             // Messages about other people's appointments, or arriving before the user has both
             // ids, are ignored.

@@ -361,7 +361,7 @@ namespace Ixnovik.Core
 
 		private void HandleCompanySaved(CompanyMessage message)
 		{    
-			var company = message.Sender as Company;
+			var company = message.Sender;
 
 			if(message.Created)
 			{

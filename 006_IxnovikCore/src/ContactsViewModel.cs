@@ -152,7 +152,7 @@ namespace Ixnovik.Core
 
 		private void HandleContactSaved(ContactMessage message)
 		{
-			Contact contact = message.Sender as Contact;
+			Contact contact = message.Sender;
 			// Messages about contacts of other companies are ignored.
 			if (contact.LocalCompanyId != _company.LocalId)
 			{

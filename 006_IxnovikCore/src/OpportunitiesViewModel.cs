@@ -152,7 +152,7 @@ namespace Ixnovik.Core
 
     void HandleOpportunitySaved(OpportunityMessage message)
     {
-      var opportunity = message.Sender as Opportunity;
+      var opportunity = message.Sender;
 
       // Messages from other companies or opportunities the user may not see are ignored.
       if (opportunity.LocalCompanyId != _company.LocalId) {
@@ -194,7 +194,7 @@ namespace Ixnovik.Core
 
     void HandleProposalSaved(ProposalMessage message)
     {
-      var proposal = message.Sender as Proposal;
+      var proposal = message.Sender;
       // Only the matching cell's Details is refreshed; proposals for opportunities not in the list
       // are ignored.
       var opportunityCell = _opportunities.Find (cell => cell.LocalId == proposal.LocalOpportunityId);

@@ -163,7 +163,7 @@ namespace Ixnovik.Core {
 		}
 
 		private async void HandleVisits(VisitMessage message) {
-			var visit = message.Sender as Visit;
+			var visit = message.Sender;
 			Db.GetChild<Visit>(visit, "Appointment");
 			await HandleAppointment(visit.Appointment);
 		}
