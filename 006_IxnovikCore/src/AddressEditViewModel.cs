@@ -400,7 +400,7 @@ namespace Ixnovik.Core
 					address => (object)address, 
 					address => address.FormattedAddress
 				);
-			config.OnItemSelected =	(Action<object>)(
+			config.OnItemSelected =	(
 				obj => {
 					// The picker passes back the key object, which is the GeocodeResult itself.
 					ConvertAddress(obj as GeocodeResult);

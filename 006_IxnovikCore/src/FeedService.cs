@@ -139,7 +139,7 @@ namespace Ixnovik.Core
 			{
 				// Converts to local time; any missing or bad value shows "-" instead of failing
 				// the whole list.
-				DateTime feedTime = TimeZoneInfo.ConvertTime((DateTime)item["feed_time"].ToObject<DateTime>(), TimeZoneInfo.Local);
+				DateTime feedTime = TimeZoneInfo.ConvertTime(item["feed_time"].ToObject<DateTime>(), TimeZoneInfo.Local);
 				return feedTime.ToString("dd/MM/yyyy HH:mm");
 			}
 			catch (Exception e)

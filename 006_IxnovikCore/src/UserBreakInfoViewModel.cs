@@ -171,7 +171,7 @@ namespace Ixnovik.Core
       ListItemPicker listDialog = listDialogBuilder.Create();
       listDialog.Title = Localization.LocalizeText("gimme_break_title");
       listDialog.DismissText = Localization.LocalizeText("close");
-      listDialog.Items = options as IDictionary<object, string>;
+      listDialog.Items = options;
 
       listDialog.OnItemSelected += (obj) =>
       {

@@ -21,14 +21,14 @@ namespace Ixnovik.Core {
 
 			var userInOffice = UserInOfficeEvent.GetLastEvent();
 			if (userInOffice != null) {
-				userInOffice.Address = Db.GetWithChildren<Address>(userInOffice.LocalAddressId) as Address;
+				userInOffice.Address = Db.GetWithChildren<Address>(userInOffice.LocalAddressId);
 				var distanceResult = LocationHelper.AddressNearLocation(location, userInOffice.Address, QuitOfficeDistance);
 				if (distanceResult == DistanceResult.Far) {
 					QuitOffice(userInOffice);
 				}
 			} else {
 				foreach (var addr in addresses) {
-					var address = Db.GetWithChildren<Address>(addr.LocalId) as Address;
+					var address = Db.GetWithChildren<Address>(addr.LocalId);
 					var distanceResult = LocationHelper.AddressNearLocation(location, address, EnterOfficeDistance);
 					// The first nearby address wins; only one event is created per location.
 					if (distanceResult == DistanceResult.Near) {
