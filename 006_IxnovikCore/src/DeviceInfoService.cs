@@ -73,8 +73,7 @@ namespace Ixnovik.Core
 			string prefix = BitConverter.ToString(bytes.Take(1).ToArray());
 			string suffix = Convert.ToBase64String(bytes.Skip(1).ToArray());
 			// "+" and "/" are swapped for "-" and "_" so the id is URL-safe.
-			string id = prefix + suffix.Replace("+", "-").Replace("/", "_");
-			return id;
+			return prefix + suffix.Replace("+", "-").Replace("/", "_");
 		}
 
 		private static byte[] ConvertHexStringToByteArray(string hexString)
