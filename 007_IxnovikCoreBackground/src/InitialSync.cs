@@ -331,7 +331,7 @@ namespace Ixnovik.Core.Background
                 if (download.FileSize == 0)
                     return 0;
 
-                return (float)download.DownloadedSize / (float)download.FileSize;
+                return (float)download.DownloadedSize / download.FileSize;
             };
 
             // Retries until the download completes, resuming from the bytes already written after

@@ -18,7 +18,7 @@ namespace Ixnovik.Core.Background
             get
             {
                 if (totalLines > 0)
-                    return (float)currentLine / (float)totalLines;
+                    return (float)currentLine / totalLines;
 
                 return 0;
             }
