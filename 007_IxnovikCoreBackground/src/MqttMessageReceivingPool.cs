@@ -42,8 +42,7 @@ namespace Ixnovik.Core.Background
         {
             get
             {
-                var isClean = IxnovikInfo.GetSetting<bool>("session_is_clean");
-                return isClean;
+                return IxnovikInfo.GetSetting<bool>("session_is_clean");
             }
         }
 
@@ -178,8 +177,7 @@ namespace Ixnovik.Core.Background
         {
             var remoteModelName = json.GetString("model");
             var remoteModel = RemoteModelSet.Instance.GetByRemoteModelName (remoteModelName);
-            var obj = remoteModel.Deserialize (json);
-            return obj;
+            return remoteModel.Deserialize (json);
         }
 
 		private void Save(IDualPrimaryKey entity, string deviceId, string transactionUuid)

@@ -407,13 +407,11 @@ namespace Ixnovik.Core.Background.Communication.RemoteModels
 
         internal static bool IsGlobalRelation(PropertyInfo p)
         {
-            var result = p.Name.StartsWith("Global") && p.Name.EndsWith("Id");
-            return result;
+            return p.Name.StartsWith("Global") && p.Name.EndsWith("Id");
         }
         internal static bool IsLocalRelation(PropertyInfo p)
         {
-            var result = p.Name.StartsWith("Local") && p.Name.EndsWith("Id");
-            return result;
+            return p.Name.StartsWith("Local") && p.Name.EndsWith("Id");
         }
 
         internal static bool IsDualPrimaryKeyColumn(PropertyInfo p)
