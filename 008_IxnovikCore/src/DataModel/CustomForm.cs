@@ -62,8 +62,7 @@ namespace Ixnovik.Core.DataModel
 
 				// Last throws when no form matches, and with duplicate names it picks the last row
 				// returned.
-				var form = query.Last ();
-				return form;
+				return query.Last ();
 			}
 		}
 
@@ -75,8 +74,7 @@ namespace Ixnovik.Core.DataModel
 					where f.LocalId == localId
 					select f;
 
-				var form = query.Last ();
-				return form;
+				return query.Last ();
 			}
 		}
 
