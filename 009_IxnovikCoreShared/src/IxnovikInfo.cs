@@ -308,9 +308,7 @@ namespace Ixnovik.Core.Shared
                 // are put into the SQL text.
                 sql += $" FROM {typeof(Account).Name} Where GlobalId = ?";
                 // Returns null when no row has this GlobalId.
-                var result = connection.Query<Account>(sql, accountId).FirstOrDefault();
-
-                return result;
+                return connection.Query<Account>(sql, accountId).FirstOrDefault();
             }
         }
         public static string ApiUserName
