@@ -18,7 +18,7 @@ namespace Ixnovik.Gamification
 
 		private void HandleAppointmentChange(VisitMessage obj)
 		{
-			Visit visit = (Visit)obj.Sender;
+			Visit visit = obj.Sender;
 			User user = IxnovikInfo.GetUserExOnError();
 
 			// Visits on appointments of other people are ignored.

@@ -20,7 +20,7 @@ namespace Ixnovik.Gamification
 		private void HandleVisitDone(VisitMessage obj)
 		{
 			User user = IxnovikInfo.GetUserExOnError();
-			Visit visit = (Visit)obj.Sender;
+			Visit visit = obj.Sender;
 			Appointment appt = Db.GetWithChildren<Appointment>(visit.LocalAppointmentId);
 
 			// All checks must hold so the delay is positive and measured from a real finished

@@ -19,7 +19,7 @@ namespace Ixnovik.Gamification
 
 		private void HandleAppointmentChange(VisitMessage obj)
 		{
-			Visit visit = (Visit)obj.Sender;
+			Visit visit = obj.Sender;
 			User user = IxnovikInfo.GetUserExOnError();
 
 			if (Db.Get<Appointment>(visit.LocalAppointmentId).LocalPersonId == user.LocalId)

@@ -20,7 +20,7 @@ namespace Ixnovik.Gamification
 		private void HandlePhoneCallMessage(PhoneCallMessage obj)
 		{
 			User user = IxnovikInfo.GetUserExOnError();
-			PhoneCall call = (PhoneCall)obj.Sender;
+			PhoneCall call = obj.Sender;
 
 			Appointment appt = Db.GetWithChildren<Appointment>(call.LocalAppointmentId);
 			// Only the user's completed calls that started today are considered.

@@ -18,7 +18,7 @@ namespace Ixnovik.Gamification.Aggregations
         private void HandleAppointmentDone(AppointmentMessage obj)
         {
             User user = IxnovikInfo.GetUserExOnError();
-            Appointment appointment = (Appointment)obj.Sender;
+            Appointment appointment = obj.Sender;
 
             // Only the user's appointments that reached Done trigger a recount.
             if (appointment.LocalPersonId == user.LocalId &&
