@@ -91,7 +91,7 @@ namespace Cyroto.MvxPlugins.Net.Droid
 			SetHeaders ();
 
 			request.Method = Method;
-			((HttpWebRequest)request).Accept = Accept;
+			request.Accept = Accept;
 
 			request.AutomaticDecompression = AutomaticDecompression;
 			request.Timeout = (int)RequestTimeout.TotalMilliseconds;
