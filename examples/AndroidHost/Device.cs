@@ -1,4 +1,4 @@
-// Plays the device's part for the Ixnovik app (005), beside Program.cs's screen: its position (fixes to the
+// Plays the device's part for the Ixnovik app (Ixnovik.Android), beside Program.cs's screen: its position (fixes to the
 // location providers and to Play Services), the system's running of a scheduled job on demand, the phone's
 // call states, the notifications shown and tapped, the launcher icon bringing the task back, and finishing
 // a task's activities. Lines:

@@ -1,4 +1,4 @@
-// Plays Android's part for the Ixnovik app (005) on a machine without Android, and no more: it creates
+// Plays Android's part for the Ixnovik app (Ixnovik.Android) on a machine without Android, and no more: it creates
 // IxnovikApplication and calls OnCreate, starts the launcher activity, and then, as Android would,
 // creates each activity, service, broadcast receiver and scheduled job that the app starts from its
 // intents and runs their lifecycle on one main thread, printing a line for each activity, fragment and

@@ -17,7 +17,7 @@ using Xunit;
 namespace Ixnovik.Tests.BackEnd
 {
     /// <summary>
-    /// 006's feed screen on the app's Net plugin, against the back end at api.example.
+    /// Ixnovik.Core's feed screen on the app's Net plugin, against the back end at api.example.
     /// </summary>
     [Collection("Database")]
     public class FeedTests

@@ -21,7 +21,7 @@ using Xunit;
 namespace Ixnovik.Tests.BackEnd
 {
     /// <summary>
-    /// 007's first sync, beside its MQTT service, on the app's Net, IO and MQTT plugins, against the
+    /// Ixnovik.Core.Background's first sync, beside its MQTT service, on the app's Net, IO and MQTT plugins, against the
     /// back end at tech.sync-host.example and broker.example.
     /// </summary>
     [Collection("Database")]

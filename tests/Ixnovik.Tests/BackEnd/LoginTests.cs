@@ -16,7 +16,7 @@ using Xunit;
 namespace Ixnovik.Tests.BackEnd
 {
     /// <summary>
-    /// 006's login screen on the app's Net plugin, against the back end at api.example.
+    /// Ixnovik.Core's login screen on the app's Net plugin, against the back end at api.example.
     /// </summary>
     [Collection("Database")]
     public class LoginTests

@@ -14,7 +14,7 @@ using Xunit;
 namespace Ixnovik.Tests.BackEnd
 {
     /// <summary>
-    /// 007's MQTT service on the app's MQTT client, against the back end at broker.example:8883.
+    /// Ixnovik.Core.Background's MQTT service on the app's MQTT client, against the back end at broker.example:8883.
     /// </summary>
     [Collection("Database")]
     public class MqttServiceTests

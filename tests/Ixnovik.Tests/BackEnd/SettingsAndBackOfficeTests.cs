@@ -33,7 +33,7 @@ namespace Ixnovik.Tests.BackEnd
 {
     /// <summary>
     /// What ends or changes Ana's session on this device, against the back end: her sign-out and
-    /// diagnostics from 006's settings screen, and the back office's control messages as 006's App
+    /// diagnostics from Ixnovik.Core's settings screen, and the back office's control messages as Ixnovik.Core's App
     /// takes them from its MQTT service. Each test gets its own Mvx container and messenger (App
     /// registers and subscribes much), holding the database's file store; the process's is put back after.
     /// </summary>

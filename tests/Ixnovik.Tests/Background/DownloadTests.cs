@@ -15,7 +15,7 @@ using Xunit;
 namespace Ixnovik.Tests.Background
 {
     /// <summary>
-    /// 007's Download on the app's Net and IO plugins, against a loopback server whose first answer
+    /// Ixnovik.Core.Background's Download on the app's Net and IO plugins, against a loopback server whose first answer
     /// breaks off midway.
     /// </summary>
     [Collection("Database")]

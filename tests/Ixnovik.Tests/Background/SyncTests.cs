@@ -25,7 +25,7 @@ using Xunit;
 namespace Ixnovik.Tests.Background
 {
     /// <summary>
-    /// 007's publishing queue and receiving pool on the app's MQTT client, with an MQTTnet broker on
+    /// Ixnovik.Core.Background's publishing queue and receiving pool on the app's MQTT client, with an MQTTnet broker on
     /// loopback standing in for the back end; and the bundle and journal loaders.
     /// </summary>
     [Collection("Database")]

@@ -14,7 +14,7 @@ using Xunit;
 namespace Ixnovik.Tests.Core
 {
     /// <summary>
-    /// 006's edit screens saving to the data model, each read back by the screen that shows it.
+    /// Ixnovik.Core's edit screens saving to the data model, each read back by the screen that shows it.
     /// </summary>
     [Collection("Database")]
     public class EditScreenTests

@@ -20,7 +20,7 @@ namespace Ixnovik.Tests.Core
     [Collection("Database")]
     public class GeofenceTests
     {
-        /// <summary>Android as far as 002 asks it: its geofence service, bound and started in place.</summary>
+        /// <summary>Android as far as Cyroto.MvxPlugins.Location.Droid asks it: its geofence service, bound and started in place.</summary>
         class Android : IContextHost
         {
             readonly GeofenceIntentService service = new GeofenceIntentService();

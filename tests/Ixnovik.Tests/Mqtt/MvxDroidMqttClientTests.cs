@@ -19,7 +19,7 @@ using Xunit;
 namespace Ixnovik.Tests.Mqtt
 {
     /// <summary>
-    /// The app's MQTT plugin (012's MvxDroidMqttClient over its M2Mqtt client) as 007 drives it
+    /// The app's MQTT plugin (uPLibrary's MvxDroidMqttClient over its M2Mqtt client) as Ixnovik.Core.Background drives it
     /// through IMqttClient, against an MQTTnet broker on loopback ports.
     /// </summary>
     public class MvxDroidMqttClientTests : IDisposable
@@ -95,7 +95,7 @@ namespace Ixnovik.Tests.Mqtt
             return free;
         }
 
-        /// <summary>Set up as 007's MqttService.SetupClient does, with this broker.</summary>
+        /// <summary>Set up as Ixnovik.Core.Background's MqttService.SetupClient does, with this broker.</summary>
         IMqttClient NewClient(bool secure, string password = "api-key")
         {
             IMqttClient client = new MvxDroidMqttClient();
