@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using CustomForms.Core;
 using CustomForms.Core.Events;
 using CustomForms.Core.Expressions;
@@ -134,6 +135,14 @@ namespace Ixnovik.Tests.CustomForms
             var resumed = new WorkflowController(saved.ToString());
             resumed.Start();
             Assert.Equal("none", resumed.CurrentPage.Fields[0].Value);
+
+            // a timer field that the form gives no interval is shown without ticking, and the page opens
+            var timed = JObject.Parse(Definition);
+            timed["pages"]["notes"]["fields"] = JArray.Parse("[{ 'name': 'spent', 'type': 'timer', 'label': 'Time', 'label-format': '{0}' }]");
+            var withTimer = new WorkflowController(timed.ToString());
+            withTimer.Start();
+            Set(withTimer, "outcome", "none");
+            Assert.True(Task.Run(() => withTimer.Next()).Wait(5000));
         }
     }
 }
