@@ -16,8 +16,8 @@ namespace CustomForms.Core.Expressions
       {
 	      return null;
       }
-      // JSON arrays and object[] arrays are counted; any other array type makes the cast yield null and the
-      // call throw. Otherwise the text length is returned.
+      // JSON arrays and object[] arrays are counted; any other array type makes the cast yield null
+      // and the call throw. Otherwise the text length is returned.
       if(argument is JArray)
       {
         return ((JArray)argument).Count;
