@@ -66,10 +66,8 @@ namespace Ixnovik.Core.Background
 
 				int freeChannels = (MaxPendingPublishes - MqttClient.PendingPublishesCount);
 
-                // The event is set again on this early return, otherwise WaitStop would hang.
                 if (freeChannels < 1 || payload.Count < 1)
                 {
-                    idleEvent.Set();
                     return 0;
                 }
 
@@ -114,12 +112,11 @@ namespace Ixnovik.Core.Background
                 // This runs only if a keep-alive was actually sent during this run.
                 SearchRetrials(keepAliveItem);
 
-                idleEvent.Set ();
-            
                 return sentMessages;
 			}
 			finally
 			{
+				// Every return and every exception sets the event again, otherwise WaitStop would hang.
 				idleEvent.Set ();
 			}
 		}
