@@ -343,7 +343,7 @@ namespace uPLibrary.Networking.M2Mqtt
         /// </summary>
         public byte[] Subscribe(string[] topics, byte[] qosLevels)
         {
-            var subscribe = new MqttMsgSubscribe(topics, qosLevels) { MessageId = this.NextMessageId() };
+            var subscribe = new MqttMsgSubscribe(topics, qosLevels) { MessageId = this.persistence.NextMessageId() };
             this.Log("Sending SUBSCRIBE id " + subscribe.MessageId);
             this.Send(subscribe.GetBytes());
             var suback = this.WaitResponse(MqttMsgBase.MQTT_MSG_SUBACK_TYPE, subscribe.MessageId, ResponseTimeout) as MqttMsgSuback;
@@ -359,7 +359,7 @@ namespace uPLibrary.Networking.M2Mqtt
         /// </summary>
         public ushort Unsubscribe(string[] topics)
         {
-            var unsubscribe = new MqttMsgUnsubscribe(topics) { MessageId = this.NextMessageId() };
+            var unsubscribe = new MqttMsgUnsubscribe(topics) { MessageId = this.persistence.NextMessageId() };
             this.Log("Sending UNSUBSCRIBE id " + unsubscribe.MessageId);
             this.Send(unsubscribe.GetBytes());
             var unsuback = this.WaitResponse(MqttMsgBase.MQTT_MSG_UNSUBACK_TYPE, unsubscribe.MessageId, ResponseTimeout);
@@ -375,7 +375,7 @@ namespace uPLibrary.Networking.M2Mqtt
         {
             MqttMsgBase.CheckTopic(topic, false);
             MqttMsgBase.CheckQos(qosLevel);
-            ushort messageId = this.NextMessageId();
+            ushort messageId = this.persistence.NextMessageId();
 
             if (qosLevel == MqttMsgBase.QOS_LEVEL_AT_MOST_ONCE)
             {
@@ -799,11 +799,6 @@ namespace uPLibrary.Networking.M2Mqtt
                 this.channel.Send(bytes);
                 this.lastSendTime = Environment.TickCount;
             }
-        }
-
-        private ushort NextMessageId()
-        {
-            return this.persistence.NextMessageId();
         }
 
         /// <summary>
