@@ -46,7 +46,7 @@ namespace Ixnovik.Android
 	    public override bool OnCreateOptionsMenu (IMenu menu)
         {
             MenuInflater.Inflate(Resource.Menu.edit_cancel_menu, menu);
-            menu.FindItem(2131165218).SetTitle(Localization.LocalizeText("edit"));
+            menu.FindItem(Resource.Id.edit_menu).SetTitle(Localization.LocalizeText("edit"));
             menu.FindItem(Resource.Id.cancel_menu).SetTitle(Localization.LocalizeText("cancel"));
             return true;
 	    }
@@ -62,7 +62,7 @@ namespace Ixnovik.Android
                 case Resource.Id.cancel_menu:
                     ViewModel.CancelAppointment.Execute(null);
                     break;
-                case 2131165218:
+                case Resource.Id.edit_menu:
                     ViewModel.EditAppointment.Execute(null);
                     break;
             }      
