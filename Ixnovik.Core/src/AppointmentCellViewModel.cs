@@ -15,13 +15,14 @@ namespace Ixnovik.Core
         public AppointmentCellViewModel()
             : base(new Appointment())
         {
-            // Removing a new appointment cancels it instead of deleting it.
+            // Removing an appointment row cancels the appointment instead of deleting it.
             this.DoRemoveItem = () => this.DoCancelAppointment();
         }
 
         public AppointmentCellViewModel(Appointment appointment)
             : base(appointment)
         {
+            this.DoRemoveItem = () => this.DoCancelAppointment();
             // The company and the visit are loaded only when they are not already attached,
             // because the constructor reads them right away.
             if (appointment.Company == null)

@@ -159,6 +159,7 @@ namespace Ixnovik.Tests.Background
         public void An_appointment_the_back_end_pushes_before_its_scheduling_joins_the_list_when_the_scheduling_comes()
         {
             Mvx.RegisterSingleton<IIxnovikApp>(DispatchProxy.Create<IIxnovikApp, Screen.Nothing>());
+            Mvx.RegisterSingleton<IBackgroundService>(DispatchProxy.Create<IBackgroundService, Screen.Nothing>());
             Mvx.RegisterSingleton<IMvxViewModelLocator>(new IxnovikViewLocator());
             Db.Save(new User { GlobalId = 7201, FirstName = "Ana", IsActive = true });
             Db.Save(new Company { GlobalId = 7701, BrandName = "Padaria" });
@@ -178,9 +179,14 @@ namespace Ixnovik.Tests.Background
                     ["fields"] = new JObject { ["name"] = "Visit", ["person"] = 7201, ["status"] = "T", ["company"] = 7701 } });
                 Assert.Equal(7702, received?.GlobalId);
                 Assert.Empty(list.Appointments);
+                ServerSends(pool, new JObject { ["message_type"] = "MODEL_SAVE", ["model"] = "calendr.visit", ["pk"] = 7704,
+                    ["fields"] = new JObject { ["appointment"] = 7702 } });
                 ServerSends(pool, new JObject { ["message_type"] = "MODEL_SAVE", ["model"] = "calendr.scheduling", ["pk"] = 7703,
                     ["fields"] = new JObject { ["appointment"] = 7702, ["beginning"] = "2030-01-02T10:00:00", ["end"] = "2030-01-02T11:00:00" } });
                 Assert.Equal(("Visit", "Padaria"), (list.Appointments.Single().Name, list.Appointments.Single().CompanyName));
+                // Removing its row cancels it, as for a row the list loaded.
+                list.Appointments.Single().RemoveItem.Execute(null);
+                Assert.Equal(AppointmentStatus.Canceled, Db.GetByGlobalId<Appointment>(7702).Status);
             }
             finally
             {
