@@ -56,8 +56,7 @@ namespace Ixnovik.Core {
 		/// </summary>
 		public void ConnectPostSave(Action<IMvxViewModel> action, Type viewType = null) {
 			// Callbacks without a type are stored under BaseViewModel; AttachPostSaveSignals
-			// matches the exact runtime type, so they reach only view models whose type is exactly
-			// BaseViewModel.
+			// attaches those of every type the view model is, so they reach all view models.
 			if (viewType == null)
 				viewType = typeof(BaseViewModel);
 
@@ -94,22 +93,19 @@ namespace Ixnovik.Core {
 		}
 
 		private void AttachPostSaveSignals(IMvxViewModel viewModel) {
-			var lookup = this.postSaveSignals.FirstOrDefault(item => item.Key == viewModel.GetType());
+			foreach (var lookup in this.postSaveSignals.Where(item => item.Key.IsInstanceOfType(viewModel))) {
+				if (lookup.Value == null)
+					continue;
 
-			if (lookup.Key == null)
-				return;
+				var signal = viewModel as IPostSaveSignal;
+				if (signal == null)
+					return;
 
-			if (lookup.Value == null)
-				return;
-
-			var signal = viewModel as IPostSaveSignal;
-			if (signal == null)
-				return;
-
-			foreach (Action<IMvxViewModel> callback in lookup.Value) {
-				// Callbacks are added each time a view model is loaded; a reused instance would
-				// get them twice.
-				signal.PostSave += callback;
+				foreach (Action<IMvxViewModel> callback in lookup.Value) {
+					// Callbacks are added each time a view model is loaded; a reused instance would
+					// get them twice.
+					signal.PostSave += callback;
+				}
 			}
 		}
 	}
