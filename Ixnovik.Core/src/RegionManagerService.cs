@@ -151,6 +151,10 @@ namespace Ixnovik.Core {
 		private Appointment GetAppointment(RegionRadar radar) {
 			// Identifier was set from LocalId in CreateGeofence, so it parses as an int.
 			var appointmentId = int.Parse(radar.Identifier);
+			// The appointment waiting for a fix is raised without an alert kept (OnNewLocation).
+			if (CurrentAppointment != null && CurrentAppointment.LocalId == appointmentId) {
+				return CurrentAppointment;
+			}
 			// A radar whose appointment is no longer tracked is removed from the manager and
 			// raises no notice.
 			if (!monitoredRegions.ContainsKey(appointmentId)) {

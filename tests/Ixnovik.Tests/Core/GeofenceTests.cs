@@ -4,11 +4,14 @@ using System.Reflection;
 using Android.Content;
 using Android.Gms.Location;
 using Cirrious.CrossCore;
+using Cirrious.MvvmCross.Plugins.Location;
+using Cirrious.MvvmCross.Plugins.Location.Droid;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cyroto.MvxPlugins.Location.Core;
 using Cyroto.MvxPlugins.Location.Droid.Services;
 using Ixnovik.Core;
 using Ixnovik.Core.DataModel;
+using Ixnovik.Core.Messages;
 using Ixnovik.Core.Shared;
 using Ixnovik.Tests.DataModel;
 using Ixnovik.Tests.Plugins;
@@ -81,7 +84,8 @@ namespace Ixnovik.Tests.Core
                 // A to-do call has no area, and is left unwatched.
                 new Appointment { Name = "Ligar", Person = ana, Status = AppointmentStatus.ToDo }.Save(sync: false);
 
-                var service = new RegionManagerService(new MvxMessengerHub(), regions);
+                var messenger = new MvxMessengerHub();
+                var service = new RegionManagerService(messenger, regions);
                 service.RegisterGeofences();
                 // The first position after the geofence is added gives its initial trigger; as the app
                 // registers it on the main thread, Android's service start comes after the add.
@@ -93,6 +97,21 @@ namespace Ixnovik.Tests.Core
                 Assert.True(Notices.Shown.TryTake(out var left, TimeSpan.FromSeconds(10)));
                 Assert.StartsWith("Você saiu do perimetro do compromisso \"Visita\"", left);
                 service.ClearGeofences();
+
+                // A visit due now comes while the device's last fix, a minute old, is at its point:
+                // it is entered at once.
+                Mvx.RegisterSingleton<IMvxLocationWatcher>(new MvxAndroidLocationWatcher());
+                var fix = new MvxGeoLocation { Timestamp = DateTimeOffset.Now.AddMinutes(-1) };
+                (fix.Coordinates.Latitude, fix.Coordinates.Longitude) = (-22.9, -47.06);
+                ((LocationRequest)Mvx.Resolve<ILocationRequest>()).LastLocation = fix;
+                var due = new Appointment { Name = "Agora", Person = ana, Status = AppointmentStatus.ToDo };
+                due.Save(sync: false);
+                new Visit { Appointment = due, Address = address }.Save(sync: false);
+                var scheduling = new Scheduling { Appointment = due, Beginning = DateTime.Now, End = DateTime.Now.AddHours(1) };
+                scheduling.Save(sync: false);
+                messenger.Publish(new SchedulingMessage(scheduling, true));
+                Assert.True(Notices.Shown.TryTake(out var dueEntered, TimeSpan.FromSeconds(10)));
+                Assert.StartsWith("Você entrou no perimetro do compromisso \"Agora\"", dueEntered);
             }
             finally
             {
