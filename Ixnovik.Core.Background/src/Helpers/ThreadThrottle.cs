@@ -42,10 +42,10 @@ namespace Ixnovik.Core.Background.Helpers
             {
                 while (CurrentThreadCount == MaxThreads)
                     Sleep(100);
-            }
 
-            // The slot is taken after the lock is released.
-            Interlocked.Increment(ref CurrentThreadCount);
+                // The slot is taken before the lock is released, so no other caller sees it free.
+                Interlocked.Increment(ref CurrentThreadCount);
+            }
 
             new Task(() =>
             {
