@@ -88,6 +88,15 @@ namespace CustomForms.Core.Fields
             }
         }
 
+        /// <summary>
+        /// A disposed page's timer stops ticking, as when StopTimer is called.
+        /// </summary>
+        public override void Dispose()
+        {
+            cancelationToken.Cancel();
+            base.Dispose();
+        }
+
         private void SetValue()
         {
             var data = new JObject();

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using CustomForms.Core;
 using CustomForms.Core.Events;
@@ -136,13 +137,21 @@ namespace Ixnovik.Tests.CustomForms
             resumed.Start();
             Assert.Equal("none", resumed.CurrentPage.Fields[0].Value);
 
-            // a timer field that the form gives no interval is shown without ticking, and the page opens
+            // a timer field that the form gives no interval is shown without ticking, and the page opens;
+            // one that ticks stops when its page is left back
             var timed = JObject.Parse(Definition);
-            timed["pages"]["notes"]["fields"] = JArray.Parse("[{ 'name': 'spent', 'type': 'timer', 'label': 'Time', 'label-format': '{0}' }]");
+            timed["pages"]["notes"]["fields"] = JArray.Parse(@"[{ 'name': 'spent', 'type': 'timer', 'label': 'Time', 'label-format': '{0}' },
+                { 'name': 'ticking', 'type': 'timer', 'label': 'Ticking', 'label-format': '{0}', 'interval': 50 }]");
             var withTimer = new WorkflowController(timed.ToString());
             withTimer.Start();
             Set(withTimer, "outcome", "none");
             Assert.True(Task.Run(() => withTimer.Next()).Wait(5000));
+            var ticking = withTimer.CurrentPage.Fields[1];
+            Assert.True(withTimer.Previous());
+            Thread.Sleep(200);
+            var shown = ticking.Label;
+            Thread.Sleep(300);
+            Assert.Equal(shown, ticking.Label);
         }
     }
 }
