@@ -6,7 +6,7 @@ using Cirrious.MvvmCross.Droid.Views;
 
 namespace Ixnovik.Android
 {
-    [Activity(ScreenOrientation = ScreenOrientation.Portrait, ParentActivity = typeof(CompanyViewModel) ,LaunchMode = global::Android.Content.PM.LaunchMode.SingleTop)]
+    [Activity(ScreenOrientation = ScreenOrientation.Portrait, ParentActivity = typeof(CompanyView) ,LaunchMode = global::Android.Content.PM.LaunchMode.SingleTop)]
     public class FeedView : MvxActionBarActivity
     {
         public new FeedViewModel ViewModel
