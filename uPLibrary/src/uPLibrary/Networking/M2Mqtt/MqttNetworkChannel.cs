@@ -124,7 +124,7 @@ namespace uPLibrary.Networking.M2Mqtt
                 this.sslStream = new SslStream(this.netStream, false, new RemoteCertificateValidationCallback(ValidateRemoteCertificate), null);
                 this.sslStream.AuthenticateAsClient(
                     this.remoteHostName,
-                    new X509Certificate2Collection(this.certificates),
+                    this.certificates == null ? null : new X509Certificate2Collection(this.certificates),
                     SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12,
                     false);
             }
