@@ -61,7 +61,7 @@ namespace Ixnovik.Android.Adapters
 					if(value is IPaginator && _paginator == null)
 					{
 						_paginator = value as IPaginator;
-						_paginator.OnPageChanged += OnPageChanged;
+						_paginator.OnPageChanged += page => OnPageChanged(page);
 					}
 				});
 		}
