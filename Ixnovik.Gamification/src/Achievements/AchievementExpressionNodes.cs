@@ -119,7 +119,7 @@ namespace Ixnovik.Gamification.Achievements
         private readonly object Literal;
 
         /// <summary>
-        /// Matches mm:ss style "01:30" or a day prefix like "2.01:30". TimeSpan.Parse reads these
+        /// Matches hh:mm as "01:30", or with a day prefix as "2.01:30". TimeSpan.Parse reads these
         /// as 1 h 30 min and 2 d 1 h 30 min.
         /// </summary>
         static readonly Regex TimeRgx = new Regex(@"^(\d+\.)?\d{2}:\d{2}$");
