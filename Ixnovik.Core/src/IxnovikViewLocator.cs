@@ -93,13 +93,13 @@ namespace Ixnovik.Core {
 		}
 
 		private void AttachPostSaveSignals(IMvxViewModel viewModel) {
+			var signal = viewModel as IPostSaveSignal;
+			if (signal == null)
+				return;
+
 			foreach (var lookup in this.postSaveSignals.Where(item => item.Key.IsInstanceOfType(viewModel))) {
 				if (lookup.Value == null)
 					continue;
-
-				var signal = viewModel as IPostSaveSignal;
-				if (signal == null)
-					return;
 
 				foreach (Action<IMvxViewModel> callback in lookup.Value) {
 					// Callbacks are added each time a view model is loaded; a reused instance would
